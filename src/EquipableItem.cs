@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Base for outfit pieces: each subclass says which body parts its objects cover, and CreateItem
+/// builds instances so that ItemObjects and the particle list are filled.
+/// </summary>
+public abstract class EquipableItem : MonoBehaviour
+{
+	public enum ItemPart
+	{
+		HatAndHair = 0,
+		Glasses = 1,
+		Scarf = 2,
+		Neck = 3,
+		Body = 4,
+		LeftArm = 5,
+		LeftForearm = 6,
+		LeftHand = 7,
+		LeftThigh = 8,
+		LeftCalf = 9,
+		LeftShoe = 10,
+		RightArm = 11,
+		RightForearm = 12,
+		RightHand = 13,
+		RightThigh = 14,
+		RightCalf = 15,
+		RightShoe = 16
+	}
+
+	private ParticleSystem[] particleSystems;
+
+	private Dictionary<ItemPart, GameObject> itemObjects;
+
+	[SerializeField]
+	private bool hideDefaultObject;
+
+	public bool HideDefaultObject
+	{
+		get
+		{
+			return hideDefaultObject;
+		}
+	}
+
+	public Dictionary<ItemPart, GameObject> ItemObjects
+	{
+		get
+		{
+			return itemObjects;
+		}
+	}
+
+	public ItemDescriptor ItemDescriptor { get; private set; }
+
+	/// <summary>
+	/// Returns null when the prefab is missing from Resources. The descriptor lookup itself returns
+	/// null for an unknown id, and then the path read throws before anything loads.
+	/// </summary>
+	public static EquipableItem CreateItem(string itemId)
+	{
+		ItemDescriptor itemDescriptor = ItemDescriptorManager.GetItemDescriptor(itemId);
+		Debug.Log("Loading equipable item path: " + itemDescriptor.ItemPrefabPath);
+		EquipableItem equipableItem = Resources.Load<EquipableItem>(itemDescriptor.ItemPrefabPath);
+		if (equipableItem == null)
+		{
+			Debug.LogError("Could not load equipable prefab path: " + itemDescriptor.ItemPrefabPath);
+			return null;
+		}
+		EquipableItem equipableItem2 = UnityEngine.Object.Instantiate(equipableItem);
+		equipableItem2.ItemDescriptor = itemDescriptor;
+		// LoadItemObjects runs on the clone, so the map holds the clone's child objects and not
+		// the prefab's.
+		equipableItem2.itemObjects = equipableItem2.LoadItemObjects();
+		// The true argument also collects particle systems on inactive children, so pieces that
+		// are hidden when created still get scaled.
+		equipableItem2.particleSystems = equipableItem2.GetComponentsInChildren<ParticleSystem>(true);
+		return equipableItem2;
+	}
+
+	/// <summary>
+	/// Multiplies size and speed by the character's x scale each time it runs. Calling it twice
+	/// compounds the scale, for example 0.5 then 0.25.
+	/// </summary>
+	public void SetItemScale(Character character)
+	{
+		base.transform.localScale = character.transform.localScale;
+		float x = character.transform.lossyScale.x;
+		for (int i = 0; i < particleSystems.Length; i++)
+		{
+			ParticleSystem particleSystem = particleSystems[i];
+			particleSystem.startSize *= x;
+			particleSystem.startSpeed *= x;
+			// Particles already alive are rescaled as well; the buffer is sized to maxParticles so
+			// GetParticles can return every live particle.
+			ParticleSystem.Particle[] array = new ParticleSystem.Particle[particleSystem.maxParticles];
+			int particles = particleSystem.GetParticles(array);
+			for (int j = 0; j < particles; j++)
+			{
+				array[j].velocity *= x;
+			}
+			particleSystem.SetParticles(array, particles);
+		}
+	}
+
+	protected abstract Dictionary<ItemPart, GameObject> LoadItemObjects();
+}
