@@ -90,7 +90,7 @@ public class AutoplayManager : MonoBehaviour {
 	}
 	
 	void FixedUpdate() {
-		if (GameManager.GameState == GameManager.PlayerGameState.FindingGame || GameManager.GameState == GameManager.PlayerGameState.Idle) {
+		if (GameManager.GameState == GameManager.PlayerGameState.FindingGame || GameManager.GameState == GameManager.PlayerGameState.NotInGame) {
 			if (IsReplaying) {
 				findRestartTimer += Time.fixedDeltaTime;
 				if (findRestartTimer > FINDINGRESTARTAFTER) {
@@ -261,7 +261,7 @@ public class AutoplayManagerData {
 
 	public IEnumerable<GameRecord> GetActiveGameRecords() {
 		// A record is usable only if it matches both the client version and the current map seed.
-		return records.Where(record => record.RecordingVersion.CompareWithNewVersion(Settings.Instance.ClientVersion) == Version.VersionState.Same && record.MapSeed == MapGenerator.Instance.generatorSeed);
+		return records.Where(record => record.RecordingVersion.CompareWithNewVersion(Settings.Instance.ClientVersion) == UpdateInfo.None && record.MapSeed == MapGenerator.Instance.generatorSeed);
 	}
 
 	public void AddGameRecord(GameRecord gameRecord) {

@@ -720,15 +720,12 @@ public class AzureServiceManager : MonoBehaviour
     }
 
     /// <summary>
-    /// verifyData must contain at least three entries; only the first three are sent.
+    /// Every entry of verifyData is sent after the login token.
     /// </summary>
     public static void VerifyDevice(string logintoken, KeyValuePair<string, string>[] verifyData, AzureServiceCallback callback)
     {
         Instance.ServiceCall("verifydevice", callback, HttpType.Post,
-            new KeyValuePair<string, string>("logintoken", logintoken),
-            verifyData[0],
-            verifyData[1],
-            verifyData[2]
+            new[] { new KeyValuePair<string, string>("logintoken", logintoken) }.Concat(verifyData).ToArray()
         );
     }
 

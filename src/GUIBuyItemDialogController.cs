@@ -32,7 +32,7 @@ public class GUIBuyItemDialogController : MonoBehaviour {
         Store.BuyItem(storeItem.ItemId, delegate(TransactionContext result)
         {
             GuiGameController.HideProcessingDialog();
-            if (result.Status == TransactionContext.TransactionStatus.Complete)
+            if (result.Status == TransactionContext.TransactionStatus.Ok)
             {
                 // The balance is lowered on the client only after a completed purchase, then
                 // listeners are told about it.

@@ -61,7 +61,7 @@ public class GUIGameListController : PunBehaviour
 				bool allowedToJoin = false;
 
 				// can everybody join this game
-				if (visibility == GameManager.PrivateGameVisibility.Everybody) {
+				if (visibility == GameManager.PrivateGameVisibility.All) {
 					// we can join :)
 					allowedToJoin = true;
 					// can only friends join this game (and we are one of these friends)

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Lobby panel for one player or observer; it reads everything from that player's Photon custom
 /// properties.
 /// </summary>
-public class GUIPlayerController : MonoBehaviour {
+public class GUIPlayerController : UnityEngine.MonoBehaviour {
 
     public event Action<string> PlayerKicked;
 

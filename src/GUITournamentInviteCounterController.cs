@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Notifications;
+using static Notifications;
 
 /// <summary>
 /// Badge showing the number of pending tournament invites; hides itself when there are none.

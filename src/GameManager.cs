@@ -64,6 +64,7 @@ public class GameManager : Photon.PunBehaviour
         LoadFailed,
         Finished,
         RematchRequest,
+        Waiting,
         PickBan
     }
 
@@ -1321,6 +1322,7 @@ public class GameManager : Photon.PunBehaviour
 
         if (PhotonNetwork.offlineMode)
         {
+            OnStartGame();
         }
         else
         if (PhotonNetwork.isMasterClient)
@@ -1542,7 +1544,7 @@ public class GameManager : Photon.PunBehaviour
     private void OnStartGame()
     {
         Debug.Log("Start game");
-        GameState = PlayerGameState.GameInProggress;
+        GameState = PhotonNetwork.offlineMode ? PlayerGameState.Waiting : PlayerGameState.GameInProggress;
         PlayerCamera.FollowPlayer = true;
         if (PhotonNetwork.offlineMode)
         {
@@ -1891,7 +1893,7 @@ public class GameManager : Photon.PunBehaviour
         string winnerPlayerId = firstPlayerWins ? LastMatchInfo.PlayerId : LastMatchInfo.Player2Id;
         string loserPlayerId =  firstPlayerWins ? LastMatchInfo.Player2Id : LastMatchInfo.PlayerId;
 
-        ManagerPhotonView.RPC("OnStartPickBan", PhotonTargets.All, new string[] { loserPlayerId, winnerPlayerId });
+        ManagerPhotonView.RPC("OnStartPickBan", PhotonTargets.All, (object)new string[] { loserPlayerId, winnerPlayerId });
     }
 
     [PunRPC]

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using System;
-using Notifications;
+using static Notifications;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -918,7 +918,7 @@ public class GuiGameController : MonoBehaviour
         dialog.SetValues(win, opponetName, opponentRank, distance, time);
         // Only ranked versus games offer a new match and change rank. Every other type offers a
         // rematch and leaves rank alone.
-        if(gameType == GameManager.GameType.versus)
+        if(gameType == GameManager.GameType.Ranked)
         {
             dialog.findMatchButton.gameObject.SetActive(true);
             dialog.rematchButton.gameObject.SetActive(false);

@@ -166,7 +166,7 @@ public class MenuNavigationController : MonoBehaviour
     {
         SetBackButton(MenuScreens.PlayMenu);
         ChangeScreen(MenuScreens.Loadout);
-        GameManager.CurrentGameType = isTraining ? GameManager.GameType.Training : GameManager.GameType.Ranked;
+        GameManager.CurrentGameType = isTraining ? GameManager.GameType.Solo : GameManager.GameType.Ranked;
 
         GUILoadoutController loadoutMenu = activeMenuScreen.GetComponent<GUILoadoutController>();
         GUILoadoutController.isTrainingLoadout = isTraining;

@@ -725,7 +725,7 @@ public class Player : Photon.MonoBehaviour
         if (collider.CompareTag("Obstacle"))
         {
             ObstacleObject obstacle = collider.GetComponent<ObstacleObject>();
-            if (!isDead && obstacle != null && obstacle.obstacleType == ObstacleObject.ObstacleType.SmallObstacle && isMyPlayer && GameManager.GameState != GameManager.PlayerGameState.Finished)
+            if (!isDead && obstacle != null && obstacle.obstacleType == ObstacleObject.ObstacleType.KillerObject && isMyPlayer && GameManager.GameState != GameManager.PlayerGameState.Finished)
             {
                 Die();
             }

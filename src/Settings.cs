@@ -85,7 +85,7 @@ public class Settings : MonoBehaviour {
     /// </summary>
     private IEnumerator CheckUpdateRutine() {
         while(true) {
-            if(GameManager.GameState == GameState.MENU && PhotonNetwork.offlineMode == false) {
+            if(GameManager.GameState == GameManager.PlayerGameState.NotInGame && PhotonNetwork.offlineMode == false) {
                 CheckUpdate();
 
                 if(lastUpdateCheck.AddMinutes(clientVersionCheckPeriod) > DateTime.Now) {

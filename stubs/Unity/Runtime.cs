@@ -1,0 +1,117 @@
+// Stand-in for the Unity runtime services the game calls: Application, Resources, Debug, Input, SystemInfo.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+	public static class Application
+	{
+		public static bool isPlaying { get { return true; } }
+		public static bool runInBackground { get; set; }
+		public static int targetFrameRate { get; set; } = -1;
+
+		public static string persistentDataPath
+		{
+			get
+			{
+				Directory.CreateDirectory(Engine.DataPath);
+				return Engine.DataPath;
+			}
+		}
+
+		public static AsyncOperation LoadLevelAsync(int index) { return Engine.RequestScene(index); }
+
+		public static void OpenURL(string url)
+		{
+			Console.WriteLine("OpenURL " + url);
+			Engine.OpenedUrls.Add(url);
+		}
+
+		public static void Quit() { Engine.QuitRequested = true; }
+	}
+
+	public static class Resources
+	{
+		public static Object Load(string path)
+		{
+			Object asset;
+			return Engine.resources.TryGetValue(path, out asset) ? asset : null;
+		}
+
+		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
+	}
+
+	public static class Debug
+	{
+		public static bool isDebugBuild { get { return Engine.IsDebugBuild; } }
+		public static void Log(object message) { Console.Out.WriteLine(message); }
+		public static void LogWarning(object message) { Console.Error.WriteLine(message); }
+		public static void LogError(object message) { Console.Error.WriteLine(message); }
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Space = 32,
+		C = 99,
+		E = 101,
+		L = 108,
+		Q = 113,
+		R = 114,
+		T = 116,
+		V = 118,
+		Y = 121
+	}
+
+	// No keyboard here: keys are pressed and released by the start or a test.
+	public static class Input
+	{
+		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+		static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
+
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static float GetAxis(string axisName) { return 0f; }
+		public static bool GetKey(KeyCode key) { return held.Contains(key); }
+		public static bool GetMouseButtonDown(int button) { return false; }
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			int frame;
+			return downFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
+		}
+
+		public static void PressKey(KeyCode key)
+		{
+			if (held.Add(key))
+				downFrame[key] = Time.frameCount + 1;
+		}
+
+		public static void ReleaseKey(KeyCode key) { held.Remove(key); }
+
+		internal static void Clear()
+		{
+			held.Clear();
+			downFrame.Clear();
+		}
+	}
+
+	public static class SystemInfo
+	{
+		public static string deviceModel { get { return RuntimeInformation.OSDescription; } }
+		public static string deviceName { get { return Environment.MachineName; } }
+
+		// Made once per data folder and kept there, as a phone keeps its id.
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				string file = Path.Combine(Application.persistentDataPath, "device-id");
+				if (!File.Exists(file))
+					File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+				return File.ReadAllText(file).Trim();
+			}
+		}
+	}
+}
