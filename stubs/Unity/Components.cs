@@ -90,6 +90,10 @@ namespace UnityEngine
     {
     }
 
+    public class ParticleSystemRenderer : Renderer
+    {
+    }
+
     public class LineRenderer : Renderer
     {
         private Vector3[] positions = new Vector3[2];

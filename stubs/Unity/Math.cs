@@ -184,8 +184,7 @@ namespace UnityEngine
         private static float Degrees(double radians)
         {
             double d = radians * 180.0 / Math.PI % 360.0;
-            if (d < 0)
-                d += 360.0;
+            d = d < 0 ? d + 360.0 : d + 0.0;
             return d >= 359.9999 ? 0f : (float)d;
         }
 
