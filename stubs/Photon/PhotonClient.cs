@@ -192,11 +192,9 @@ public class PhotonClient
         PhotonServer.Connected.Remove(this);
         LobbyOnServer = null;
         inbox.Clear();
-        Peer.PeerState = PeerStateValue.Disconnecting;
-        State = PeerState.Disconnecting;
+        Closed();
         Post(() =>
         {
-            Closed();
             if (cause != null) Raise("OnConnectionFail", cause.Value);
             Raise("OnDisconnectedFromPhoton");
         });

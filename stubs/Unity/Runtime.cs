@@ -40,7 +40,15 @@ namespace UnityEngine
 			return Engine.resources.TryGetValue(path, out asset) ? asset : null;
 		}
 
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
+		public static T Load<T>(string path) where T : Object
+		{
+			Object asset = Load(path);
+			GameObject prefab = asset as GameObject;
+			// A prefab asked for by one of its component types gives that component, as Unity does.
+			if (prefab != null && !typeof(GameObject).IsAssignableFrom(typeof(T)))
+				return (T)(object)typeof(GameObject).GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(typeof(T)).Invoke(prefab, null);
+			return asset as T;
+		}
 	}
 
 	public static class Debug
