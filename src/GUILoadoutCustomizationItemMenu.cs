@@ -74,11 +74,21 @@ public class GUILoadoutCustomizationItemMenu : MonoBehaviour
             buyButton.gameObject.SetActive(false);
             unequipButton.gameObject.SetActive(false);
             setButton.gameObject.SetActive(false);
+
+            // The set is offered while it is for sale and some item of it is not owned yet.
+            var setStoreItem = Store.GetStoreItem(selectedSet);
+            var setOwned = ItemDescriptorManager.GetItemDescriptors(selectedSet).TrueForAll(item => Store.OwnItem(item.ItemId));
+            if (setStoreItem != null)
+            {
+                buySetButtonPriceText.text = setStoreItem.ActionPrice > 0 ? setStoreItem.ActionPrice.ToString() : setStoreItem.Price.ToString();
+            }
+            buySetButton.gameObject.SetActive(setStoreItem != null && setStoreItem.Available && !setOwned);
         }
         else
         {
             setButton.gameObject.SetActive(true);
             backFromSetButton.gameObject.SetActive(false);
+            buySetButton.gameObject.SetActive(false);
 
             // Default items cannot be unequipped, only replaced.
             unequipButton.gameObject.SetActive(!string.IsNullOrEmpty(equipedItem) && !ItemDescriptorManager.DEFAULTITEMS.ContainsValue(equipedItem));
@@ -386,6 +396,46 @@ public class GUILoadoutCustomizationItemMenu : MonoBehaviour
                     if(LoggedUser.Current.UserData.TutorialActive)
                         GameTutorialManager.Instance.ProcessTutorialStep(GameTutorialManager.TutorialStepEnum.BuyItemIntroduction);
                   
+                    break;
+                case TransactionContext.TransactionStatus.InsufficientFounds:
+                    GuiGameController.ShowInformationDialog("Insufficient Founds", "Not enough brocoins on your account!", null);
+                    break;
+                case TransactionContext.TransactionStatus.SetOwned:
+                    GuiGameController.ShowInformationDialog("Set is owned", "This set is already owned.", null);
+                    break;
+                case TransactionContext.TransactionStatus.CanceledByUser:
+                    break;
+                case TransactionContext.TransactionStatus.DatabaseError:
+                case TransactionContext.TransactionStatus.UnknownError:
+                    GuiGameController.ShowInformationDialog("Error", "Sorry an error has occured, try again!", null);
+                    break;
+            }
+        }));
+    }
+
+    /// <summary>
+    /// Buys the open set: on success every item of the set is owned and equipped in place of the
+    /// items of its type, and the type view comes back.
+    /// </summary>
+    public void BuySet()
+    {
+        GuiGameController.ShowBuySetDialog(selectedSet, new System.Action<TransactionContext>(delegate(TransactionContext transaction)
+        {
+            switch (transaction.Status)
+            {
+                case TransactionContext.TransactionStatus.Ok:
+                    foreach (var item in ItemDescriptorManager.GetItemDescriptors(selectedSet))
+                    {
+                        LoggedUser.Current.UserData.EquipedItems.RemoveAll(id => ItemDescriptorManager.GetItemDescriptor(id).Type == item.Type);
+                        LoggedUser.Current.UserData.EquipedItems.Add(item.ItemId);
+                    }
+                    LoggedUser.Current.SaveUser();
+                    GuiGameController.Instance.HideBuySetDialog();
+                    DeselectSet();
+
+                    if(LoggedUser.Current.UserData.TutorialActive)
+                        GameTutorialManager.Instance.ProcessTutorialStep(GameTutorialManager.TutorialStepEnum.BuyItemIntroduction);
+
                     break;
                 case TransactionContext.TransactionStatus.InsufficientFounds:
                     GuiGameController.ShowInformationDialog("Insufficient Founds", "Not enough brocoins on your account!", null);

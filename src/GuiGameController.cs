@@ -1201,6 +1201,26 @@ public class GuiGameController : MonoBehaviour
     }
 
     /// <summary>
+    /// Shows the buy set dialog.
+    /// </summary>
+    /// <param name="setId">Set identifier.</param>
+    /// <param name="callback">Callback.</param>
+    public static void ShowBuySetDialog(string setId, Action<TransactionContext> callback)
+    {
+        instance.buySetDialog.GetComponent<GUIBuySetDialogController>().SetSetToBuy(setId, callback);
+
+        instance.ShowDialog(instance.buySetDialog);
+    }
+
+    /// <summary>
+    /// Hides the buy set dialog.
+    /// </summary>
+    public void HideBuySetDialog()
+    {
+        instance.HideDialog(this.buySetDialog);
+    }
+
+    /// <summary>
     /// Shows the tutorial dialog.
     /// </summary>
     /// <param name="show">If set to <c>true</c> show.</param>
