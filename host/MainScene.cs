@@ -22,7 +22,7 @@ public static partial class GameHost
 		("observerVersusEndDialog", typeof(GUIObserverVersusEndDialogController)), ("changeNicknameDialog", null), ("soundSettingsDialog", null),
 		("feedbackDialog", typeof(GUIFeedbackDialogController)), ("friendsDialog", typeof(GUIFriendDialogController)),
 		("privateGameDialog", typeof(GUIGameListController)), ("createPrivateGameDialog", typeof(GUIPrivateGameDialogController)),
-		("selectRegionDialog", typeof(GUISelectRegionDialogController)), ("buyItemDialog", typeof(GUIBuyItemDialogController)), ("buySetDialog", null),
+		("selectRegionDialog", typeof(GUISelectRegionDialogController)), ("buyItemDialog", typeof(GUIBuyItemDialogController)), ("buySetDialog", typeof(GUIBuySetDialogController)),
 		("verifyEmailDialog", typeof(GUIVerifyEmailDialogController)), ("tutorialDialog", null), ("countdownDialog", typeof(GUICountDialogController)),
 		("privateGameLobbyDialog", typeof(GUIPrivateGameLobbyController)), ("redeemVoucherDialog", typeof(GUIRedeemVoucherDialogController)),
 		("newItemPreviewDialog", typeof(GUINewItemPreviewDialogController)), ("dailyQuestsDialog", typeof(GUIDailyQuestDialogController)),
@@ -143,6 +143,7 @@ public static partial class GameHost
 		FpsCounter fps = Add<FpsCounter>(Obj("fps", menu));
 		Set(nav, "backButton", Btn(menu, "back", nav.NavigateBack), "seasonProgressBar", season.gameObject, "friendsButton", friendsButton.gameObject,
 			"questsButton", questsButton.gameObject, "topBar", topBar, "backgroundImage", Add<Image>(Obj("background", menu)));
+		nav.backButton.gameObject.SetActive(false); // the main menu, the first screen, has no back
 
 		Dictionary<MenuScreens, GameObject> screens = new Dictionary<MenuScreens, GameObject>();
 		List<Component> controllers = new List<Component>();
@@ -195,7 +196,7 @@ public static partial class GameHost
 		board.friendsToggle.onValueChanged.AddListener(board.ToggleFriends);
 
 		GUISettingsController settingsMenu = Screen<GUISettingsController>(SettingsMenu);
-		OnNavigate(SettingsMenu, settingsMenu.BindValues);
+		OnNavigate(SettingsMenu, settingsMenu.BindValues, settings.SaveSettings);
 		foreach (Slider slider in new[] { settingsMenu.masterVolumeSlider, settingsMenu.masterVolumeSlider2, settingsMenu.backgroundVolumeSlider, settingsMenu.sfxVolumeSlider })
 		{
 			slider.minValue = -80f;
@@ -215,8 +216,9 @@ public static partial class GameHost
 			Buttons(screens[CustomizationLoadout], (type.ToString(), () => nav.NavigateToCustomizationItemLoadoutMenu(type.ToString())));
 		GUILoadoutCustomizationItemMenu itemMenu = Screen<GUILoadoutCustomizationItemMenu>(CustomizationLoadoutItem);
 		OnNavigate(CustomizationLoadoutItem, null, itemMenu.ApplyEquipedItem);
-		Wire(itemMenu, ("equipButton", itemMenu.EquipSelected), ("unequipButton", itemMenu.Unequip), ("buyButton", itemMenu.Buy),
+		Wire(itemMenu, ("equipButton", itemMenu.EquipSelected), ("unequipButton", itemMenu.Unequip), ("buyButton", itemMenu.Buy), ("buySetButton", itemMenu.BuySet),
 			("setButton", itemMenu.SelectSet), ("backFromSetButton", itemMenu.DeselectSet));
+		Set(Get<GUIShopItem>(itemMenu, "storeItemObject"), "backgroundImageColorNormal", Color.white, "backgroundImageColorSelected", Color.yellow);
 		GUIStoreController store = Screen<GUIStoreController>(StoreMenu);
 		OnNavigate(StoreMenu, store.LoadDealItems);
 		Buttons(screens[StoreMenu], ("items", nav.NavigateToStoreItemsMenu));
@@ -263,6 +265,7 @@ public static partial class GameHost
 		GUIFriendDialogController friends = Get<GUIDialog>(gg, "friendsDialog").GetComponent<GUIFriendDialogController>();
 		foreach (UnityAction call in new UnityAction[] { coins.UpdateBrocoisFromLoggedUser, userName.UpdateName, season.UpdateProgress, map.UpdateGeneratorSeed })
 			user.onDataUpdate.AddListener(call);
+		user.onSave.AddListener(userName.UpdateName);
 		user.onFriendsUpdate.AddListener(friends.UpdatedFriendList);
 		user.onFriendsUpdate.AddListener(online.UpdateCount);
 		user.onNotificationsUpdate.AddListener(friends.UpdateNotificationList);
@@ -277,7 +280,8 @@ public static partial class GameHost
 		scene.SetActive(true);
 	}
 
-	// The dialogs, each with its controller, and their buttons.
+	// The dialogs, each with its controller, and their buttons. Leaving a training run for the menu
+	// also takes the game back online (the run went offline).
 	static void Dialogs(GameObject gui, GuiGameController gg, GUIMenuController menus, MenuNavigationController nav, GameManager game, GUISettingsController settingsMenu)
 	{
 		foreach (var d in DialogTable)
@@ -299,13 +303,13 @@ public static partial class GameHost
 		Fill(gg);
 
 		Buttons(D("pauseDialog"), ("resume", () => gg.PauseGame(false)), ("restart", () => { gg.PauseGame(false); gg.ResetGame(); }),
-			("leave", () => { gg.PauseGame(false); gg.EndTrainingGame(); menus.ShowMenu(true); }));
+			("leave", () => { gg.PauseGame(false); gg.EndTrainingGame(); menus.ShowMenu(true); NetworkManager.Current.ReconnectToPhoton(); }));
 		GUITrainingEndController trainingEnd = C<GUITrainingEndController>("trainingEndDialog");
 		Click(trainingEnd.fromCheckpointButton, () => { gg.HideTrainingEndDialog(); gg.FromLastCheckpoint(); });
 		Click(trainingEnd.watchAdButton, () => { gg.HideTrainingEndDialog(); gg.FromLastCheckpoint(); });
-		Click(trainingEnd.getBrocoinsButton, () => { gg.HideTrainingEndDialog(); gg.EndTrainingGame(); menus.ShowMenu(true); nav.NavigateToStoreMenu(); });
+		Click(trainingEnd.getBrocoinsButton, () => { gg.HideTrainingEndDialog(); gg.EndTrainingGame(); menus.ShowMenu(true); NetworkManager.Current.ReconnectToPhoton(); nav.NavigateToStoreMenu(); });
 		Buttons(D("trainingEndDialog"), ("restart", () => { gg.HideTrainingEndDialog(); gg.ResetGame(); }),
-			("menu", () => { gg.HideTrainingEndDialog(); gg.EndTrainingGame(); menus.ShowMenu(true); }));
+			("menu", () => { gg.HideTrainingEndDialog(); gg.EndTrainingGame(); menus.ShowMenu(true); NetworkManager.Current.ReconnectToPhoton(); }));
 		GUILoginController login = C<GUILoginController>("signinDialog");
 		Buttons(D("signinDialog"), ("log in", login.LogInWithEmail), ("create account", login.CreateNewAccount), ("request code", login.RequestResetPasswordCode),
 			("reset password", login.ResetPassword), ("facebook", gg.LoginWithFacebook), ("tutorial", gg.StartTutorial));
@@ -340,7 +344,9 @@ public static partial class GameHost
 		C<GUISelectRegionDialogController>("selectRegionDialog").autoToggle.isOn = true;
 		Buttons(D("selectRegionDialog"), ("ok", C<GUISelectRegionDialogController>("selectRegionDialog").ChangeRegion));
 		GUIBuyItemDialogController buy = C<GUIBuyItemDialogController>("buyItemDialog");
-		Buttons(D("buyItemDialog"), ("buy", buy.Buy), ("cancel", buy.Cancel));
+		Buttons(D("buyItemDialog"), ("buy", buy.Buy), ("cancel", () => { buy.Cancel(); gg.HideBuyItemDialog(); }));
+		GUIBuySetDialogController buySet = C<GUIBuySetDialogController>("buySetDialog");
+		Buttons(D("buySetDialog"), ("buy", buySet.Buy), ("cancel", () => { buySet.Cancel(); gg.HideBuySetDialog(); }));
 		GUIVerifyEmailDialogController verify = C<GUIVerifyEmailDialogController>("verifyEmailDialog");
 		Buttons(D("verifyEmailDialog"), ("request code", verify.RequestVerificationCode), ("verify", verify.VerifyUserEmail), ("close", () => gg.ShowVerifyEmailDialog(false)));
 		Buttons(D("countdownDialog"), ("close", gg.CloseCountdownDialog));

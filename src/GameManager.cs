@@ -652,9 +652,11 @@ public class GameManager : Photon.PunBehaviour
                     allLoaded &= allP.Length == PlayerSlots.Length;
                 }
 
-                if (allLoaded && PhotonNetwork.room.customProperties.ContainsKey("gameid") && !string.IsNullOrEmpty(PhotonNetwork.room.customProperties["gameid"] as string))
+                // A reconnecting player keeps its GameId: the master cleared "gameid" when the game loaded.
+                if (allLoaded && (isReconnecting || PhotonNetwork.room.customProperties.ContainsKey("gameid") && !string.IsNullOrEmpty(PhotonNetwork.room.customProperties["gameid"] as string)))
                 {
-                    GameId = PhotonNetwork.room.customProperties["gameid"] as string;
+                    if (!isReconnecting)
+                        GameId = PhotonNetwork.room.customProperties["gameid"] as string;
                     
                     Debug.Log("All players are loaded");
                     SetUserData(true);
@@ -1371,7 +1373,7 @@ public class GameManager : Photon.PunBehaviour
     [PunRPC]
     public void StartLoad()
     {
-        if (GameState != PlayerGameState.FindingGame && GameState != PlayerGameState.RematchRequest && GameState != PlayerGameState.PickBan)
+        if (GameState != PlayerGameState.FindingGame && GameState != PlayerGameState.RematchRequest && GameState != PlayerGameState.PickBan && GameState != PlayerGameState.Reconnecting)
         {
             return;
         }

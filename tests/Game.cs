@@ -79,6 +79,29 @@ public static class Game
 		}
 	}
 
+	/// <summary>
+	/// A new account with a verified email (verification gates Photon), signed in through the sign-in
+	/// dialog's "log in" button; steps until the game is connected to Photon. Returns the player id.
+	/// </summary>
+	public static string SignIn(string email, string password = "secret1")
+	{
+		CreateAccount(email, password);
+		lock (Backend.State)
+			Backend.State.AccountByEmail(email).EmailVerified = true;
+		GUILoginController login = GameHost.Find<GUILoginController>();
+		login.emailField.text = email;
+		login.passwordField.text = password;
+		Click(login.gameObject, "log in");
+		Assert.True(StepUntil(() => NetworkManager.IsConnected && PhotonNetwork.insideLobby, 20f), "not signed in and connected");
+		return LoggedUser.Current.UserData.PlayerId;
+	}
+
+	/// <summary>Clicks the button of that name under root, as a player's tap would.</summary>
+	public static void Click(GameObject root, string name)
+	{
+		root.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == name).onClick.Invoke();
+	}
+
 	// The game keeps its state in statics (instances, the game state, caches): a new process starts
 	// with them at their initial values, so each test starts so too.
 	static void ResetStatics()

@@ -308,6 +308,7 @@ public class PhotonClient
             if (created) Raise("OnCreatedRoom");
             Raise("OnJoinedRoom");
         });
+        foreach (var cached in room.Cached.ToArray()) Post(() => cached.Value(this));
         PhotonServer.RoomListChanged(room.Lobby);
         if (lobby != null) PhotonServer.RoomListChanged(lobby);
     }
@@ -364,6 +365,7 @@ public class PhotonClient
         room.Members.Remove(this);
         RoomOnServer = null;
         int actor = ActorOnServer;
+        room.Cached.RemoveAll(e => e.Key == actor);
         if (room.Members.Count == 0)
             PhotonServer.RemoveRoom(room);
         else if (room.MasterId == actor)
@@ -575,7 +577,10 @@ public class PhotonClient
     {
         int owner = ActorOnServer;
         object[] copy = Copy(data);
-        SendToOthers(m => m.ReceiveInstantiation(prefabName, position, rotation, firstId, owner, Copy(copy)));
+        Action<PhotonClient> deliver = m => m.ReceiveInstantiation(prefabName, position, rotation, firstId, owner, Copy(copy));
+        // The room caches it for players who join later, until its owner leaves (PUN's room cache).
+        if (RoomOnServer != null) RoomOnServer.Cached.Add(new KeyValuePair<int, Action<PhotonClient>>(owner, deliver));
+        SendToOthers(deliver);
     }
 
     private void ReceiveInstantiation(string prefabName, Vector3 position, Quaternion rotation, int firstId, int owner, object[] data)
@@ -611,7 +616,7 @@ public class PhotonClient
     {
         if (!offline && !IsMasterClient) { Debug.LogError("Couldn't call DestroyAll() as only the master client is allowed to call this."); return; }
         DestroyInstantiated(null);
-        if (!offline) SendToOthers(m => m.DestroyInstantiated(null));
+        if (!offline) { RoomOnServer.Cached.Clear(); SendToOthers(m => m.DestroyInstantiated(null)); }
     }
 
     // Destroys the network-instantiated objects of one owner, or all of them.

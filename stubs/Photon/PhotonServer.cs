@@ -154,6 +154,8 @@ public class ServerRoom
     public List<PhotonClient> Members { get; } = new List<PhotonClient>();
     public int MasterId { get; internal set; }
     internal int nextActor = 1;
+    /// <summary>The room's cached instantiations (owner actor, delivery), replayed to players who join.</summary>
+    internal readonly List<KeyValuePair<int, Action<PhotonClient>>> Cached = new List<KeyValuePair<int, Action<PhotonClient>>>();
 
     internal bool IsFull { get { return MaxPlayers > 0 && Members.Count >= MaxPlayers; } }
 
