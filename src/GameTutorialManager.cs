@@ -250,6 +250,9 @@ public class GameTutorialManager : MonoBehaviour
 
 	private IEnumerator HelpTextRutine(TutorialStep step)
 	{
+		// A frame first, so that a guide the step's start has just shown has started.
+		yield return null;
+
 		for (int i = 0; i < step.HelpText.Length; i++)
 		{
 			this.tutorialGuide.SetGuidenceText(step.HelpText[i]);

@@ -1,0 +1,159 @@
+// Training runs: the loadout's training button starts the offline game; the test plays the
+// engine's part (ground, coins, potions, checkpoints and obstacles reach the player as triggers).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class TrainingTests
+{
+	// Signs in and presses Play > Training > the loadout's training button; steps until the player runs.
+	static Player StartTraining(string email)
+	{
+		Game.Start();
+		Game.SignIn(email);
+		Game.Click(MenuNavigationController.Instance.gameObject, "training");
+		Game.Wait(0.1f);
+		GameHost.Find<GUILoadoutController>().trainingButton.onClick.Invoke();
+		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting && GameManager.MyPlayer != null));
+		return GameManager.MyPlayer;
+	}
+
+	// The first active object of the generated map with a T, ahead of the player, as the engine would reach it.
+	static T Ahead<T>(Player player, System.Func<T, bool> which = null) where T : Component
+	{
+		T found = null;
+		Assert.True(Game.StepUntil(() => (found = Engine.Behaviours.OfType<MonoBehaviour>().Select(b => b.GetComponent<T>())
+			.Where(c => c != null && c.gameObject.activeInHierarchy && c.transform.position.x > player.transform.position.x && (which == null || which(c)))
+			.OrderBy(c => c.transform.position.x).FirstOrDefault()) != null, 30f), "nothing of " + typeof(T).Name + " ahead");
+		return found;
+	}
+
+	static void Touch(Player player, Component thing)
+	{
+		Engine.SendTrigger(player.gameObject, thing.GetComponent<Collider2D>(), true);
+	}
+
+	[Fact]
+	public void A_training_run_from_the_loadout_collects_jumps_uses_abilities_stores_a_checkpoint_dies_and_queues_its_result()
+	{
+		Player player = StartTraining("train-run@example.com");
+		GuiGameController gg = GuiGameController.Instance;
+		int coinsBefore = LoggedUser.Current.UserData.Brocoins;
+
+		// The map generator lays its sections end to end from the start section.
+		Game.Wait(1f);
+		Transform world = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").transform;
+		Assert.True(world.childCount >= 2);
+		Assert.StartsWith("start", world.GetChild(0).name);
+		Assert.Equal(0f, world.GetChild(0).position.x);
+		Assert.Equal(30f, world.GetChild(1).position.x, 1);
+		float x = player.transform.position.x;
+		Game.Wait(1f);
+		Assert.InRange(player.transform.position.x - x, 5f, 7f);
+
+		// Jump: on the ground, the jump area pressed.
+		Ground ground = world.GetChild(0).GetComponentInChildren<Ground>();
+		Engine.SendTrigger(player.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), true);
+		GameHost.Find<PlayerJumpInput>().JumpInputPressed();
+		Game.Wait(0.1f);
+		Assert.True(player.inJump);
+		Assert.True(player.GetComponent<Rigidbody2D>().velocity.y > 0f);
+		GameHost.Find<PlayerJumpInput>().JumpInputReleased();
+		Engine.SendTrigger(player.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), false);
+
+		// A coin, a mana potion.
+		Touch(player, Ahead<Brocoin>(player));
+		Assert.Equal(1, player.Brocoins);
+		player.mana = 10f;
+		ManaPotion potion = Ahead<ManaPotion>(player);
+		Touch(player, potion);
+		Assert.Equal(60f, player.mana);
+
+		// The ability buttons: the first (Speed1, boost) costs its mana, starts its cooldown and speeds the run.
+		GUIAbilityController abilities = GameHost.Find<GUIAbilityController>();
+		abilities.abilityButton1.onClick.Invoke();
+		Assert.Equal(30f, player.mana);
+		Assert.Equal(10f, player.Abilities.SelectedAbility1.CooldownValue);
+		Game.Wait(0.2f);
+		Assert.Equal(9f, player.ActualSpeed);
+
+		// A checkpoint, then an obstacle that kills.
+		Checkpoint checkpoint = Ahead<Checkpoint>(player);
+		Touch(player, checkpoint);
+		Assert.Equal(checkpoint.transform.position.x, player.lastCheckpoint.x);
+		Touch(player, Ahead<ObstacleObject>(player, o => o.obstacleType == ObstacleObject.ObstacleType.KillerObject));
+		Assert.True(player.IsDead);
+		Game.Wait(0.1f);
+		float distance = player.transform.position.x;
+		Game.Wait(0.5f);
+		Assert.Equal(distance, player.transform.position.x);
+
+		// The end dialog; the result is queued, the coins and the longest run change.
+		Assert.True(Game.StepUntil(() => GameHost.Get<GUIDialog>(gg, "trainingEndDialog").gameObject.activeSelf));
+		AzureServiceManagerQueue queue = GameHost.Get<AzureServiceManagerQueue>(AzureServiceManager.Instance, "queue");
+		Assert.Contains(queue.QueueItems, i => i.Endpoint == "updatesoloresults");
+		Assert.Equal(coinsBefore + player.Brocoins, LoggedUser.Current.UserData.Brocoins);
+		Assert.InRange(LoggedUser.Current.UserData.LongestRunDistance, distance - 0.2f, distance);
+	}
+
+	// Dies on the next obstacle that kills and steps until the end dialog shows.
+	static GUITrainingEndController Die(Player player)
+	{
+		Touch(player, Ahead<ObstacleObject>(player, o => o.obstacleType == ObstacleObject.ObstacleType.KillerObject));
+		GUIDialog dialog = GameHost.Get<GUIDialog>(GuiGameController.Instance, "trainingEndDialog");
+		Assert.True(Game.StepUntil(() => dialog.gameObject.activeSelf));
+		return dialog.GetComponent<GUITrainingEndController>();
+	}
+
+	[Fact]
+	public void The_end_dialog_continues_from_the_checkpoint_for_an_ad_then_for_rising_coins_restarts_leaves_and_pause_stops_the_run()
+	{
+		Player player = StartTraining("train-end@example.com");
+
+		// Pause stops the run, resume lets it go on.
+		Game.Click(GuiGameController.Instance.gameObject, "pause");
+		Game.Wait(0.1f);
+		float x = player.transform.position.x;
+		Game.Wait(0.5f);
+		Assert.Equal(x, player.transform.position.x);
+		Game.Click(GuiGameController.Instance.gameObject, "resume");
+		Game.Wait(0.5f);
+		Assert.True(player.transform.position.x > x);
+
+		// Without a checkpoint there is no continue; a restart starts over (the challenged device's ad first).
+		GUITrainingEndController end = Die(player);
+		Assert.False(end.fromCheckpointButton.gameObject.activeSelf || end.watchAdButton.gameObject.activeSelf || end.getBrocoinsButton.gameObject.activeSelf);
+		int ads = UnityEngine.Advertisements.Advertisement.ShownCount;
+		Game.Click(end.gameObject, "restart");
+		Assert.Equal(ads + 1, UnityEngine.Advertisements.Advertisement.ShownCount);
+		Assert.False(player.IsDead);
+		Assert.Equal(2f, player.transform.position.x);
+		Assert.Equal(0f, GameManager.Current.gameTime);
+
+		// From the checkpoint for coins, 2 more each time; the third attempt since the ad is an ad's, free.
+		Checkpoint checkpoint = Ahead<Checkpoint>(player);
+		Touch(player, checkpoint);
+		foreach (int cost in new[] { 2, 4, 0 })
+		{
+			end = Die(player);
+			Assert.Equal(cost == 0, end.watchAdButton.gameObject.activeSelf);
+			if (cost > 0)
+				Assert.Equal(cost + " Continue", end.fromCheckpointButton.GetComponentInChildren<Text>().text);
+			(cost == 0 ? end.watchAdButton : end.fromCheckpointButton).onClick.Invoke();
+			Assert.Equal(checkpoint.transform.position.x + 0f, player.transform.position.x, 2);
+			Assert.Equal(cost, GameManager.CurrentGameCost);
+		}
+		Assert.Equal(ads + 2, UnityEngine.Advertisements.Advertisement.ShownCount);
+		int coins = LoggedUser.Current.UserData.Brocoins;
+		end = Die(player);
+		Assert.Equal(coins + player.Brocoins, LoggedUser.Current.UserData.Brocoins);
+
+		// Leaving ends the game and shows the menu.
+		Game.Click(end.gameObject, "menu");
+		Assert.Equal(GameManager.PlayerGameState.NotInGame, GameManager.GameState);
+		Assert.False(player.gameObject.activeSelf);
+		Assert.True(GameHost.Get<GameObject>(GUIMenuController.Instance, "mainMenuObject").activeSelf);
+	}
+}
