@@ -181,6 +181,13 @@ public static partial class GameHost
 		Click(loadout.trainingButton, () => { gg.StarTraining(); menus.ShowMenu(false); });
 		Click(loadout.rankedButton, gg.FindGame);
 		Click(loadout.privateMatchButton, () => gg.ShowPrivateGameDialog(true));
+		// The debug build's replay modes, one toggle each under the replay container: manual (on), record, autoplay.
+		GameObject replay = Get<GameObject>(loadout, "replayContainer");
+		Toggle manual = Add<Toggle>(Obj("manual", replay));
+		manual.isOn = true;
+		manual.onValueChanged.AddListener(loadout.ManualToggle);
+		Add<Toggle>(Obj("record", replay)).onValueChanged.AddListener(loadout.RecordToggle);
+		Get<Toggle>(loadout, "autoreplayToggle").transform.parent.SetParent(replay.transform, false);
 		Get<Toggle>(loadout, "autoreplayToggle").onValueChanged.AddListener(loadout.AutoplayToggle);
 		Buttons(screens[Loadout], ("abilities", nav.NavigateToAbilityLoadout), ("customize", nav.NavigateToCustomizationLoadoutMenu),
 			("region", () => gg.ShowSelectRegionDialog(true)));
@@ -267,6 +274,7 @@ public static partial class GameHost
 			user.onDataUpdate.AddListener(call);
 		user.onSave.AddListener(userName.UpdateName);
 		user.onFriendsUpdate.AddListener(friends.UpdatedFriendList);
+		user.onFriendsUpdate.AddListener(Get<GUIDialog>(gg, "createPrivateGameDialog").GetComponentsInChildren<GUIFriendDialogController>(true)[0].UpdatedFriendList);
 		user.onFriendsUpdate.AddListener(online.UpdateCount);
 		user.onNotificationsUpdate.AddListener(friends.UpdateNotificationList);
 		user.onNotificationsUpdate.AddListener(invites.UpdateInviteCounter);
@@ -338,8 +346,14 @@ public static partial class GameHost
 		GUIGameListController games = C<GUIGameListController>("privateGameDialog");
 		Buttons(D("privateGameDialog"), ("create", games.CreateTrainingGame), ("create tournament", games.CreateTournamentGame),
 			("close", () => gg.ShowPrivateGameDialog(false)));
+		foreach (GUIGameListGroupController group in new[] { games.friendGameListGroup, games.otherGameListGroup })
+			Btn(group.gamePanelObject.gameObject, "join", group.gamePanelObject.Connect);
 		GUIPrivateGameDialogController create = C<GUIPrivateGameDialogController>("createPrivateGameDialog");
 		create.publicToggle.isOn = true;
+		// The friends to choose for a custom game: the friend groups again, each panel with its select toggle.
+		GUIFriendDialogController chosen = Ui<GUIFriendDialogController>(D("createPrivateGameDialog"), "friends");
+		foreach (GUIFriendGroupController group in new[] { chosen.playingGroup, chosen.onlineGroup, chosen.offlineGroup })
+			Add<Toggle>(Obj("select", group.friendPanelObject.gameObject));
 		Buttons(D("createPrivateGameDialog"), ("create", create.CreatePrivateGame), ("cancel", () => gg.ShowCreatePrivateGameDialog(false)));
 		C<GUISelectRegionDialogController>("selectRegionDialog").autoToggle.isOn = true;
 		Buttons(D("selectRegionDialog"), ("ok", C<GUISelectRegionDialogController>("selectRegionDialog").ChangeRegion));
@@ -355,6 +369,12 @@ public static partial class GameHost
 			("readyButton", () => lobby.SetUserReady(true)), ("notReadyButton", () => lobby.SetUserReady(false)));
 		Buttons(D("privateGameLobbyDialog"), ("observe", lobby.SetUserAsObserver),
 			("leave", () => { lobby.LeaveLobby(); gg.ShowPrivateGameLobbyDialog(false); gg.ShowPrivateGameDialog(true); }));
+		// Each lobby panel's first admin object is its kick button.
+		foreach (string panel in new[] { "player1", "player2", "observerObject" })
+		{
+			GUIPlayerController p = Get<GUIPlayerController>(lobby, panel);
+			Btn(Get<GameObject[]>(p, "adminObjects")[0], "kick", p.KickPlayer);
+		}
 		GUIRedeemVoucherDialogController redeem = C<GUIRedeemVoucherDialogController>("redeemVoucherDialog");
 		Buttons(D("redeemVoucherDialog"), ("redeem", redeem.RedeemVoucher), ("close", () => gg.ShowRedeemVoucherDialog(false)));
 		GUINewItemPreviewDialogController preview = C<GUINewItemPreviewDialogController>("newItemPreviewDialog");

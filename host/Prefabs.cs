@@ -35,14 +35,15 @@ public static partial class GameHost
 	};
 
 	// Map sections, content at x: c coin, m mana potion, k obstacle that kills, s obstacle that slows,
-	// n next tutorial block (generates it and moves the tutorial on), g one more block like the last.
+	// n next tutorial block (generates it and moves the tutorial on), g one more block like the last;
+	// the AI guide's zones: j a jump, a its first ability, f following 2 m behind the player.
 	static readonly (string name, float length, string content)[] SectionTable =
 	{
 		("start", 30f, ""),
 		("coins", 24f, "c4 c6 c8 c10 c12 m18"),
 		("hazards", 24f, "c4 s8 k16 c20"),
 		("tutorial0", 30f, "n2 c8 c10 c12"),
-		("tutorial1", 30f, "n2 c6 c8 m14 c20"),
+		("tutorial1", 30f, "n2 c6 c8 j10 m14 a16 c20 f24"),
 		("tutorial2", 30f, "g2 c6 c10 c14 c18"),
 	};
 
@@ -175,6 +176,17 @@ public static partial class GameHost
 		GameObject go = Obj(kind + "@" + x, section);
 		go.transform.localPosition = new Vector3(x, 1f, 0f);
 		Add<BoxCollider2D>(go).isTrigger = true;
+		if (kind == 'j' || kind == 'a' || kind == 'f')
+		{
+			go.tag = kind == 'j' ? "AIJumpControl" : kind == 'a' ? "AIAbilityControl" : "AIFollowControl";
+			if (kind == 'j')
+				Set(Add<AIJumpControl>(go), "jumpTime", 0.2f);
+			else if (kind == 'a')
+				Set(Add<AIAbilityControl>(go), "use1Ability", true);
+			else
+				Set(Add<AIFollowControl>(go), "followDistance", 2f, "followDistanceType", AIPlayerController.FollowDistanceType.Follow);
+			return;
+		}
 		if (kind == 'k' || kind == 's')
 		{
 			go.tag = "Obstacle";

@@ -126,10 +126,7 @@ public class AutoRecycle : MonoBehaviour
                 {
                     if (pooledObject != null && isActiveAndEnabled)
                     {
-                        // Note the test subtracts the block's x from the distance a second time.
-                        // With the camera at 100 and the block at 20, it compares 60 against
-                        // recycleThreshold.
-                        if (distance - transform.position.x > recycleThreshold)
+                        if (distance > recycleThreshold)
                         {
                             pooledObject.RecycleObject();
                             onRecycled.Invoke();

@@ -86,6 +86,7 @@ public class AutoplayManager : MonoBehaviour {
 			} else {
 				data.LoadRecords();
 			}
+			botsLoginTokens = FileStorage.LoadObjectFromFile<List<string>>(BOTSDATAFILE);
 		}
 	}
 	

@@ -6,7 +6,7 @@ public class DashAbility : BaseAbility
 	public float dashDuration;
 	public AnimationCurve dashForceCurve;
 
-	private float dashTime;
+	private float dashTime = float.MaxValue;
 	private bool inDash;
 
 	protected override void OnFixedUpdate()

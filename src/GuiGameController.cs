@@ -365,9 +365,6 @@ public class GuiGameController : MonoBehaviour
         ((AIPlayerController)GameManager.Current.TutotrialPlayer.PlayerController).FollowTransform =  GameManager.MyPlayer.gameObject.transform;
         ((AIPlayerController)GameManager.Current.TutotrialPlayer.PlayerController).FollowDistance = 3.0f;
         ((AIPlayerController)GameManager.Current.TutotrialPlayer.PlayerController).FollowType = AIPlayerController.FollowDistanceType.Lead;
-        // Two blocks are generated up front, after the follow target is set.
-        MapGenerator.Instance.GenerateBlock();
-        MapGenerator.Instance.GenerateBlock();
     }
 
     /// <summary>
@@ -531,6 +528,9 @@ public class GuiGameController : MonoBehaviour
             {
                 GameManager.Current.TutotrialPlayer.Reset();
                 GameManager.Current.TutotrialPlayer.transform.position = instance.spawnPosition;
+                // The tutorial generator lays blocks only on request: two up front, at the start and on each restart.
+                MapGenerator.Instance.GenerateBlock();
+                MapGenerator.Instance.GenerateBlock();
             }
 
             GameManager.CurrentGameCost = 0;

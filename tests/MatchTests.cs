@@ -60,7 +60,7 @@ public class MatchTests
 		Assert.True(Game.StepUntil(() => PhotonNetwork.inRoom));
 	}
 
-	static Opponent JoinRanked()
+	internal static Opponent JoinRanked()
 	{
 		var rival = new Opponent("rival-" + System.Guid.NewGuid().ToString("N") + "@example.com");
 		rival.Client.JoinRandomRoom(null, 2, MatchmakingMode.FillRoom, new TypedLobby("default", LobbyType.SqlLobby), "C0 = " + MapGenerator.Instance.generatorSeed);

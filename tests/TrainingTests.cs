@@ -156,4 +156,60 @@ public class TrainingTests
 		Assert.False(player.gameObject.activeSelf);
 		Assert.True(GameHost.Get<GameObject>(GUIMenuController.Instance, "mainMenuObject").activeSelf);
 	}
+
+	[Fact]
+	public void Sections_farther_behind_the_camera_than_the_recycle_threshold_go_back_to_the_pool()
+	{
+		StartTraining("train-recycle@example.com");
+		Transform world = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").transform;
+		Game.Wait(16f);
+		float camera = PlayerCamera.Instance.transform.position.x;
+		Assert.True(camera > 90f);
+		for (int i = 0; i < world.childCount; i++)
+			Assert.InRange(camera - world.GetChild(i).position.x, -100f, 60.5f);
+	}
+
+	[Fact]
+	public void The_dash_speeds_the_run_only_once_used()
+	{
+		Game.Start();
+		Game.SignIn("train-dash@example.com");
+		LoggedUser.Current.UserData.TrainingAbility1 = BaseAbility.AbilityTypes.Speed2;
+		Game.Click(MenuNavigationController.Instance.gameObject, "training");
+		Game.Wait(0.1f);
+		GameHost.Find<GUILoadoutController>().trainingButton.onClick.Invoke();
+		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting && GameManager.MyPlayer != null));
+		Player player = GameManager.MyPlayer;
+		float x = player.transform.position.x;
+		Game.Wait(1f);
+		Assert.InRange(player.transform.position.x - x, 5.8f, 6.2f);
+
+		player.mana = 100f;
+		GameHost.Find<GUIAbilityController>().abilityButton1.onClick.Invoke();
+		x = player.transform.position.x;
+		Game.Wait(1f);
+		Assert.True(player.transform.position.x - x > 7f);
+	}
+
+	[Fact]
+	public void Leaving_a_run_for_the_menu_goes_back_online_and_the_queued_result_reaches_the_service()
+	{
+		Player player = StartTraining("train-online@example.com");
+		string me = LoggedUser.Current.UserData.PlayerId;
+		Game.Wait(2f);
+		GUITrainingEndController end = Die(player);
+		float distance = LoggedUser.Current.UserData.LongestRunDistance;
+		Assert.True(PhotonNetwork.offlineMode);
+		Game.Wait(12f);
+		lock (Game.Backend.State)
+			Assert.Equal(0f, Game.Backend.State.AccountById(me).LongestRunDistance);
+
+		Game.Click(end.gameObject, "menu");
+		Assert.True(Game.StepUntil(() => NetworkManager.IsConnected && PhotonNetwork.insideLobby, 20f));
+		Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return Game.Backend.State.AccountById(me).LongestRunDistance > 0f; }, 30f));
+		lock (Game.Backend.State)
+			Assert.Equal(distance, Game.Backend.State.AccountById(me).LongestRunDistance, 1);
+		AzureServiceManagerQueue queue = GameHost.Get<AzureServiceManagerQueue>(AzureServiceManager.Instance, "queue");
+		Assert.True(Game.StepUntil(() => !queue.QueueItems.Any(i => i.Endpoint == "updatesoloresults")));
+	}
 }

@@ -36,6 +36,57 @@ public class TutorialTests
 		return i >= 0 && i < steps.Length ? steps[i] : null;
 	}
 
+	// Runs until the runner has passed the first active T of the map (the engine sends its trigger then).
+	static T Pass<T>(Player runner, params Player[] runners) where T : Component
+	{
+		T zone = null;
+		for (int i = 0; i < 1500 && (zone == null || runner.transform.position.x <= zone.transform.position.x); i++)
+		{
+			Run(Engine.FrameTime, runners);
+			zone = zone ?? Engine.Behaviours.OfType<T>().FirstOrDefault(z => z.gameObject.activeInHierarchy);
+		}
+		Assert.True(zone != null && runner.transform.position.x > zone.transform.position.x, "no " + typeof(T).Name + " passed");
+		return zone;
+	}
+
+	[Fact]
+	public void The_AI_guide_jumps_uses_its_ability_and_follows_by_its_zones_and_a_restart_lays_the_map_again()
+	{
+		Game.Start();
+		Assert.True(Game.StepUntil(() => GuiGameController.Instance.signinDialog.gameObject.activeSelf));
+		Game.Click(GuiGameController.Instance.signinDialog.gameObject, "tutorial");
+		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting));
+		Player me = GameManager.MyPlayer, ai = GameManager.Current.TutotrialPlayer;
+		Ground ground = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentsInChildren<Ground>().First();
+		Engine.SendTrigger(ai.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), true);
+
+		// A jump zone: the AI on the ground jumps.
+		Run(2f, me, ai);
+		Assert.False(ai.inJump);
+		Pass<AIJumpControl>(ai, me, ai);
+		Game.Wait(0.05f);
+		Assert.True(ai.inJump);
+
+		// An ability zone: the AI uses its first ability.
+		Assert.Equal(0f, ai.Abilities.SelectedAbility1.CooldownValue);
+		Pass<AIAbilityControl>(ai, me, ai);
+		Assert.True(ai.Abilities.SelectedAbility1.CooldownValue > 0f);
+
+		// A follow zone: the AI falls back to 2 m behind the player.
+		Assert.True(ai.transform.position.x > me.transform.position.x);
+		Pass<AIFollowControl>(ai, me, ai);
+		Run(3f, me, ai);
+		Assert.Equal(2f, me.transform.position.x - ai.transform.position.x, 0);
+
+		// A restart from the pause dialog lays the tutorial's map again.
+		Game.Click(GuiGameController.Instance.gameObject, "pause");
+		Game.Click(GameHost.Get<GUIDialog>(GuiGameController.Instance, "pauseDialog").gameObject, "restart");
+		Transform world = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").transform;
+		Assert.True(Game.StepUntil(() => world.childCount >= 2, 2f));
+		Assert.StartsWith("start", world.GetChild(0).name);
+		Assert.StartsWith("tutorial0", world.GetChild(1).name);
+	}
+
 	[Fact]
 	public void The_tutorial_runs_with_the_guide_then_asks_for_sign_in_and_nickname()
 	{
@@ -76,6 +127,25 @@ public class TutorialTests
 		Game.SignIn("tutorial@example.com");
 		Assert.True(LoggedUser.Current.UserData.TutorialActive);
 		Assert.Equal(Step.SetNickName, CurrentStep().TutorialStepType);
-		Assert.True(GameHost.Get<GUIDialog>(GuiGameController.Instance, "changeNicknameDialog").gameObject.activeSelf);
+		GameObject nickname = GameHost.Get<GUIDialog>(GuiGameController.Instance, "changeNicknameDialog").gameObject;
+		Assert.True(nickname.activeSelf);
+
+		// The nickname entered ends that step; the store follows for the first purchase.
+		nickname.GetComponentInChildren<UnityEngine.UI.InputField>().text = "Tutee";
+		Game.Click(nickname, "ok");
+		Assert.True(Game.StepUntil(() => CurrentStep() != null && CurrentStep().TutorialStepType == Step.BuyItemIntroduction));
+		Assert.False(nickname.activeSelf);
+		Assert.Equal(4, LoggedUser.Current.UserData.TutorialStep);
+		Assert.True(MenuNavigationController.Instance.IsActive(MenuScreens.StoreMenu));
+
+		// The first purchase ends the tutorial, and the end is saved.
+		StoreTests.OpenItem(ItemDescriptor.ItemType.HatAndHair, "hat_01");
+		StoreTests.Tap(StoreTests.ItemMenu, "buyButton");
+		Game.Click(StoreTests.Dialog("buyItemDialog"), "buy");
+		Assert.True(Game.StepUntil(() => !LoggedUser.Current.UserData.TutorialActive));
+		Assert.Null(CurrentStep());
+		UserData saved = FileStorage.LoadObjectFromFile<UserData>("pd.fc");
+		Assert.False(saved.TutorialActive);
+		Assert.Equal("Tutee", saved.PlayerNick);
 	}
 }

@@ -411,7 +411,7 @@ namespace UnityEngine
 				return map.TryGetValue(o, out mapped) ? mapped : o;
 			}
 			if (value is UnityEventBase e)
-				return e.Copy();
+				return e.Copy(target => CopyValue(target, map));
 			if (value is Array array)
 			{
 				Array copy = (Array)array.Clone();

@@ -16,11 +16,12 @@ namespace UnityEngine.Events
 		protected void Remove(Delegate call) { listeners.Remove(call); }
 		protected Delegate[] Calls() { return listeners.ToArray(); }
 
-		// A copy for an instantiated object: the same listeners, its own list.
-		internal UnityEventBase Copy()
+		// A copy for an instantiated object: the same listeners, its own list; a listener on an object
+		// of the copied tree calls the clone's (as Unity maps a persistent call's target into the clone).
+		internal UnityEventBase Copy(Func<object, object> map)
 		{
 			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-			copy.listeners = new List<Delegate>(listeners);
+			copy.listeners = listeners.ConvertAll(d => d.Target is Object o && map(o) != o ? Delegate.CreateDelegate(d.GetType(), map(o), d.Method) : d);
 			return copy;
 		}
 	}
