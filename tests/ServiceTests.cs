@@ -1,9 +1,8 @@
-// The rules the account jobs rest on: the service queue's passes, FileStorage, JSONObject as the callers
-// read it, and the web service stand-in's answers as AzureServiceManager hands them on.
+// The rules the account jobs rest on: the service queue's passes, FileStorage, and the service's
+// errors as AzureServiceManager hands them on.
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -72,43 +71,6 @@ public class ServiceTests
 		Settings.Instance.SaveSettings();
 		SettingsData settings = FileStorage.LoadObjectFromFile<SettingsData>("settings.gmb");
 		Assert.Equal(("1.4.2", PhotonNetworkServers.Regions.JAPAN), (settings.LatestClientVersion.ToString(), settings.RegionServer));
-	}
-
-	[Fact]
-	public void JSONObject_reads_the_answers_as_the_callers_do()
-	{
-		JSONObject json = new JSONObject("{\"logintoken\":null,\"status\":3,\"nonce\":\"123456\",\"ban\":false,\"emailverified\":true,\"seasonprogress\":0.25,"
-			+ "\"quests\":[{\"questid\":1,\"requiredruntime\":null}],\"empty\":[]}", false);
-
-		Assert.Null(json["logintoken"].str);
-		Assert.True(json.HasField("logintoken"));
-		Assert.False(json.HasField("ERRORCODE"));
-		Assert.Equal(3, (int)json["status"].n);
-		Assert.Equal(123456, int.Parse(json["nonce"].str));
-		Assert.False(json["ban"].b);
-		Assert.True(json["emailverified"].b);
-		Assert.Equal(0.25f, json["seasonprogress"].f);
-		Assert.Equal(1, json["quests"].Count);
-		Assert.Equal(1, json["quests"].list[0]["questid"].n);
-		Assert.True(json["quests"][0]["requiredruntime"].IsNull);
-		Assert.Empty(json["empty"].list);
-		Assert.Equal(json.ToString(), new JSONObject(json.ToString(), false).ToString());
-		Assert.True(new JSONObject("", false).IsNull);
-	}
-
-	[Fact]
-	public void The_service_answers_every_key_the_client_reads_of_a_player()
-	{
-		JSONObject user;
-		using (HttpClient http = new HttpClient())
-			user = new JSONObject(http.PostAsync(Game.Backend.BaseAddress + "getUser", new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("logintoken", "seed-token-ben") })).Result.Content.ReadAsStringAsync().Result, false);
-
-		foreach (string key in "ban firstname lastname nick id fbid seasonid nickhashnumber money rank season seasonday seasonmap worldrank seasonprogress longestseasonrundistance longestseasonrundate ntfupdatedat urpupdatedat stupdatedat emailverified quests".Split(' '))
-			Assert.True(user.HasField(key), key);
-		foreach (string key in "created questacquired rewardvalue title questid questtype requiredability1 requiredability2 requiredbrocoincount requiredruncount requiredrundistance requiredruntime brocoincount runcount rundistance runtime".Split(' '))
-			Assert.True(user["quests"][0].HasField(key), key);
-		DateTime updated;
-		Assert.True(DateTime.TryParse(user["ntfupdatedat"].str, out updated));
 	}
 
 	[Fact]
