@@ -387,29 +387,11 @@ public class GUILoadoutCustomizationItemMenu : MonoBehaviour
     {
         GuiGameController.ShowBuyItemDialog(selectedItem, new System.Action<TransactionContext>(delegate(TransactionContext transaction)
         {
-            switch (transaction.Status)
+            OnPurchase(transaction, delegate
             {
-                case TransactionContext.TransactionStatus.Ok:
-                    EquipSelected();
-                    GuiGameController.Instance.HideBuyItemDialog();
-
-                    if(LoggedUser.Current.UserData.TutorialActive)
-                        GameTutorialManager.Instance.ProcessTutorialStep(GameTutorialManager.TutorialStepEnum.BuyItemIntroduction);
-                  
-                    break;
-                case TransactionContext.TransactionStatus.InsufficientFounds:
-                    GuiGameController.ShowInformationDialog("Insufficient Founds", "Not enough brocoins on your account!", null);
-                    break;
-                case TransactionContext.TransactionStatus.SetOwned:
-                    GuiGameController.ShowInformationDialog("Set is owned", "This set is already owned.", null);
-                    break;
-                case TransactionContext.TransactionStatus.CanceledByUser:
-                    break;
-                case TransactionContext.TransactionStatus.DatabaseError:
-                case TransactionContext.TransactionStatus.UnknownError:
-                    GuiGameController.ShowInformationDialog("Error", "Sorry an error has occured, try again!", null);
-                    break;
-            }
+                EquipSelected();
+                GuiGameController.Instance.HideBuyItemDialog();
+            });
         }));
     }
 
@@ -421,36 +403,44 @@ public class GUILoadoutCustomizationItemMenu : MonoBehaviour
     {
         GuiGameController.ShowBuySetDialog(selectedSet, new System.Action<TransactionContext>(delegate(TransactionContext transaction)
         {
-            switch (transaction.Status)
+            OnPurchase(transaction, delegate
             {
-                case TransactionContext.TransactionStatus.Ok:
-                    foreach (var item in ItemDescriptorManager.GetItemDescriptors(selectedSet))
-                    {
-                        LoggedUser.Current.UserData.EquipedItems.RemoveAll(id => ItemDescriptorManager.GetItemDescriptor(id).Type == item.Type);
-                        LoggedUser.Current.UserData.EquipedItems.Add(item.ItemId);
-                    }
-                    LoggedUser.Current.SaveUser();
-                    GuiGameController.Instance.HideBuySetDialog();
-                    DeselectSet();
-
-                    if(LoggedUser.Current.UserData.TutorialActive)
-                        GameTutorialManager.Instance.ProcessTutorialStep(GameTutorialManager.TutorialStepEnum.BuyItemIntroduction);
-
-                    break;
-                case TransactionContext.TransactionStatus.InsufficientFounds:
-                    GuiGameController.ShowInformationDialog("Insufficient Founds", "Not enough brocoins on your account!", null);
-                    break;
-                case TransactionContext.TransactionStatus.SetOwned:
-                    GuiGameController.ShowInformationDialog("Set is owned", "This set is already owned.", null);
-                    break;
-                case TransactionContext.TransactionStatus.CanceledByUser:
-                    break;
-                case TransactionContext.TransactionStatus.DatabaseError:
-                case TransactionContext.TransactionStatus.UnknownError:
-                    GuiGameController.ShowInformationDialog("Error", "Sorry an error has occured, try again!", null);
-                    break;
-            }
+                foreach (var item in ItemDescriptorManager.GetItemDescriptors(selectedSet))
+                {
+                    LoggedUser.Current.UserData.EquipedItems.RemoveAll(id => ItemDescriptorManager.GetItemDescriptor(id).Type == item.Type);
+                    LoggedUser.Current.UserData.EquipedItems.Add(item.ItemId);
+                }
+                LoggedUser.Current.SaveUser();
+                GuiGameController.Instance.HideBuySetDialog();
+                DeselectSet();
+            });
         }));
+    }
+
+    private void OnPurchase(TransactionContext transaction, System.Action bought)
+    {
+        switch (transaction.Status)
+        {
+            case TransactionContext.TransactionStatus.Ok:
+                bought();
+
+                if(LoggedUser.Current.UserData.TutorialActive)
+                    GameTutorialManager.Instance.ProcessTutorialStep(GameTutorialManager.TutorialStepEnum.BuyItemIntroduction);
+              
+                break;
+            case TransactionContext.TransactionStatus.InsufficientFounds:
+                GuiGameController.ShowInformationDialog("Insufficient Founds", "Not enough brocoins on your account!", null);
+                break;
+            case TransactionContext.TransactionStatus.SetOwned:
+                GuiGameController.ShowInformationDialog("Set is owned", "This set is already owned.", null);
+                break;
+            case TransactionContext.TransactionStatus.CanceledByUser:
+                break;
+            case TransactionContext.TransactionStatus.DatabaseError:
+            case TransactionContext.TransactionStatus.UnknownError:
+                GuiGameController.ShowInformationDialog("Error", "Sorry an error has occured, try again!", null);
+                break;
+        }
     }
 
     public void LoadEquipedItems()

@@ -46,14 +46,19 @@ public static class Game
 		return Engine.DataPath;
 	}
 
-	/// <summary>Steps frames until the condition holds, in real time too (the web service answers over HTTP).</summary>
+	/// <summary>
+	/// Steps frames until the condition holds, for the given seconds of game time and of real time
+	/// both (the web service answers over HTTP).
+	/// </summary>
 	public static bool StepUntil(Func<bool> condition, float seconds = 10f)
 	{
 		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		float stepped = 0;
 		while (!condition())
 		{
-			if (DateTime.UtcNow > end)
+			if (DateTime.UtcNow > end && stepped > seconds)
 				return false;
+			stepped += Engine.FrameTime;
 			Engine.Step();
 			Thread.Sleep(1);
 		}

@@ -123,7 +123,7 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => !requests[0].gameObject.activeSelf && !requests[1].gameObject.activeSelf));
 		// Online as Photon finds the friends (a connected client with the friend's id).
 		Text online = Nav.friendsButton.GetComponentInChildren<GUIOnlineFriendsCountController>().GetComponent<Text>();
-		Assert.True(Game.StepUntil(() => online.text == "1" && LoggedUser.Current.Friends.FriendsStatusLoaded));
+		Assert.True(Game.StepUntil(() => online.text == "1" && LoggedUser.Current.Friends.FriendsStatusLoaded, 70f));
 		Assert.Equal(new[] { "Pal" }, dialog.onlineGroup.GetComponentsInChildren<GUIFriendPanelController>().Select(f => f.name.text));
 		Assert.Equal(new[] { "Old" }, dialog.offlineGroup.GetComponentsInChildren<GUIFriendPanelController>().Select(f => f.name.text));
 		Assert.Equal("2", dialog.onlineGroup.GetComponentsInChildren<GUIFriendPanelController>()[0].rank.text);

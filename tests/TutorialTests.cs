@@ -10,7 +10,7 @@ public class TutorialTests
 {
 	// Steps for the given game seconds, playing the engine's part: each trigger of the map (coins,
 	// potions, the tutorial's next-block marks, the AI's zones) that a runner passes reaches it.
-	public static void Run(float seconds, params Player[] runners)
+	internal static void Run(float seconds, params Player[] runners)
 	{
 		Dictionary<Player, float> last = runners.ToDictionary(p => p, p => p.transform.position.x);
 		for (float t = 0; t < seconds; t += Engine.FrameTime)
