@@ -13,6 +13,7 @@ public class RecordPlayerController : PlayerControllerBase
     float enemyEventPause;
 
     GameRecord.RecordEvent lastUserDistanceEvent;
+    GameRecord.RecordEvent lastEnemyDistanceEvent;
     float stuckTimer;
     float lastPlayerDistance;
 
@@ -80,15 +81,16 @@ public class RecordPlayerController : PlayerControllerBase
         {
             var newEvent = gameRecord.NextEnemyDistanceRecordEvent();
             //Enemy is in same distance than the last enemy - but time is different - process pause!
-            if (newEvent.Distance == currentEnemyDistanceEvent.Distance)
+            if (newEvent.Distance == lastEnemyDistanceEvent.Distance)
             {
-                enemyEventPause = newEvent.Time - currentEnemyDistanceEvent.Time;
+                enemyEventPause = newEvent.Time - lastEnemyDistanceEvent.Time;
             }
             else
             {
                 enemyEventPause = 0;
             }
             currentEnemyDistanceEvent = newEvent;
+            lastEnemyDistanceEvent = newEvent;
         }
 
         if (currentEnemyDistanceEvent.Action != GameRecord.RecordAction.None && enemyEventPause <= 0)

@@ -122,4 +122,64 @@ public class ReplayTests : IDisposable
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerId == botId, 20f));
 		Assert.True(Game.StepUntil(() => GuiGameController.Instance.findingGameDialog.gameObject.activeSelf, 20f));
 	}
+	// Steps the given seconds of game time with the rival standing at x.
+	static void Hold(MatchTests.Opponent rival, float x, float seconds)
+	{
+		for (float t = 0; t < seconds; t += Engine.FrameTime)
+		{
+			rival.Send(x);
+			Game.Wait(Engine.FrameTime);
+		}
+	}
+
+	[Fact]
+	public void Two_enemy_distance_abilities_recorded_at_the_same_rival_distance_are_replayed_the_recorded_time_apart()
+	{
+		string data = Game.Start();
+		Game.SignIn("enemy-recorder@example.com");
+		// The versus pair: Thunderbolt and Stun, both recorded at the rival's distance.
+		Game.Click(MatchTests.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(MatchTests.Screen(MenuScreens.PlayMenu), "ranked");
+		Game.Click(MatchTests.Screen(MenuScreens.Loadout), "abilities");
+		Game.Wait(0.1f);
+		foreach (var type in new[] { BaseAbility.AbilityTypes.Offence1, BaseAbility.AbilityTypes.Offence3 })
+			MatchTests.Screen(MenuScreens.AbilityLoadout).GetComponentsInChildren<GUISelectAbilityButtonController>().First(b => b.abilityTypeButton == type).abilityButton.onClick.Invoke();
+		MenuNavigationController.Instance.NavigateBack();
+		GUILoadoutController loadout = GameHost.Find<GUILoadoutController>();
+
+		// Recording: the rival stands at 40, ahead; the first ability, then the second 2 seconds later.
+		ReplayToggle(loadout, "record").isOn = true;
+		MatchTests.Opponent rival = Race(loadout);
+		Player player = GameManager.MyPlayer;
+		Assert.Equal(BaseAbility.AbilityTypes.Offence3, player.Abilities.selectedAbility1);
+		Assert.Equal(BaseAbility.AbilityTypes.Offence1, player.Abilities.selectedAbility2);
+		Hold(rival, 40f, 0.5f);
+		player.mana = 100f;
+		GameHost.Find<GUIAbilityController>().abilityButton1.onClick.Invoke();
+		Hold(rival, 40f, 2f);
+		player.mana = 100f;
+		GameHost.Find<GUIAbilityController>().abilityButton2.onClick.Invoke();
+		Assert.Equal(GameManager.PlayerGameState.GameInProggress, GameManager.GameState);
+		RivalDies(rival);
+		GUIVersusEndController end = GuiGameController.Instance.versusEndDialog.GetComponent<GUIVersusEndController>();
+		GameHost.Get<Button>(end, "saveLastRecord").onClick.Invoke();
+		var events = System.Xml.Linq.XElement.Parse(FileStorage.LoadObjectFromFile<AutoplayManagerData>("amd.gmb").GameRecords.Last()).Descendants("event").Where(e => e.Parent.Name == "enemy-distance-events").ToList();
+		Assert.Equal(2, events.Count);
+		Assert.Equal(events[0].Attribute("distance").Value, events[1].Attribute("distance").Value);
+
+		// Replaying: both events are at the same distance; the second waits the recorded 2 seconds after the first.
+		Game.Start(data);
+		Assert.True(Game.StepUntil(() => NetworkManager.IsConnected && PhotonNetwork.insideLobby, 20f));
+		loadout = RankedLoadout();
+		GameHost.Get<Toggle>(loadout, "autoreplayToggle").isOn = true;
+		rival = Race(loadout);
+		player = GameManager.MyPlayer;
+		Assert.IsType<RecordPlayerController>(player.PlayerController);
+		player.mana = 100f;
+		Assert.True(Game.StepUntil(() => { rival.Send(player.transform.position.x + 5f); return player.Abilities.SelectedAbility1.CooldownProgress > 0; }));
+		float first = Time.time;
+		player.mana = 100f;
+		Assert.True(Game.StepUntil(() => { rival.Send(player.transform.position.x + 5f); return player.Abilities.SelectedAbility2.CooldownProgress > 0; }));
+		Assert.InRange(Time.time - first, 1.5f, 2.5f);
+	}
 }
