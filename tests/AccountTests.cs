@@ -325,11 +325,6 @@ public class AccountTests
 		Assert.False(NetworkManager.IsConnected);
 	}
 
-	static GameObject Screen(MenuScreens screen)
-	{
-		return GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(s => s.name == screen.ToString()).gameObject;
-	}
-
 	static float Mixer(string name)
 	{
 		float value;
@@ -343,8 +338,8 @@ public class AccountTests
 		Game.Start();
 		Account account = Player("nick");
 		SignedIn(account);
-		Game.Click(Screen(MenuScreens.MainMenu), "settings");
-		Game.Click(Screen(MenuScreens.SettingsMenu), "nickname");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "settings");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "nickname");
 		Dialog("changeNicknameDialog").GetComponentInChildren<InputField>().text = "Speedy";
 		Game.Click(Dialog("changeNicknameDialog"), "ok");
 
@@ -360,7 +355,7 @@ public class AccountTests
 	{
 		string data = Game.Start();
 		SignedIn(Player("volumes"));
-		Game.Click(Screen(MenuScreens.MainMenu), "settings");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "settings");
 		GUISettingsController settings = GameHost.Find<GUISettingsController>();
 		settings.masterVolumeSlider.value = -30f;
 		settings.backgroundVolumeSlider.value = -40f;
@@ -381,9 +376,9 @@ public class AccountTests
 		Game.Start();
 		SignedIn(Player("region"));
 		Assert.True(Game.StepUntil(() => NetworkManager.IsConnected, 15f));
-		Game.Click(Screen(MenuScreens.MainMenu), "play");
-		Game.Click(Screen(MenuScreens.PlayMenu), "ranked");
-		Game.Click(Screen(MenuScreens.Loadout), "region");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "ranked");
+		Game.Click(Game.Screen(MenuScreens.Loadout), "region");
 		GUISelectRegionDialogController region = Dialog("selectRegionDialog").GetComponent<GUISelectRegionDialogController>();
 		region.autoToggle.isOn = false;
 		region.euToggle.isOn = true;
@@ -407,7 +402,7 @@ public class AccountTests
 		Game.Start();
 		Account account = Player("feedback");
 		SignedIn(account);
-		Game.Click(Screen(MenuScreens.SettingsMenu), "feedback");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "feedback");
 		GUIFeedbackDialogController feedback = Dialog("feedbackDialog").GetComponent<GUIFeedbackDialogController>();
 		feedback.rateToggle.isOn = true;
 		Game.Click(Dialog("feedbackDialog"), "submit");
@@ -438,7 +433,7 @@ public class AccountTests
 		Account account = Player("queue");
 		SignedIn(account);
 		string oldToken = LoggedUser.Current.UserData.LoginToken;
-		Game.Click(Screen(MenuScreens.SettingsMenu), "feedback");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "feedback");
 		GUIFeedbackDialogController feedback = Dialog("feedbackDialog").GetComponent<GUIFeedbackDialogController>();
 		feedback.suggestionToggle.isOn = true;
 		feedback.suggestionTextInput.text = "More maps";
@@ -506,7 +501,7 @@ public class AccountTests
 	{
 		Game.Start();
 		SignedIn(Player("voucher"));
-		Game.Click(Screen(MenuScreens.SettingsMenu), "redeem");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "redeem");
 		Assert.Equal("Enter voucher code!", Redeem(""));
 
 		Assert.Equal("", Redeem("COINS500"));
@@ -523,10 +518,10 @@ public class AccountTests
 	{
 		Game.Start();
 		SignedIn(Player("voucher-used"));
-		Game.Click(Screen(MenuScreens.SettingsMenu), "redeem");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "redeem");
 		Redeem("COINS500");
 		Game.Click(Dialog("newItemPreviewDialog"), "close");
-		Game.Click(Screen(MenuScreens.SettingsMenu), "redeem");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "redeem");
 
 		Assert.Equal("This voucher code was already used!", Redeem("COINS500"));
 		Assert.Equal("This code is invalid!", Redeem("NOSUCHCODE"));

@@ -75,6 +75,12 @@ public static class Game
 		}
 	}
 
+	/// <summary>The main scene's menu screen, active or not.</summary>
+	public static GameObject Screen(MenuScreens screen)
+	{
+		return GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(s => s.screen == screen).gameObject;
+	}
+
 	/// <summary>An account on the web service, made through its own endpoint.</summary>
 	public static void CreateAccount(string email, string password)
 	{

@@ -9,11 +9,6 @@ using static BaseAbility.AbilityTypes;
 
 public class LoadoutTests
 {
-	static GameObject Screen(MenuScreens screen)
-	{
-		return GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(s => s.screen == screen).gameObject;
-	}
-
 	static void Tap(object owner, string button)
 	{
 		GameHost.Get<Button>(owner, button).onClick.Invoke();
@@ -21,7 +16,7 @@ public class LoadoutTests
 
 	static void TapAbility(BaseAbility.AbilityTypes type)
 	{
-		Screen(MenuScreens.AbilityLoadout).GetComponentsInChildren<GUISelectAbilityButtonController>().First(b => b.abilityTypeButton == type).abilityButton.onClick.Invoke();
+		Game.Screen(MenuScreens.AbilityLoadout).GetComponentsInChildren<GUISelectAbilityButtonController>().First(b => b.abilityTypeButton == type).abilityButton.onClick.Invoke();
 	}
 
 	static UserData Saved()
@@ -36,8 +31,8 @@ public class LoadoutTests
 		Game.SignIn("loadout-" + Guid.NewGuid().ToString("N") + "@example.com");
 		MenuNavigationController nav = MenuNavigationController.Instance;
 		nav.NavigateToPlayMenu();
-		Game.Click(Screen(MenuScreens.PlayMenu), "training");
-		Game.Click(Screen(MenuScreens.Loadout), "abilities");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "training");
+		Game.Click(Game.Screen(MenuScreens.Loadout), "abilities");
 		Assert.True(nav.IsActive(MenuScreens.AbilityLoadout));
 		Game.Wait(0.1f);
 		TapAbility(Offence1);
@@ -49,7 +44,7 @@ public class LoadoutTests
 		Assert.Equal((Speed1, Defence1), (user.VsAbility1, user.VsAbility2));
 		Assert.Equal((Speed2, Offence1), (Saved().TrainingAbility1, Saved().TrainingAbility2));
 		Game.Wait(0.1f);
-		Tap(Screen(MenuScreens.Loadout).GetComponent<GUILoadoutController>(), "trainingButton");
+		Tap(Game.Screen(MenuScreens.Loadout).GetComponent<GUILoadoutController>(), "trainingButton");
 		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting && GameManager.MyPlayer != null));
 		Assert.Equal((Speed2, Offence1), (GameManager.MyPlayer.Abilities.selectedAbility1, GameManager.MyPlayer.Abilities.selectedAbility2));
 	}
@@ -101,8 +96,8 @@ public class LoadoutTests
 		Game.Start();
 		StoreTests.SignIn(500, "hat_01");
 		MenuNavigationController.Instance.NavigateToCustomizationLoadoutMenu();
-		Assert.Equal("defaultHair", GameHost.Get<Image>(Screen(MenuScreens.CustomizationLoadout).GetComponent<GUILoadoutCustomizationMenu>(), "hatAndHairIconImage").sprite.name);
-		Game.Click(Screen(MenuScreens.CustomizationLoadout), "HatAndHair");
+		Assert.Equal("defaultHair", GameHost.Get<Image>(Game.Screen(MenuScreens.CustomizationLoadout).GetComponent<GUILoadoutCustomizationMenu>(), "hatAndHairIconImage").sprite.name);
+		Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), "HatAndHair");
 		(bool price, bool oldPrice, string info, Color background) Marks(string id)
 		{
 			GUIShopItem tile = StoreTests.Tile(MenuScreens.CustomizationLoadoutItem, id);
@@ -118,13 +113,13 @@ public class LoadoutTests
 		Assert.False(Shown(ItemMenu, "unequipButton"));
 
 		MenuNavigationController.Instance.NavigateBack();
-		Game.Click(Screen(MenuScreens.CustomizationLoadout), "Shoes");
+		Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), "Shoes");
 		Assert.Equal((false, false, "Not available", Color.white), Marks("shoes_02"));
 		Assert.Equal((true, false, null, Color.white), Marks("shoes_01"));
-		Game.Click(Screen(MenuScreens.CustomizationLoadout), "Arms");
-		Assert.Equal(new[] { "arms_01" }, Screen(MenuScreens.CustomizationLoadoutItem).GetComponentsInChildren<GUIShopItem>().Select(t => t.ItemId));
-		Game.Click(Screen(MenuScreens.CustomizationLoadout), "LeftHand");
-		Assert.Empty(Screen(MenuScreens.CustomizationLoadoutItem).GetComponentsInChildren<GUIShopItem>());
+		Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), "Arms");
+		Assert.Equal(new[] { "arms_01" }, Game.Screen(MenuScreens.CustomizationLoadoutItem).GetComponentsInChildren<GUIShopItem>().Select(t => t.ItemId));
+		Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), "LeftHand");
+		Assert.Empty(Game.Screen(MenuScreens.CustomizationLoadoutItem).GetComponentsInChildren<GUIShopItem>());
 		Assert.Equal("There are no items in this section.", GameHost.Get<Text>(ItemMenu, "storeInformationText").text);
 	}
 
@@ -136,7 +131,7 @@ public class LoadoutTests
 		StoreTests.OpenItem(ItemDescriptor.ItemType.Body, "ninja_body");
 		Tap(ItemMenu, "setButton");
 		Assert.Equal(new[] { "ninja_body", "ninja_hat", "ninja_shoes" }, Character.EquipedItems.OrderBy(i => i));
-		Assert.Equal(new[] { "ninja_body", "ninja_hat", "ninja_shoes" }, Screen(MenuScreens.CustomizationLoadoutItem).GetComponentsInChildren<GUIShopItem>().Select(t => t.ItemId).OrderBy(i => i));
+		Assert.Equal(new[] { "ninja_body", "ninja_hat", "ninja_shoes" }, Game.Screen(MenuScreens.CustomizationLoadoutItem).GetComponentsInChildren<GUIShopItem>().Select(t => t.ItemId).OrderBy(i => i));
 		Assert.Equal((true, false, false), (Shown(ItemMenu, "backFromSetButton"), Shown(ItemMenu, "equipButton"), Shown(ItemMenu, "buyButton")));
 
 		Tap(ItemMenu, "backFromSetButton");

@@ -43,18 +43,13 @@ public class MatchTests
 		}
 	}
 
-	internal static GameObject Screen(MenuScreens screen)
-	{
-		return GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(s => s.name == screen.ToString()).gameObject;
-	}
-
 	/// <summary>Signs in and taps Play, Ranked and the loadout's ranked button: the game looks for a room, then opens one.</summary>
 	static void FindRankedGame()
 	{
 		Game.Start();
 		Game.SignIn("ranked-" + System.Guid.NewGuid().ToString("N") + "@example.com");
-		Game.Click(Screen(MenuScreens.MainMenu), "play");
-		Game.Click(Screen(MenuScreens.PlayMenu), "ranked");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "ranked");
 		GameHost.Find<GUILoadoutController>().rankedButton.onClick.Invoke();
 		Assert.True(GuiGameController.Instance.findingGameDialog.gameObject.activeSelf);
 		Assert.True(Game.StepUntil(() => PhotonNetwork.inRoom));
@@ -170,8 +165,8 @@ public class MatchTests
 	{
 		Game.Start();
 		Game.SignIn("host-" + System.Guid.NewGuid().ToString("N") + "@example.com");
-		Game.Click(Screen(MenuScreens.MainMenu), "play");
-		Game.Click(Screen(MenuScreens.PlayMenu), "private match");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "private match");
 		GameHost.Find<GUILoadoutController>().privateMatchButton.onClick.Invoke();
 		Game.Click(Dialog("privateGameDialog").gameObject, tournament ? "create tournament" : "create");
 		Game.Click(Dialog("createPrivateGameDialog").gameObject, "create");

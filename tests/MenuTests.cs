@@ -10,8 +10,6 @@ public class MenuTests
 {
 	static MenuNavigationController Nav => MenuNavigationController.Instance;
 
-	static GameObject Screen(MenuScreens s) => GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(c => c.screen == s).gameObject;
-
 	/// <summary>A new player with this nick (and the given rank), signed in through the sign-in dialog.</summary>
 	public static Account Player(string nick, int rank = 0)
 	{
@@ -41,23 +39,23 @@ public class MenuTests
 		Assert.Equal("500", topBar.GetComponentInChildren<GUIBrocoinController>().GetComponentInChildren<Text>().text);
 		Assert.Equal((true, true, true, false), (Nav.IsActive(MainMenu), topBar.activeSelf, Nav.seasonProgressBar.activeSelf, Nav.backButton.gameObject.activeSelf));
 
-		Game.Click(Screen(MainMenu), "play");
-		Assert.True(Nav.IsActive(PlayMenu) && !Screen(MainMenu).activeSelf);
+		Game.Click(Game.Screen(MainMenu), "play");
+		Assert.True(Nav.IsActive(PlayMenu) && !Game.Screen(MainMenu).activeSelf);
 		Assert.True(Nav.backButton.gameObject.activeSelf && Nav.seasonProgressBar.activeSelf && quests.activeSelf);
-		Game.Click(Screen(PlayMenu), "training");
+		Game.Click(Game.Screen(PlayMenu), "training");
 		Assert.True(Nav.IsActive(Loadout) && !Nav.seasonProgressBar.activeSelf);
 		Game.Wait(1f);
 		Assert.True((new Vector3(3f, 2f, -10f) - Camera.main.transform.position).magnitude < 0.2f);
 		Nav.backButton.onClick.Invoke();
 		Assert.True(Nav.IsActive(PlayMenu));
-		Game.Click(Screen(PlayMenu), "leaderboard");
+		Game.Click(Game.Screen(PlayMenu), "leaderboard");
 		Assert.True(Nav.IsActive(LeaderBoard) && !quests.activeSelf && Nav.friendsButton.activeSelf);
 		Game.Wait(1f);
 		Assert.True((new Vector3(0f, 3f, -10f) - Camera.main.transform.position).magnitude < 0.01f);
 		Nav.backButton.onClick.Invoke();
 		Nav.backButton.onClick.Invoke();
 		Assert.True(Nav.IsActive(MainMenu) && !Nav.backButton.gameObject.activeSelf);
-		Game.Click(Screen(MainMenu), "rank path");
+		Game.Click(Game.Screen(MainMenu), "rank path");
 		Assert.True(Nav.IsActive(RankPathMenu) && topBar.activeSelf && !Nav.friendsButton.activeSelf && !Nav.seasonProgressBar.activeSelf);
 		Nav.backButton.onClick.Invoke();
 		Assert.True(Nav.IsActive(MainMenu));

@@ -9,7 +9,7 @@ using Abilities = BaseAbility.AbilityTypes;
 
 public class PrivateGameTests
 {
-	static GameObject PickBanMenu { get { return MatchTests.Screen(MenuScreens.PickBanMenu); } }
+	static GameObject PickBanMenu { get { return Game.Screen(MenuScreens.PickBanMenu); } }
 
 	/// <summary>A tournament game's first race, won by the player; the rival asks for a rematch and the player accepts: pick/ban starts.</summary>
 	static Opponent StartPickBan()
@@ -249,8 +249,8 @@ public class PrivateGameTests
 
 	static void OpenGameList()
 	{
-		Game.Click(MatchTests.Screen(MenuScreens.MainMenu), "play");
-		Game.Click(MatchTests.Screen(MenuScreens.PlayMenu), "private match");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "private match");
 		GameHost.Find<GUILoadoutController>().privateMatchButton.onClick.Invoke();
 	}
 

@@ -19,8 +19,8 @@ public class ReplayTests : IDisposable
 	// Play > Ranked: the ranked loadout with its replay container.
 	static GUILoadoutController RankedLoadout()
 	{
-		Game.Click(MatchTests.Screen(MenuScreens.MainMenu), "play");
-		Game.Click(MatchTests.Screen(MenuScreens.PlayMenu), "ranked");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "ranked");
 		return GameHost.Find<GUILoadoutController>();
 	}
 
@@ -138,12 +138,12 @@ public class ReplayTests : IDisposable
 		string data = Game.Start();
 		Game.SignIn("enemy-recorder@example.com");
 		// The versus pair: Thunderbolt and Stun, both recorded at the rival's distance.
-		Game.Click(MatchTests.Screen(MenuScreens.MainMenu), "play");
-		Game.Click(MatchTests.Screen(MenuScreens.PlayMenu), "ranked");
-		Game.Click(MatchTests.Screen(MenuScreens.Loadout), "abilities");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "play");
+		Game.Click(Game.Screen(MenuScreens.PlayMenu), "ranked");
+		Game.Click(Game.Screen(MenuScreens.Loadout), "abilities");
 		Game.Wait(0.1f);
 		foreach (var type in new[] { BaseAbility.AbilityTypes.Offence1, BaseAbility.AbilityTypes.Offence3 })
-			MatchTests.Screen(MenuScreens.AbilityLoadout).GetComponentsInChildren<GUISelectAbilityButtonController>().First(b => b.abilityTypeButton == type).abilityButton.onClick.Invoke();
+			Game.Screen(MenuScreens.AbilityLoadout).GetComponentsInChildren<GUISelectAbilityButtonController>().First(b => b.abilityTypeButton == type).abilityButton.onClick.Invoke();
 		MenuNavigationController.Instance.NavigateBack();
 		GUILoadoutController loadout = GameHost.Find<GUILoadoutController>();
 

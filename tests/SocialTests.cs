@@ -11,8 +11,6 @@ public class SocialTests
 {
 	static MenuNavigationController Nav => MenuNavigationController.Instance;
 
-	static GameObject Screen(MenuScreens s) => GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(c => c.screen == s).gameObject;
-
 	/// <summary>An account on the service (not signed in here) with this nick and rank, active this season when it has run.</summary>
 	static Account Other(string nick, int rank, float longestRun = 0f)
 	{
@@ -70,9 +68,9 @@ public class SocialTests
 		LoggedUser.Current.Friends.GetUserFriends();
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.Friends.FriendsListLoaded && LoggedUser.Current.Friends.HasFriends));
 
-		Game.Click(Screen(MainMenu), "play");
-		Game.Click(Screen(PlayMenu), "leaderboard");
-		GUILeaderBoardController board = Screen(LeaderBoard).GetComponent<GUILeaderBoardController>();
+		Game.Click(Game.Screen(MainMenu), "play");
+		Game.Click(Game.Screen(PlayMenu), "leaderboard");
+		GUILeaderBoardController board = Game.Screen(LeaderBoard).GetComponent<GUILeaderBoardController>();
 		List<GUIRankPanelController> panels = GameHost.Get<List<GUIRankPanelController>>(board, "rankPanels");
 		Assert.True(Game.StepUntil(() => Rows(panels).Length >= 4));
 		Assert.Equal(new[] { "1 Lead", "2-3 TieA", "2-3 TieB", "4 Boarder*" }, Rows(panels).Take(4));
@@ -218,7 +216,7 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.Notifications.GetNotificationByType(Notifications.NotificationType.News).Cast<Notifications.NewsNotification>().Any(n => n.IsReady)));
 		Assert.False(gg.newsDialog.gameObject.activeSelf);
 
-		Game.Click(Screen(MainMenu), "play");
+		Game.Click(Game.Screen(MainMenu), "play");
 		Assert.True(gg.newsDialog.gameObject.activeSelf);
 		Assert.Equal("Season 3 is here", GameHost.Get<Text>(news, "title").text);
 		Assert.Equal("Read more", GameHost.Get<Text>(news, "actionButtonText").text);
@@ -233,7 +231,7 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => LoggedUser.IsUserLogged));
 		Assert.True(LoggedUser.Current.Notifications.GetNotificationByType(Notifications.NotificationType.News).Cast<Notifications.NewsNotification>().Single().IsReady);
 		gg = GuiGameController.Instance;
-		Game.Click(Screen(MainMenu), "play");
+		Game.Click(Game.Screen(MainMenu), "play");
 		Assert.True(gg.newsDialog.gameObject.activeSelf);
 		Game.Click(gg.newsDialog.gameObject, "next");
 		Assert.False(gg.newsDialog.gameObject.activeSelf);
@@ -259,8 +257,8 @@ public class SocialTests
 		GuiGameController gg = GuiGameController.Instance;
 		GUINewItemPreviewDialogController preview = gg.newItemPreviewDialog.GetComponent<GUINewItemPreviewDialogController>();
 
-		Game.Click(Screen(MainMenu), "rank path");
-		GUIRankPathCheckpointController[] checkpoints = Screen(RankPathMenu).GetComponentsInChildren<GUIRankPathCheckpointController>();
+		Game.Click(Game.Screen(MainMenu), "rank path");
+		GUIRankPathCheckpointController[] checkpoints = Game.Screen(RankPathMenu).GetComponentsInChildren<GUIRankPathCheckpointController>();
 		Assert.Equal(new[] { "1", "2", "4", "6" }, checkpoints.Select(c => GameHost.Get<Text>(c, "rankText").text));
 		Assert.Equal(new[] { true, false, true, false }, checkpoints.Select(c => GameHost.Get<GameObject>(c, "brocoinsContainer").activeSelf));
 		Assert.Equal("Season scarf", GameHost.Get<Text>(checkpoints[1], "itemText").text);
@@ -279,7 +277,7 @@ public class SocialTests
 		// Leaving dismisses what was reached: the next visit previews nothing until a new checkpoint is reached.
 		Nav.backButton.onClick.Invoke();
 		Assert.Equal(2, LoggedUser.Current.RankPath.LastReachedCheckpointCount);
-		Game.Click(Screen(MainMenu), "rank path");
+		Game.Click(Game.Screen(MainMenu), "rank path");
 		Game.Wait(1f);
 		Assert.False(gg.newItemPreviewDialog.gameObject.activeSelf);
 		Nav.backButton.onClick.Invoke();
@@ -290,7 +288,7 @@ public class SocialTests
 		}
 		LoggedUser.Current.SyncUserData();
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.RankPath.NewCheckpointsReached));
-		Game.Click(Screen(MainMenu), "rank path");
+		Game.Click(Game.Screen(MainMenu), "rank path");
 		Assert.True(Game.StepUntil(() => gg.newItemPreviewDialog.gameObject.activeSelf));
 		Assert.Equal("600", GameHost.Get<Text>(preview, "brocoinsText").text);
 	}
@@ -304,14 +302,14 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.Tournaments.NextTournament != null && counter.gameObject.activeSelf));
 		Assert.Equal("1", GameHost.Get<Text>(counter, "counter").text);
 
-		Game.Click(Screen(MainMenu), "tournament");
-		GUITournamentMenuController menu = Screen(SeasonTournament).GetComponent<GUITournamentMenuController>();
+		Game.Click(Game.Screen(MainMenu), "tournament");
+		GUITournamentMenuController menu = Game.Screen(SeasonTournament).GetComponent<GUITournamentMenuController>();
 		Assert.Equal("Ann", GameHost.Get<Text>(menu, "lastWeekWinner").text);
 		Assert.Matches(@"^<b>\w+day</b> \d\d:\d\d CET$", GameHost.Get<Text>(menu, "nextTournamentTime").text);
 		Assert.False(GameHost.Get<GameObject>(menu, "watchTournamentButton").activeSelf);
 
-		Game.Click(Screen(SeasonTournament), "hall of fame");
-		GUITournamentHallOfFameListItem past = Screen(SeasonTournamentHallOfFame).GetComponentsInChildren<GUITournamentHallOfFameListItem>().Single();
+		Game.Click(Game.Screen(SeasonTournament), "hall of fame");
+		GUITournamentHallOfFameListItem past = Game.Screen(SeasonTournamentHallOfFame).GetComponentsInChildren<GUITournamentHallOfFameListItem>().Single();
 		Assert.Equal("Season <color=\"#D91E18FF\">2</color> - Week <color=\"#D91E18FF\">2</color>", GameHost.Get<Text>(past, "tournamentInfo").text);
 		Assert.True(GameHost.Get<GameObject>(past, "watchReplayButton").activeSelf && GameHost.Get<GameObject>(past, "watchHighlightsButton").activeSelf);
 		past.WatchReplay();
@@ -321,8 +319,8 @@ public class SocialTests
 		Assert.True(Nav.IsActive(SeasonTournament));
 
 		// The invitation: accepted, the player joins the list; then declined after the confirmation.
-		Game.Click(Screen(SeasonTournament), "next");
-		GUITournamentNextMenuController next = Screen(SeasonTournamentNext).GetComponent<GUITournamentNextMenuController>();
+		Game.Click(Game.Screen(SeasonTournament), "next");
+		GUITournamentNextMenuController next = Game.Screen(SeasonTournamentNext).GetComponent<GUITournamentNextMenuController>();
 		GameObject accept = GameHost.Get<GameObject>(next, "acceptInviteButton"), decline = GameHost.Get<GameObject>(next, "declineInviteButton");
 		Text inviteText = GameHost.Get<Text>(next, "inviteInformationText");
 		Assert.True(accept.activeSelf && decline.activeSelf);
@@ -332,7 +330,7 @@ public class SocialTests
 		Assert.False(accept.activeSelf);
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.Tournaments.NextTournamentUsers.Count > 0));
 		Nav.backButton.onClick.Invoke();
-		Game.Click(Screen(SeasonTournament), "next");
+		Game.Click(Game.Screen(SeasonTournament), "next");
 		Assert.StartsWith("You have confirmed your invite", inviteText.text);
 		Assert.True(!accept.activeSelf && decline.activeSelf);
 		Assert.Contains("Contender#" + me.NickHash, TopList(next));
@@ -342,7 +340,7 @@ public class SocialTests
 		gg.InformationDialogClose(true);
 		Assert.True(Game.StepUntil(() => LoggedUser.Current.Tournaments.NextTournamentUsers.Count == 0));
 		Nav.backButton.onClick.Invoke();
-		Game.Click(Screen(SeasonTournament), "next");
+		Game.Click(Game.Screen(SeasonTournament), "next");
 		Assert.Equal("Your invitation has been declined.", inviteText.text);
 		Assert.False(accept.activeSelf || decline.activeSelf);
 	}
@@ -376,8 +374,8 @@ public class SocialTests
 			Window(1, 48, 72, tour);
 			MenuTests.Player("Waiter");
 			Assert.True(Game.StepUntil(() => LoggedUser.Current.Tournaments.NextTournament != null));
-			GUITournamentNextMenuController next = Screen(SeasonTournamentNext).GetComponent<GUITournamentNextMenuController>();
-			GUITournamentMenuController menu = Screen(SeasonTournament).GetComponent<GUITournamentMenuController>();
+			GUITournamentNextMenuController next = Game.Screen(SeasonTournamentNext).GetComponent<GUITournamentNextMenuController>();
+			GUITournamentMenuController menu = Game.Screen(SeasonTournament).GetComponent<GUITournamentMenuController>();
 			Text info = GameHost.Get<Text>(next, "informationText");
 			GameObject list = GameHost.Get<GameObject>(next, "inviteListContainer"), invite = GameHost.Get<GameObject>(next, "inviteContainer");
 			Nav.NavigateToSeasonTournamentNextMenu();

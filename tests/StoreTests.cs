@@ -13,11 +13,6 @@ public class StoreTests
 		return GameHost.Get<GUIDialog>(GuiGameController.Instance, field).gameObject;
 	}
 
-	internal static GameObject Screen(MenuScreens screen)
-	{
-		return GameHost.Find<MenuNavigationController>().GetComponentsInChildren<MenuScreenController>(true).First(s => s.screen == screen).gameObject;
-	}
-
 	internal static GUILoadoutCustomizationItemMenu ItemMenu
 	{
 		get { return GameHost.Find<GUILoadoutCustomizationItemMenu>(); }
@@ -49,14 +44,14 @@ public class StoreTests
 	/// <summary>The shown tile of that item on a screen.</summary>
 	internal static GUIShopItem Tile(MenuScreens screen, string itemId)
 	{
-		return Screen(screen).GetComponentsInChildren<GUIShopItem>().First(t => t.ItemId == itemId);
+		return Game.Screen(screen).GetComponentsInChildren<GUIShopItem>().First(t => t.ItemId == itemId);
 	}
 
 	/// <summary>Opens the slot's items from the customization screen and taps the item's tile.</summary>
 	internal static void OpenItem(ItemDescriptor.ItemType type, string itemId)
 	{
 		MenuNavigationController.Instance.NavigateToCustomizationLoadoutMenu();
-		Game.Click(Screen(MenuScreens.CustomizationLoadout), type.ToString());
+		Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), type.ToString());
 		Tile(MenuScreens.CustomizationLoadoutItem, itemId).Select();
 	}
 
@@ -113,9 +108,9 @@ public class StoreTests
 	{
 		Game.Start();
 		SignIn(500);
-		Game.Click(Screen(MenuScreens.MainMenu), "store");
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "store");
 
-		GUIShopItem deal = Screen(MenuScreens.StoreMenu).GetComponentsInChildren<GUIShopItem>().Single();
+		GUIShopItem deal = Game.Screen(MenuScreens.StoreMenu).GetComponentsInChildren<GUIShopItem>().Single();
 		Assert.Equal("hat_02", deal.ItemId);
 		Assert.Equal(("350", "450", "-23%"), (GameHost.Get<Text>(deal, "itemPriceText").text, GameHost.Get<Text>(deal, "itemOldPriceText").text, GameHost.Get<Text>(deal, "saleBadgeText").text));
 		Assert.True(GameHost.Get<Text>(deal, "itemOldPriceText").gameObject.activeSelf);
