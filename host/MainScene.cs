@@ -7,6 +7,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static MenuScreens;
 using Step = GameTutorialManager.TutorialStepEnum;
@@ -118,14 +119,18 @@ public static partial class GameHost
 		GUITutorialGuideController guide = Set(Ui<GUITutorialGuideController>(gameUi, "tutorial guide"), "guidenceSlowTimeValue", 0.3f);
 		GameObject resume = Get<GameObject>(guide, "resumeButton");
 		Click(Add<Button>(resume), guide.ResumeTime);
-		GUIChatwheelButton chat = Ui<GUIChatwheelButton>(gameUi, "chat wheel", false);
+		// The chat button: pressed it shows the wheel, a drag picks an option, release sends it.
+		GUIChatwheelButton chat = Set(Ui<GUIChatwheelButton>(gameUi, "chat wheel", false), "selectIndicatorTravel", 60f, "selectTreshold", 20f);
 		chat.onSelect.AddListener(i => GameManager.Current.SendChatPhrase(i));
-		Buttons(gameUi, ("chat", chat.ShowChatwheel));
+		Pointer(Obj("chat", gameUi), (EventTriggerType.PointerDown, _ => chat.ShowChatwheel()), (EventTriggerType.Drag, chat.SelectChatwheelOption),
+			(EventTriggerType.PointerUp, _ => chat.HideChatwheel()));
+		PlayerJumpInput jump = Add<PlayerJumpInput>(Obj("jump area", gameUi));
+		Pointer(jump.gameObject, (EventTriggerType.PointerDown, _ => jump.JumpInputPressed()), (EventTriggerType.PointerUp, _ => jump.JumpInputReleased()));
 		GameObject actionText = Obj("action information", gameUi, false);
 		actionText.AddComponent<Animation>();
 		Set(gg, "rangeBar", Set(Ui<GUIDistanceBarController>(gameUi, "range bar"), "maxWidth", 300f).gameObject, "friendsRunDistance", friendsRun.gameObject,
 			"tutorialGuideContainer", guide.gameObject, "tutorialGuideResumeButton", resume, "tutorialGuideText", Get<Text>(guide, "guidenceText"),
-			"jumpAreaButton", Add<PlayerJumpInput>(Obj("jump area", gameUi)).gameObject, "pauseButton", Btn(gameUi, "pause", () => gg.PauseGame(true)),
+			"jumpAreaButton", jump.gameObject, "pauseButton", Btn(gameUi, "pause", () => gg.PauseGame(true)),
 			"actionInformationText", Add<Text>(actionText), "spawnPosition", new Vector2(2f, 0.5f), "fadeInTime", 0.5f);
 		for (int i = 0; i < 2; i++)
 			Set(Ui<GUIPlayerInfoController>(observerUi, "player " + i), "playerIndex", i);
@@ -136,7 +141,8 @@ public static partial class GameHost
 		GUIUserNameBinding userName = Ui<GUIUserNameBinding>(topBar, "user name");
 		Ui<GUIRankController>(topBar, "rank").autoUpdate = true;
 		GUITournamentInviteCounterController invites = Ui<GUITournamentInviteCounterController>(topBar, "tournament invites");
-		GUISeasonProgressController season = Ui<GUISeasonProgressController>(menu, "season progress");
+		GUISeasonProgressController season = Set(Ui<GUISeasonProgressController>(menu, "season progress"), "activeTournamentInfo", new Color(1f, 0.8f, 0.2f, 1f),
+			"nonActiveTournamentInfo", new Color(0.6f, 0.6f, 0.6f, 1f));
 		Button friendsButton = Btn(menu, "friends", () => gg.ShowFriendsDialog(true)), questsButton = Btn(menu, "quests", () => gg.ShowDailyQuestsDialog(true));
 		GUIOnlineFriendsCountController online = Ui<GUIOnlineFriendsCountController>(friendsButton.gameObject, "online");
 		Ui<GUIDailyQuestCountController>(questsButton.gameObject, "count");
@@ -227,6 +233,9 @@ public static partial class GameHost
 			("setButton", itemMenu.SelectSet), ("backFromSetButton", itemMenu.DeselectSet));
 		Set(Get<GUIShopItem>(itemMenu, "storeItemObject"), "backgroundImageColorNormal", Color.white, "backgroundImageColorSelected", Color.yellow);
 		GUIStoreController store = Screen<GUIStoreController>(StoreMenu);
+		// A tile is a button that selects its item.
+		foreach (GUIShopItem tile in new[] { Get<GUIShopItem>(itemMenu, "storeItemObject"), Get<GUIShopItem>(store, "storeItemObject") })
+			Click(Add<Button>(tile.gameObject), tile.Select);
 		OnNavigate(StoreMenu, store.LoadDealItems);
 		Buttons(screens[StoreMenu], ("items", nav.NavigateToStoreItemsMenu));
 
@@ -241,12 +250,15 @@ public static partial class GameHost
 		Buttons(screens[SeasonTournament], ("hall of fame", nav.NavigateToSeasonTournamentHallOfFameMenu), ("next", nav.NavigateToSeasonTournamentNextMenu));
 		Click(Add<Button>(Get<GameObject>(tournament, "watchTournamentButton")), tournament.WatchTournament);
 		OnNavigate(SeasonTournamentHallOfFame, Screen<GUITournamentHallOfFameMenuController>(SeasonTournamentHallOfFame).Initialize);
+		GUITournamentHallOfFameListItem fame = Row<GUITournamentHallOfFameListItem>(Get<GUITournamentHallOfFameList>(Screen<GUITournamentHallOfFameMenuController>(SeasonTournamentHallOfFame), "tournamentList"));
+		Click(Add<Button>(Get<GameObject>(fame, "watchReplayButton")), fame.WatchReplay);
+		Click(Add<Button>(Get<GameObject>(fame, "watchHighlightsButton")), fame.WatchHighlights);
 		GUITournamentNextMenuController next = Screen<GUITournamentNextMenuController>(SeasonTournamentNext);
 		OnNavigate(SeasonTournamentNext, next.Initialize);
 		Click(Add<Button>(Get<GameObject>(next, "acceptInviteButton")), next.AcceptInvite);
 		Click(Add<Button>(Get<GameObject>(next, "declineInviteButton")), next.DeclineInvite);
 
-		Dialogs(gui, gg, menus, nav, game, settingsMenu);
+		Dialogs(gui, gg, menus, nav, game, settingsMenu, audio);
 
 		// The tutorial: its steps in order, and the sign-in step reported by the sign-in.
 		GameObject tutorialObject = Obj("tutorial", scene);
@@ -270,6 +282,8 @@ public static partial class GameHost
 		settings.onLoadSettings.AddListener(fps.SetFpsCounterFromSettings);
 		settings.onUpdateCheck.AddListener(gg.ClientVersionUpdateDialog);
 		GUIFriendDialogController friends = Get<GUIDialog>(gg, "friendsDialog").GetComponent<GUIFriendDialogController>();
+		GUIFriendRequestNotificationController request = Row<GUIFriendRequestNotificationController>(Get<GUINotificationListController>(friends, "friendRequestController"));
+		Buttons(Get<GameObject>(request, "actionContainer"), ("accept", request.AcceptFriendRequest), ("dismiss", request.DeclineFriendRequest));
 		foreach (UnityAction call in new UnityAction[] { coins.UpdateBrocoisFromLoggedUser, userName.UpdateName, season.UpdateProgress, map.UpdateGeneratorSeed })
 			user.onDataUpdate.AddListener(call);
 		user.onSave.AddListener(userName.UpdateName);
@@ -290,7 +304,7 @@ public static partial class GameHost
 
 	// The dialogs, each with its controller, and their buttons. Leaving a training run for the menu
 	// also takes the game back online (the run went offline).
-	static void Dialogs(GameObject gui, GuiGameController gg, GUIMenuController menus, MenuNavigationController nav, GameManager game, GUISettingsController settingsMenu)
+	static void Dialogs(GameObject gui, GuiGameController gg, GUIMenuController menus, MenuNavigationController nav, GameManager game, GUISettingsController settingsMenu, AudioManager audio)
 	{
 		foreach (var d in DialogTable)
 		{
@@ -320,7 +334,8 @@ public static partial class GameHost
 			("menu", () => { gg.HideTrainingEndDialog(); gg.EndTrainingGame(); menus.ShowMenu(true); NetworkManager.Current.ReconnectToPhoton(); }));
 		GUILoginController login = C<GUILoginController>("signinDialog");
 		Buttons(D("signinDialog"), ("log in", login.LogInWithEmail), ("create account", login.CreateNewAccount), ("request code", login.RequestResetPasswordCode),
-			("reset password", login.ResetPassword), ("facebook", gg.LoginWithFacebook), ("tutorial", gg.StartTutorial));
+			("reset password", login.ResetPassword), ("facebook", gg.LoginWithFacebook), ("tutorial", gg.StartTutorial),
+			("forgot password", login.CopyEmailAddressToPasswordResetAddress));
 		Buttons(settingsMenu.gameObject, ("feedback", gg.ShowFeedbackDialog), ("nickname", () => gg.ShowChangeNicknameDialog(true)),
 			("sound", () => gg.ShowSoundSettingsDialog(true)), ("redeem", () => gg.ShowRedeemVoucherDialog(true)), ("log out", login.LogOut));
 
@@ -334,7 +349,7 @@ public static partial class GameHost
 
 		InputField nickname = Add<InputField>(Obj("nickname", D("changeNicknameDialog")));
 		Buttons(D("changeNicknameDialog"), ("ok", () => settingsMenu.ChangeNickname(nickname)), ("cancel", () => gg.ShowChangeNicknameDialog(false)));
-		Buttons(D("soundSettingsDialog"), ("close", () => gg.ShowSoundSettingsDialog(false)));
+		Buttons(D("soundSettingsDialog"), ("default", audio.SetDefaultVolumeSettings), ("close", () => gg.ShowSoundSettingsDialog(false)));
 		GUIFeedbackDialogController feedback = C<GUIFeedbackDialogController>("feedbackDialog");
 		for (int i = 0; i < feedback.starButtons.Length; i++)
 		{

@@ -138,8 +138,10 @@ public static partial class GameHost
 		GameObject body = Obj("character", go);
 		Add<Animator>(body);
 		Fill(Add<Character>(body));
+		GUIBubbleSpeachController speech = Ui<GUIBubbleSpeachController>(go, "speech", false);
+		Wire(speech, ("actionButton", speech.ActionCallback));
 		Set(player, "groundTouchDetector", Detector(go, "feet"), "upperBodyGroundTouchDetector", Detector(go, "upper body"),
-			"headEffectPlaceholder", Obj("head", go), "speechController", Ui<GUIBubbleSpeachController>(go, "speech", false),
+			"headEffectPlaceholder", Obj("head", go), "speechController", speech,
 			"normalSpeed", 6f, "slowSpeed", 3f, "jumpForce", 9f, "jumpForceCurve", Curve(1f, 0.5f), "maxJumpTime", 0.25f,
 			"maxMana", 100f, "interpolation", 0.1f, "extrapolationError", 1f, "myPlayerColor", PlayerColor, "otherPlayerColor", OpponentColor,
 			"losingSoundVolume", Curve(0.2f, 1f), "losingSoundPich", Curve(1f, 1.5f), "preloadItems", new string[0]);

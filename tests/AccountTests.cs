@@ -177,7 +177,9 @@ public class AccountTests
 	{
 		Game.Start();
 		Account account = Player("reset");
-		Field(Login, "resetEmailField").text = account.Email;
+		Login.emailField.text = account.Email;
+		Game.Click(Dialog("signinDialog"), "forgot password");
+		Assert.Equal(account.Email, Field(Login, "resetEmailField").text);
 		Game.Click(Dialog("signinDialog"), "request code");
 		Assert.True(Game.StepUntil(() => Dialog("informationDialog").activeSelf));
 		GuiGameController.Instance.InformationDialogClose();
@@ -368,6 +370,13 @@ public class AccountTests
 		Game.Start(data);
 		Assert.Equal((-30f, -40f, -80f), (Mixer("masterVolume"), Mixer("backgroundVolume"), Mixer("sfxVolume")));
 		Assert.True(GameHost.Find<FpsCounter>().gameObject.activeSelf);
+
+		// The sound dialog's default button puts the volumes back.
+		Assert.True(Game.StepUntil(() => LoggedUser.IsUserLogged));
+		Game.Click(Game.Screen(MenuScreens.MainMenu), "settings");
+		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "sound");
+		Game.Click(Dialog("soundSettingsDialog"), "default");
+		Assert.Equal((-12f, -20f, -5f), (Mixer("masterVolume"), Mixer("backgroundVolume"), Mixer("sfxVolume")));
 	}
 
 	[Fact]

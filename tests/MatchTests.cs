@@ -3,6 +3,7 @@
 using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class MatchTests
@@ -133,7 +134,13 @@ public class MatchTests
 		Opponent rival = StartRankedRace();
 		Game.Wait(0.5f);
 		rival.Send(3f);
-		GameHost.Find<GUIChatwheelButton>().onSelect.Invoke(2);
+		// The chat button pressed, dragged down (the third of the four options) and released.
+		EventTrigger chat = GuiGameController.Instance.GetComponentsInChildren<EventTrigger>(true).First(t => t.name == "chat");
+		chat.OnPointerDown(new PointerEventData());
+		Game.Wait(0.1f);
+		chat.OnDrag(new PointerEventData { position = new Vector2(5f, -100f) });
+		chat.OnPointerUp(new PointerEventData());
+		Assert.False(GameHost.Find<GUIChatwheelButton>().gameObject.activeSelf);
 		Assert.True(Game.StepUntil(() => rival.Got("ShowChatPhrase")));
 		Assert.Equal(new object[] { LoggedUser.Current.UserData.PlayerId, 2 }, rival.Client.Rpcs.Last(r => r.Method == "ShowChatPhrase").Args);
 		rival.Client.RPC(1, "ShowChatPhrase", PhotonTargets.All, rival.Id, 1);

@@ -130,21 +130,35 @@ public class MenuTests
 		Assert.Equal("Your quests expired.", GameHost.Get<Text>(dialog, "timeLeft").text);
 	}
 	[Fact]
-	public void The_season_bar_shows_the_season_its_day_and_progress_and_a_marker_for_this_seasons_tournament()
+	public void The_season_bar_shows_the_season_its_day_and_progress_and_a_marker_for_each_of_this_seasons_tournaments()
 	{
 		Game.Start();
-		Player("Seasoned");
+		// A finished tournament of this season beside the seed's next one, for this test only.
+		Tournament finished = new Tournament { Id = "tour_3_0", Status = Tournament.Finished, Season = 3, Winner = "Ben", Time = DateTime.UtcNow.AddDays(-2) };
+		lock (Game.Backend.State)
+			Game.Backend.State.PreviousTournaments.Add(finished);
 		GUISeasonProgressController bar = Nav.seasonProgressBar.GetComponent<GUISeasonProgressController>();
-		Assert.True(Game.StepUntil(() => bar.tournamentInfo[0].gameObject.activeSelf));
+		try
+		{
+			Player("Seasoned");
+			Assert.True(Game.StepUntil(() => bar.tournamentInfo[1].gameObject.activeSelf));
+		}
+		finally
+		{
+			lock (Game.Backend.State)
+				Game.Backend.State.PreviousTournaments.Remove(finished);
+		}
 		Assert.Equal("3", bar.seasonText.text);
 		Assert.Equal("11th", bar.seasonDayText.text);
 		Assert.Equal(10f / 28f, bar.seasonProgressImage.fillAmount, 2);
 
-		// The next tournament is of this season (the previous one, of season 2, has no marker).
-		Assert.Equal(new[] { true, false, false, false }, bar.tournamentInfo.Select(t => t.gameObject.activeSelf));
-		Assert.Equal(new[] { "I.", "Tournament" }, new[] { GameHost.Get<Text>(bar.tournamentInfo[0], "trophyText").text, GameHost.Get<Text>(bar.tournamentInfo[0], "titleText").text });
-		Assert.Equal(bar.activeTournamentInfo, GameHost.Get<Text>(bar.tournamentInfo[0], "titleText").color);
+		// The finished one first, then the next one in the colour that tells it apart (the season 2 one has no marker).
+		Assert.Equal(new[] { true, true, false, false }, bar.tournamentInfo.Select(t => t.gameObject.activeSelf));
+		Assert.Equal(new[] { "I.", "Tournament" }, new[] { GameHost.Get<Text>(bar.tournamentInfo[1], "trophyText").text, GameHost.Get<Text>(bar.tournamentInfo[1], "titleText").text });
+		Assert.Equal(bar.nonActiveTournamentInfo, GameHost.Get<Text>(bar.tournamentInfo[0], "titleText").color);
+		Assert.Equal(bar.activeTournamentInfo, GameHost.Get<Text>(bar.tournamentInfo[1], "titleText").color);
+		Assert.NotEqual(bar.activeTournamentInfo, bar.nonActiveTournamentInfo);
 		DateTime time = LoggedUser.Current.Tournaments.NextTournament.Time;
-		Assert.Equal((float)((time - new DateTime(time.Year, time.Month, 1)).TotalDays / 28), GameHost.Get<LayoutElement>(bar.tournamentInfo[0], "leftFiller").flexibleWidth, 3);
+		Assert.Equal((float)((time - new DateTime(time.Year, time.Month, 1)).TotalDays / 28), GameHost.Get<LayoutElement>(bar.tournamentInfo[1], "leftFiller").flexibleWidth, 3);
 	}
 }

@@ -115,9 +115,9 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => dialog.offlineGroup.gameObject.activeSelf));
 		Assert.False(dialog.onlineGroup.gameObject.activeSelf);
 
-		requests[0].AcceptFriendRequest();
+		Game.Click(requests[0].gameObject, "accept");
 		Assert.True(GameHost.Get<GameObject>(requests[0], "processingContainer").activeSelf);
-		requests[1].DeclineFriendRequest();
+		Game.Click(requests[1].gameObject, "dismiss");
 		Assert.True(Game.StepUntil(() => !requests[0].gameObject.activeSelf && !requests[1].gameObject.activeSelf));
 		// Online as Photon finds the friends (a connected client with the friend's id).
 		Text online = Nav.friendsButton.GetComponentInChildren<GUIOnlineFriendsCountController>().GetComponent<Text>();
@@ -312,8 +312,8 @@ public class SocialTests
 		GUITournamentHallOfFameListItem past = Game.Screen(SeasonTournamentHallOfFame).GetComponentsInChildren<GUITournamentHallOfFameListItem>().Single();
 		Assert.Equal("Season <color=\"#D91E18FF\">2</color> - Week <color=\"#D91E18FF\">2</color>", GameHost.Get<Text>(past, "tournamentInfo").text);
 		Assert.True(GameHost.Get<GameObject>(past, "watchReplayButton").activeSelf && GameHost.Get<GameObject>(past, "watchHighlightsButton").activeSelf);
-		past.WatchReplay();
-		past.WatchHighlights();
+		Game.Click(past.gameObject, "watchReplayButton");
+		Game.Click(past.gameObject, "watchHighlightsButton");
 		Assert.Equal(new[] { "https://video.example/replay/tour_2_2", "https://video.example/highlights/tour_2_2" }, Engine.OpenedUrls.TakeLast(2));
 		Nav.backButton.onClick.Invoke();
 		Assert.True(Nav.IsActive(SeasonTournament));

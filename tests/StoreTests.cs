@@ -52,7 +52,7 @@ public class StoreTests
 	{
 		MenuNavigationController.Instance.NavigateToCustomizationLoadoutMenu();
 		Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), type.ToString());
-		Tile(MenuScreens.CustomizationLoadoutItem, itemId).Select();
+		Tile(MenuScreens.CustomizationLoadoutItem, itemId).GetComponent<Button>().onClick.Invoke();
 	}
 
 	internal static void Tap(object owner, string button)
@@ -114,7 +114,7 @@ public class StoreTests
 		Assert.Equal("hat_02", deal.ItemId);
 		Assert.Equal(("350", "450", "-23%"), (GameHost.Get<Text>(deal, "itemPriceText").text, GameHost.Get<Text>(deal, "itemOldPriceText").text, GameHost.Get<Text>(deal, "saleBadgeText").text));
 		Assert.True(GameHost.Get<Text>(deal, "itemOldPriceText").gameObject.activeSelf);
-		deal.Select();
+		deal.GetComponent<Button>().onClick.Invoke();
 
 		Assert.True(MenuNavigationController.Instance.IsActive(MenuScreens.CustomizationLoadoutItem));
 		Assert.True(GameHost.Get<Button>(ItemMenu, "buyButton").gameObject.activeSelf);

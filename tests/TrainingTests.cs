@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -53,14 +54,17 @@ public class TrainingTests
 		Game.Wait(1f);
 		Assert.InRange(player.transform.position.x - x, 5f, 7f);
 
-		// Jump: on the ground, the jump area pressed.
+		// Jump: on the ground, the jump area pressed; released on the ground, the jump ends.
 		Ground ground = world.GetChild(0).GetComponentInChildren<Ground>();
 		Engine.SendTrigger(player.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), true);
-		GameHost.Find<PlayerJumpInput>().JumpInputPressed();
+		EventTrigger jumpArea = GameHost.Find<PlayerJumpInput>().GetComponent<EventTrigger>();
+		jumpArea.OnPointerDown(new PointerEventData());
 		Game.Wait(0.1f);
 		Assert.True(player.inJump);
 		Assert.True(player.GetComponent<Rigidbody2D>().velocity.y > 0f);
-		GameHost.Find<PlayerJumpInput>().JumpInputReleased();
+		jumpArea.OnPointerUp(new PointerEventData());
+		Game.Wait(0.05f);
+		Assert.False(player.inJump);
 		Engine.SendTrigger(player.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), false);
 
 		// A coin, a mana potion.

@@ -60,6 +60,16 @@ public class TutorialTests
 		Ground ground = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentsInChildren<Ground>().First();
 		Engine.SendTrigger(ai.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), true);
 
+		// The guide slows time for guidance; the action button of the AI's speech bubble resumes it.
+		Assert.True(Game.StepUntil(() => ai.speechController.gameObject.activeSelf));
+		GameHost.Find<GUITutorialGuideController>().SlowTimeForGuidance();
+		Assert.True(Game.StepUntil(() => Time.timeScale == 0.3f));
+		Assert.False(GuiGameController.Instance.jumpAreaButton.activeSelf);
+		Assert.True(GameHost.Get<UnityEngine.UI.Button>(ai.speechController, "actionButton").gameObject.activeInHierarchy);
+		Game.Click(ai.speechController.gameObject, "actionButton");
+		Assert.True(Game.StepUntil(() => Time.timeScale == 1f));
+		Assert.True(GuiGameController.Instance.jumpAreaButton.activeSelf && !ai.speechController.gameObject.activeSelf);
+
 		// A jump zone: the AI on the ground jumps.
 		Run(2f, me, ai);
 		Assert.False(ai.inJump);

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UI system (UnityEngine.UI, UnityEngine.EventSystems): the widgets keep
 // their values and raise their events; nothing is laid out or drawn.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -19,6 +20,41 @@ namespace UnityEngine.EventSystems
     {
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
+    }
+
+    public enum EventTriggerType
+    {
+        PointerDown,
+        PointerUp,
+        Drag,
+    }
+
+    // The entries a scene sets on an object for its pointer events. Whoever plays the event
+    // system's part (the start or a test, as the player's finger) reports the events on the object.
+    public class EventTrigger : MonoBehaviour
+    {
+        public class TriggerEvent : UnityEvent<BaseEventData>
+        {
+        }
+
+        public class Entry
+        {
+            public EventTriggerType eventID;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public List<Entry> triggers = new List<Entry>();
+
+        public void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
+        public void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
+        public void OnDrag(PointerEventData eventData) { Execute(EventTriggerType.Drag, eventData); }
+
+        private void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry entry in triggers.ToArray())
+                if (entry.eventID == id)
+                    entry.callback.Invoke(eventData);
+        }
     }
 }
 
