@@ -163,8 +163,8 @@ public static partial class GameHost
 		GameObject block = Obj("block", go);
 		Ground top = Add<Ground>(Obj("top", block)), bottom = Add<Ground>(Obj("bottom", block));
 		top.gameObject.layer = bottom.gameObject.layer = GroundLayer;
-		Add<BoxCollider2D>(top.gameObject);
-		Add<BoxCollider2D>(bottom.gameObject);
+		Add<EdgeCollider2D>(top.gameObject);
+		Add<EdgeCollider2D>(bottom.gameObject);
 		Set(Add<WorldBlock>(block), "leftTop", new Vector2(0f, 8f), "rightBottom", new Vector2(length, 0f), "top", top, "bottom", bottom);
 		foreach (string part in content.Split(' ', StringSplitOptions.RemoveEmptyEntries))
 			Content(go, part[0], float.Parse(part.Substring(1), CultureInfo.InvariantCulture));

@@ -22,10 +22,10 @@ public class Ground : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The edge is only its two ends here: there is no mesh or collider to rebuild, since nothing
-	/// is drawn and nothing collides in this build.
+	/// Rebuilds the edge collider from this transform to NextBlockAt.
 	/// </summary>
 	public void Recreate()
 	{
+		GetComponent<EdgeCollider2D>().points = new Vector2[] { Vector2.zero, transform.InverseTransformPoint(NextBlockAt) };
 	}
 }

@@ -195,7 +195,8 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting && GameManager.MyPlayer != null));
 		FriendFlagsManager flags = GameHost.Find<FriendFlagsManager>();
 		Assert.True(Game.StepUntil(() => flags.GetComponentsInChildren<PooledObject>().Length == 2, 20f), "one flag per friend who ran this season");
-		// (Where a flag stands on the ground is found by a ray, which the engine stand-in does not model.)
+		// Each on the ground (y 0) at the friend's longest run, half a unit above it.
+		Assert.Equal(new[] { "(20.0, 0.5, 0.0)", "(45.0, 0.5, 0.0)" }, flags.GetComponentsInChildren<PooledObject>().Select(f => f.transform.position).OrderBy(p => p.x).Select(p => p.ToString()));
 
 		GUIFriendsRunIndicator indicator = GameHost.Find<GUIFriendsRunIndicator>();
 		Assert.True(indicator.gameObject.activeInHierarchy);

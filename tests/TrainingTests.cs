@@ -8,11 +8,13 @@ using Xunit;
 
 public class TrainingTests
 {
-	// Signs in and presses Play > Training > the loadout's training button; steps until the player runs.
-	static Player StartTraining(string email)
+	// Signs in and presses Play > Training > the loadout's training button (with the first ability chosen, if given); steps until the player runs.
+	static Player StartTraining(string email, BaseAbility.AbilityTypes? ability1 = null)
 	{
 		Game.Start();
 		Game.SignIn(email);
+		if (ability1 != null)
+			LoggedUser.Current.UserData.TrainingAbility1 = ability1.Value;
 		Game.Click(MenuNavigationController.Instance.gameObject, "training");
 		Game.Wait(0.1f);
 		GameHost.Find<GUILoadoutController>().trainingButton.onClick.Invoke();
@@ -189,6 +191,25 @@ public class TrainingTests
 		x = player.transform.position.x;
 		Game.Wait(1f);
 		Assert.True(player.transform.position.x - x > 7f);
+	}
+
+	[Fact]
+	public void Blink_cast_in_a_jump_lands_the_player_on_the_ground_its_distance_ahead()
+	{
+		Player player = StartTraining("train-blink@example.com", BaseAbility.AbilityTypes.Speed3);
+		BlinkAbility blink = (BlinkAbility)player.Abilities.SelectedAbility1;
+		Ground floor = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentInChildren<WorldBlock>().bottom;
+		Engine.SendTrigger(player.groundTouchDetector.gameObject, floor.GetComponent<Collider2D>(), true);
+		GameHost.Find<PlayerJumpInput>().JumpInputPressed();
+		Game.Wait(0.2f);
+		Assert.True(player.transform.position.y > 1f);
+
+		player.mana = 100f;
+		Vector3 from = player.transform.position;
+		GameHost.Find<GUIAbilityController>().abilityButton1.onClick.Invoke();
+		Game.Wait(0.1f);
+		Assert.Equal(from.x + blink.blinkDistance, player.transform.position.x, 3);
+		Assert.Equal(blink.blinkGroundOffset, player.transform.position.y, 3);
 	}
 
 	[Fact]

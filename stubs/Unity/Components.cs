@@ -40,6 +40,12 @@ namespace UnityEngine
     {
     }
 
+    // A line through its points (local to its transform), as Physics2D.Raycast meets it.
+    public class EdgeCollider2D : Collider2D
+    {
+        public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+    }
+
     public class CircleCollider2D : Collider2D
     {
         public float radius { get; set; } = 0.5f;

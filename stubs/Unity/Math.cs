@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's math value types (UnityEngine): vectors, rotations, colours,
-// curves, layers, random numbers, rays and the raycasts of a world without a physics engine.
+// curves, layers, random numbers, rays, and raycasts: 2D rays meet edge colliders, 3D rays hit nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -414,7 +414,7 @@ namespace UnityEngine
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
-    // No physics engine: a ray hits nothing.
+    // No 3D physics: a ray hits nothing.
     public static class Physics
     {
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -424,11 +424,27 @@ namespace UnityEngine
         }
     }
 
+    // The nearest crossing within the distance with an enabled edge collider of an active object on the mask.
     public static class Physics2D
     {
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
-            return default(RaycastHit2D);
+            Vector2 d = direction.normalized;
+            RaycastHit2D nearest = default(RaycastHit2D);
+            foreach (GameObject go in Engine.SceneObjects())
+                if ((layerMask & (1 << go.layer)) != 0 && go.activeInHierarchy)
+                    foreach (Component c in go.components)
+                        if (c is EdgeCollider2D edge && edge.enabled)
+                            for (int i = 1; i < edge.points.Length; i++)
+                            {
+                                Vector2 a = go.transform.TransformPoint(edge.points[i - 1]), e = (Vector2)go.transform.TransformPoint(edge.points[i]) - a;
+                                float den = Cross(d, e), t = Cross(a - origin, e) / den, s = Cross(a - origin, d) / den;
+                                if (den != 0f && t >= 0f && t <= distance && s >= 0f && s <= 1f && (nearest.collider == null || t < nearest.distance))
+                                    nearest = new RaycastHit2D { collider = edge, point = origin + d * t, distance = t };
+                            }
+            return nearest;
         }
+
+        static float Cross(Vector2 a, Vector2 b) { return a.x * b.y - a.y * b.x; }
     }
 }
