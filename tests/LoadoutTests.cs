@@ -14,7 +14,7 @@ public class LoadoutTests
 		GameHost.Get<Button>(owner, button).onClick.Invoke();
 	}
 
-	static void TapAbility(BaseAbility.AbilityTypes type)
+	internal static void TapAbility(BaseAbility.AbilityTypes type)
 	{
 		Game.Screen(MenuScreens.AbilityLoadout).GetComponentsInChildren<GUISelectAbilityButtonController>().First(b => b.abilityTypeButton == type).abilityButton.onClick.Invoke();
 	}

@@ -9,14 +9,20 @@ using Xunit;
 
 public class TrainingTests
 {
-	// Signs in and presses Play > Training > the loadout's training button (with the first ability chosen, if given); steps until the player runs.
-	static Player StartTraining(string email, BaseAbility.AbilityTypes? ability1 = null)
+	// Signs in and presses Play > Training (then picks the ability, if given, in the ability loadout) > the
+	// loadout's training button; steps until the player runs.
+	static Player StartTraining(string email, BaseAbility.AbilityTypes? ability = null)
 	{
 		Game.Start();
 		Game.SignIn(email);
-		if (ability1 != null)
-			LoggedUser.Current.UserData.TrainingAbility1 = ability1.Value;
 		Game.Click(MenuNavigationController.Instance.gameObject, "training");
+		if (ability != null)
+		{
+			Game.Click(Game.Screen(MenuScreens.Loadout), "abilities");
+			Game.Wait(0.1f);
+			LoadoutTests.TapAbility(ability.Value);
+			MenuNavigationController.Instance.NavigateBack();
+		}
 		Game.Wait(0.1f);
 		GameHost.Find<GUILoadoutController>().trainingButton.onClick.Invoke();
 		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting && GameManager.MyPlayer != null));
@@ -204,7 +210,7 @@ public class TrainingTests
 		BlinkAbility blink = (BlinkAbility)player.Abilities.SelectedAbility1;
 		Ground floor = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentInChildren<WorldBlock>().bottom;
 		Engine.SendTrigger(player.groundTouchDetector.gameObject, floor.GetComponent<Collider2D>(), true);
-		GameHost.Find<PlayerJumpInput>().JumpInputPressed();
+		GameHost.Find<PlayerJumpInput>().GetComponent<EventTrigger>().OnPointerDown(new PointerEventData());
 		Game.Wait(0.2f);
 		Assert.True(player.transform.position.y > 1f);
 
