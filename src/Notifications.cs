@@ -258,7 +258,7 @@ public class Notifications
 			var request = new WWW(imageUrl);
 			yield return request;
 			// On a failed download IsReady stays false and nothing is saved.
-			if (request.texture != null)
+			if (string.IsNullOrEmpty(request.error))
 			{
 
 

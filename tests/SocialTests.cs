@@ -240,6 +240,22 @@ public class SocialTests
 		Assert.False(gg.newsDialog.gameObject.activeSelf);
 	}
 	[Fact]
+	public void News_whose_image_fails_to_download_is_not_shown_nor_saved()
+	{
+		string data = Game.Start();
+		string email = "lost" + Guid.NewGuid().ToString("N") + "@example.com";
+		Game.CreateAccount(email, "secret1");
+		lock (Game.Backend.State)
+			Game.Backend.State.AccountByEmail(email).Notifications.Single(n => n.Type == Notification.News).NewsItem = new NewsItem { Title = "Lost", Image = "missing.png" };
+		Game.SignIn(email);
+		List<Notifications.Notification> news = LoggedUser.Current.Notifications.GetNotificationByType(Notifications.NotificationType.News);
+		Assert.True(Game.StepUntil(() => news.Count == 1));
+		Assert.False(Game.StepUntil(() => ((Notifications.NewsNotification)news[0]).IsReady, 3f));
+		Game.Click(Game.Screen(MainMenu), "play");
+		Assert.False(GuiGameController.Instance.newsDialog.gameObject.activeSelf);
+		Assert.DoesNotContain("imagedata", System.IO.File.ReadAllText(System.IO.Path.Combine(data, "pd.fc")));
+	}
+	[Fact]
 	public void The_rank_path_shows_its_checkpoints_and_previews_the_rewards_reached_since_the_last_visit()
 	{
 		Game.Start();
