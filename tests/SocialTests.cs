@@ -119,6 +119,10 @@ public class SocialTests
 		Assert.True(GameHost.Get<GameObject>(requests[0], "processingContainer").activeSelf);
 		requests[1].DeclineFriendRequest();
 		Assert.True(Game.StepUntil(() => !requests[0].gameObject.activeSelf && !requests[1].gameObject.activeSelf));
+		// The answered requests do not come back with the next sync.
+		LoggedUser.Current.SyncUserData();
+		Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return LoggedUser.Current.Notifications.LastNotificationUpdate == me.NotificationsChanged; }));
+		Assert.Empty(dialog.GetComponentsInChildren<GUIFriendRequestNotificationController>());
 		// Online as Photon finds the friends (a connected client with the friend's id).
 		Text online = Nav.friendsButton.GetComponentInChildren<GUIOnlineFriendsCountController>().GetComponent<Text>();
 		Assert.True(Game.StepUntil(() => online.text == "1" && LoggedUser.Current.Friends.FriendsStatusLoaded, 70f));

@@ -500,14 +500,14 @@ public class BackendService
 	private JsonNode GetNotifications(NameValueCollection p)
 	{
 		JsonArray list = new JsonArray();
-		foreach (Notification n in Player(p).Notifications)
+		foreach (Notification n in Player(p).Notifications.Where(n => !n.Dismissed))
 		{
 			list.Add(new JsonObject
 			{
 				["id"] = n.Id,
 				["type"] = n.Type,
 				["message"] = Message(n),
-				["isdismissed"] = n.Dismissed ? 1 : 0,
+				["isdismissed"] = 0,
 				["created"] = Date(n.Created)
 			});
 		}
