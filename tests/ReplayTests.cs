@@ -93,7 +93,7 @@ public class ReplayTests : IDisposable
 			var bot = Game.Backend.State.CreateAccount("bot@example.com", "secret1");
 			bot.EmailVerified = true;
 			botId = bot.Id;
-			botToken = Game.Backend.State.SignIn(bot, "bots", "bots");
+			botToken = Game.Backend.State.SignIn(bot);
 		}
 		File.WriteAllText(Path.Combine(data, "bots.xml"), "<ArrayOfString><string>" + botToken + "</string></ArrayOfString>");
 

@@ -37,7 +37,7 @@ public class SocialTests
 	{
 		string token;
 		lock (Game.Backend.State)
-			token = Game.Backend.State.SignIn(player, "other-phone", "Other phone");
+			token = Game.Backend.State.SignIn(player);
 		Dictionary<string, string> form = values.ToDictionary(v => v.key, v => v.value);
 		form["logintoken"] = token;
 		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())

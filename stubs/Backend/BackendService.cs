@@ -164,7 +164,7 @@ public class BackendService
 		Account account = state.AccountByEmail(p["email"] ?? "");
 		if (account == null || account.Password == null || account.Password != p["password"])
 			return new JsonObject { ["logintoken"] = null };
-		return new JsonObject { ["logintoken"] = state.SignIn(account, p["deviceid"], p["devicename"]) };
+		return new JsonObject { ["logintoken"] = state.SignIn(account) };
 	}
 
 	private JsonNode GetUser(NameValueCollection p)
@@ -332,7 +332,7 @@ public class BackendService
 
 	private JsonNode InitiateThirdParty(NameValueCollection p)
 	{
-		ThirdPartyProcess process = new ThirdPartyProcess { Token = BackendState.NewId(), DeviceId = p["deviceid"], DeviceName = p["devicename"] };
+		ThirdPartyProcess process = new ThirdPartyProcess { Token = BackendState.NewId() };
 		if (!string.IsNullOrEmpty(p["logintoken"]))
 			process.LinkAccountId = Player(p).Id;
 		state.ThirdPartyProcesses[process.Token] = process;
@@ -385,7 +385,7 @@ public class BackendService
 				owner.LastName = "User";
 				owner.EmailVerified = true;
 			}
-			process.LoginToken = state.SignIn(owner, process.DeviceId, process.DeviceName);
+			process.LoginToken = state.SignIn(owner);
 			process.Status = 1;
 		}
 		return process.Status == 1
@@ -395,7 +395,7 @@ public class BackendService
 
 	private JsonNode InitiateDeviceVerification(NameValueCollection p)
 	{
-		DeviceVerification verification = new DeviceVerification { Id = BackendState.NewId(), AccountId = Player(p).Id, Platform = p["platform"], Nonce = random.Next(1, int.MaxValue) };
+		DeviceVerification verification = new DeviceVerification { Id = BackendState.NewId(), AccountId = Player(p).Id, Nonce = random.Next(1, int.MaxValue) };
 		state.DeviceVerifications[verification.Id] = verification;
 		return new JsonObject { ["id"] = verification.Id, ["nonce"] = verification.Nonce.ToString(CultureInfo.InvariantCulture) };
 	}
@@ -783,7 +783,6 @@ public class BackendService
 		state.Feedback.Add(new Feedback
 		{
 			AccountId = Player(p).Id,
-			Date = p["date"],
 			Rating = (int)Number(p["rating"]),
 			Type = (int)Number(p["feedbacktype"]),
 			Description = p["description"]

@@ -72,10 +72,10 @@ public class BackendState
 	}
 
 	/// <summary>Starts a session for the account and gives its login token.</summary>
-	public string SignIn(Account account, string deviceId, string deviceName)
+	public string SignIn(Account account)
 	{
 		string token = NewId();
-		Sessions[token] = new Session { AccountId = account.Id, DeviceId = deviceId, DeviceName = deviceName };
+		Sessions[token] = new Session { AccountId = account.Id };
 		return token;
 	}
 
@@ -164,8 +164,6 @@ public class BackendState
 			account.Rank = seedAccount.Rank;
 			account.EmailVerified = seedAccount.EmailVerified;
 			state.ReachCheckpoints(account);
-			if (seedAccount.LoginToken != null)
-				state.Sessions[seedAccount.LoginToken] = new Session { AccountId = account.Id, DeviceId = "seed", DeviceName = "seed" };
 		}
 		return state;
 	}
@@ -187,7 +185,7 @@ public class BackendState
 
 	private class SeedAccount
 	{
-		public string Email, Password, FirstName, LastName, Nick, LoginToken;
+		public string Email, Password, FirstName, LastName, Nick;
 		public int NickHash, Money, Rank;
 		public bool EmailVerified;
 	}
@@ -234,7 +232,7 @@ public class Account
 
 public class Session
 {
-	public string AccountId, DeviceId, DeviceName;
+	public string AccountId;
 }
 
 public class OwnedItem
@@ -374,7 +372,7 @@ public class Run
 /// <summary>A sign-in through Facebook: started by the client, ended by the page the sign-in redirects to.</summary>
 public class ThirdPartyProcess
 {
-	public string Token, DeviceId, DeviceName;
+	public string Token;
 	/// <summary>The account to link, when the process was started signed in.</summary>
 	public string LinkAccountId;
 	public int Status;
@@ -383,12 +381,12 @@ public class ThirdPartyProcess
 
 public class DeviceVerification
 {
-	public string Id, AccountId, Platform;
+	public string Id, AccountId;
 	public int Nonce;
 }
 
 public class Feedback
 {
-	public string AccountId, Date, Description;
+	public string AccountId, Description;
 	public int Rating, Type;
 }

@@ -15,7 +15,7 @@
 //   other.FindFriends(ids)   other.Disconnect()   other.Drop(cause)   // Drop: the connection is lost
 // and read what reached it (each frame, as the engine steps):
 //   other.Callbacks (Name, Args)   other.Rpcs (ViewId, Method, Args, Sender)
-//   other.Streams (ViewId, Values, Sender)   other.Instantiations (Prefab, ViewId, Owner, Data)
+//   other.Instantiations (Prefab, ViewId, Owner, Data)
 //   other.State, InRoom, InLobby, IsMasterClient, Player, Players, Room, RoomList, Friends, UserId
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,6 @@ using UnityEngine;
 
 public record PhotonCallback(string Name, object[] Args);
 public record ReceivedRpc(int ViewId, string Method, object[] Args, PhotonPlayer Sender);
-public record ReceivedStream(int ViewId, object[] Values, PhotonPlayer Sender);
 public record ReceivedInstantiation(string Prefab, int ViewId, PhotonPlayer Owner, object[] Data);
 
 public class PhotonClient
@@ -53,7 +52,6 @@ public class PhotonClient
 
     public List<PhotonCallback> Callbacks { get; } = new List<PhotonCallback>();
     public List<ReceivedRpc> Rpcs { get; } = new List<ReceivedRpc>();
-    public List<ReceivedStream> Streams { get; } = new List<ReceivedStream>();
     public List<ReceivedInstantiation> Instantiations { get; } = new List<ReceivedInstantiation>();
 
     public PhotonPeer Peer { get; } = new PhotonPeer();
@@ -139,12 +137,7 @@ public class PhotonClient
         Post(() =>
         {
             string userId, refusal;
-            if (!PhotonServer.Reachable)
-            {
-                Closed();
-                Raise("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
-            }
-            else if ((refusal = PhotonServer.Authenticate(this, out userId)) != null)
+            if ((refusal = PhotonServer.Authenticate(this, out userId)) != null)
             {
                 Closed();
                 Raise("OnCustomAuthenticationFailed", refusal);
@@ -656,8 +649,8 @@ public class PhotonClient
 
     private void ReceiveSerialized(int viewId, object[] values, int senderId, double time)
     {
+        if (!isGame) return;
         PhotonPlayer sender = FindPlayer(senderId);
-        if (!isGame) { Streams.Add(new ReceivedStream(viewId, values, sender)); return; }
         PhotonView view = FindView(viewId);
         if (view == null || view.IsMine) return;
         var stream = new PhotonStream(false, values);

@@ -3,9 +3,7 @@
 // clients. Tests and the host use:
 //   PhotonServer.Reset()          forget every client and room; a fresh GameClient (PhotonNetwork's)
 //   PhotonServer.GameClient       the game's own client, also for Drop(cause) (OnConnectionFail)
-//   PhotonServer.Reachable        false: connecting fails (OnFailedToConnectToPhoton)
 //   PhotonServer.CustomAuth       custom authentication: AuthenticationValues -> user id (null refuses)
-//   PhotonServer.RefuseAuth       when set, every custom authentication is refused with this message
 //   PhotonServer.RefuseSignedInElsewhere  when set, a user id that another connected client has is
 //                                 refused with this message (OnCustomAuthenticationFailed)
 //   PhotonServer.Rooms            the open rooms, for reading (name, lobby, players, properties)
@@ -19,9 +17,7 @@ using UnityEngine;
 public static class PhotonServer
 {
     public static PhotonClient GameClient { get; private set; }
-    public static bool Reachable = true;
     public static Func<AuthenticationValues, string> CustomAuth;
-    public static string RefuseAuth;
     public static string RefuseSignedInElsewhere;
 
     internal static readonly List<PhotonClient> AllClients = new List<PhotonClient>();
@@ -37,9 +33,7 @@ public static class PhotonServer
         AllClients.Clear();
         Connected.Clear();
         rooms.Clear();
-        Reachable = true;
         CustomAuth = null;
-        RefuseAuth = null;
         RefuseSignedInElsewhere = null;
         GameClient = new PhotonClient(null, true);
         Hook();
@@ -65,7 +59,6 @@ public static class PhotonServer
         userId = auth == null ? null : auth.UserId;
         if (auth != null && auth.AuthType == CustomAuthenticationType.Custom)
         {
-            if (RefuseAuth != null) return RefuseAuth;
             if (CustomAuth != null && (userId = CustomAuth(auth)) == null) return "Custom authentication failed";
         }
         if (userId == null) userId = Guid.NewGuid().ToString();

@@ -109,7 +109,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get; private set; }
-    public bool isReading { get { return !isWriting; } }
     public int Count { get { return data.Count; } }
 
     public void SendNext(object value)

@@ -278,17 +278,13 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        public bool isPlaying { get; private set; }
-
         public bool Play()
         {
-            isPlaying = true;
             return true;
         }
 
         public void Stop()
         {
-            isPlaying = false;
         }
 
         public void Rewind()

@@ -229,8 +229,6 @@ namespace UnityEngine
 			set { localRotationValue = parentValue == null ? value : Inverse(parentValue.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
 		public Vector3 lossyScale
 		{
 			get { return parentValue == null ? localScaleValue : Scale(parentValue.lossyScale, localScaleValue); }

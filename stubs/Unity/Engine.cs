@@ -57,7 +57,6 @@ namespace UnityEngine
 			scenes.Clear();
 			resources.Clear();
 			OpenedUrls.Clear();
-			Input.Clear();
 			pendingScene = -1;
 			pendingLoad = null;
 			QuitRequested = false;

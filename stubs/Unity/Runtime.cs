@@ -1,6 +1,5 @@
 // Stand-in for the Unity runtime services the game calls: Application, Resources, Debug, Input, SystemInfo.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -73,36 +72,14 @@ namespace UnityEngine
 		Y = 121
 	}
 
-	// No keyboard here: keys are pressed and released by the start or a test.
+	// No keyboard or mouse here: no key or button is ever down.
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-		static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
-
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 		public static float GetAxis(string axisName) { return 0f; }
-		public static bool GetKey(KeyCode key) { return held.Contains(key); }
+		public static bool GetKey(KeyCode key) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
-
-		public static bool GetKeyDown(KeyCode key)
-		{
-			int frame;
-			return downFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
-		}
-
-		public static void PressKey(KeyCode key)
-		{
-			if (held.Add(key))
-				downFrame[key] = Time.frameCount + 1;
-		}
-
-		public static void ReleaseKey(KeyCode key) { held.Remove(key); }
-
-		internal static void Clear()
-		{
-			held.Clear();
-			downFrame.Clear();
-		}
 	}
 
 	public static class SystemInfo
