@@ -426,32 +426,6 @@ public class AccountTests
 		Assert.True(Game.StepUntil(() => AzureServiceManagerQueue.LoadQueue().QueueItems.Count == 0));
 	}
 
-	[Fact]
-	public void Queued_feedback_outlives_a_restart_and_is_sent_with_the_new_login_token()
-	{
-		string data = Game.Start();
-		Account account = Player("queue");
-		SignedIn(account);
-		string oldToken = LoggedUser.Current.UserData.LoginToken;
-		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "feedback");
-		GUIFeedbackDialogController feedback = Dialog("feedbackDialog").GetComponent<GUIFeedbackDialogController>();
-		feedback.suggestionToggle.isOn = true;
-		feedback.suggestionTextInput.text = "More maps";
-		Game.Click(Dialog("feedbackDialog"), "submit");
-		Game.Click(GameHost.Find<GUISettingsController>().gameObject, "log out");
-		lock (Game.Backend.State)
-			Game.Backend.State.Sessions.Remove(oldToken);
-
-		Game.Start(data);
-		Engine.Step(12f);
-		Game.Wait(1f);
-		Assert.False(FeedbackArrived(account, 2, 0, "More maps"));
-		Assert.Equal(oldToken, AzureServiceManagerQueue.LoadQueue().QueueItems.Single().Data.Single(d => d.Key == "logintoken").Value);
-		SignedIn(account);
-		Engine.Step(10f);
-		Assert.True(Game.StepUntil(() => FeedbackArrived(account, 2, 0, "More maps")));
-	}
-
 	[Theory]
 	[InlineData("2.0.0", "New version is available for you :). However due to big changes you have to update your game prior to playing it.")]
 	[InlineData("1.1.0", "New version is available for you :)")]

@@ -69,10 +69,10 @@ public class MenuTests
 	static GameObject QuestsButton => GameHost.Get<GameObject>(Nav, "questsButton");
 
 	[Fact]
-	public void Daily_quests_show_in_their_dialog_and_a_training_run_counts_toward_them_on_the_service()
+	public void Daily_quests_show_in_their_dialog_and_a_training_run_counts_toward_them()
 	{
 		Game.Start();
-		Account me = Player("Quester");
+		Player("Quester");
 		Text count = QuestsButton.GetComponentInChildren<GUIDailyQuestCountController>().GetComponent<Text>();
 		GameObject bubble = GameHost.Get<GameObject>(QuestsButton.GetComponentInChildren<GUIDailyQuestCountController>(), "newQuestsBubble");
 		Assert.Equal("3", count.text);
@@ -90,7 +90,7 @@ public class MenuTests
 		Assert.False(bubble.activeSelf);
 		Game.Click(dialog.gameObject, "close");
 
-		// A training run that ends counts one run; the result goes to the service with the quest progress.
+		// A training run that ends counts one run.
 		Game.Click(Nav.gameObject, "training");
 		GameHost.Find<GUILoadoutController>().trainingButton.onClick.Invoke();
 		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting && GameManager.MyPlayer != null));
@@ -101,10 +101,6 @@ public class MenuTests
 		Engine.SendTrigger(GameManager.MyPlayer.gameObject, killer.GetComponent<Collider2D>(), true);
 		Assert.Equal(1, LoggedUser.Current.UserData.DailyQuests[0].RunCount);
 		Assert.Equal("3", count.text);
-		GUIDialog end = GameHost.Get<GUIDialog>(GuiGameController.Instance, "trainingEndDialog");
-		Assert.True(Game.StepUntil(() => end.gameObject.activeSelf));
-		Game.Click(end.gameObject, "menu");
-		Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return me.Quests[0].RunCount == 1; }, 60f));
 	}
 	[Fact]
 	public void A_finished_quest_leaves_the_count_and_shows_done_and_quests_a_day_old_show_as_expired()

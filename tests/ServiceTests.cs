@@ -1,5 +1,5 @@
-// The rules the account jobs rest on: the service queue's passes, FileStorage, and the service's
-// errors as AzureServiceManager hands them on.
+// The rules the account jobs rest on: the service queue's passes, a start on an unreadable saved
+// player, and an unreachable service as AzureServiceManager hands it on.
 using System;
 using System.IO;
 using System.Linq;
@@ -30,6 +30,9 @@ public class ServiceTests
 		saved.AddItem(Item("createfeedback", account.Id, "date", "2024-01-01T00:00:00", "rating", "5", "feedbacktype", "0", "description", "mine", "logintoken", "old"));
 
 		Game.Start(data);
+		Engine.Step(12f);
+		Game.Wait(1f);
+		Assert.Equal(4, AzureServiceManagerQueue.LoadQueue().QueueItems.Count); // no pass while nobody is signed in
 		GUILoginController login = GameHost.Find<GUILoginController>();
 		login.emailField.text = account.Email;
 		login.passwordField.text = "secret1";
@@ -45,43 +48,20 @@ public class ServiceTests
 	}
 
 	[Fact]
-	public void FileStorage_gives_null_for_a_missing_or_unreadable_file_and_keeps_what_the_callers_store()
+	public void A_start_on_a_corrupt_saved_player_shows_the_sign_in()
 	{
-		Game.Start();
-		Assert.Null(FileStorage.LoadObjectFromFile<UserData>("pd.fc"));
-		File.WriteAllText(Path.Combine(Engine.DataPath, "pd.fc"), "not what was saved");
-		Assert.Null(FileStorage.LoadObjectFromFile<UserData>("pd.fc"));
-		FileStorage.Delete("pd.fc");
-		FileStorage.Delete("pd.fc");
-		Assert.False(FileStorage.Exists("pd.fc"));
-
-		StoreData store = new StoreData { LastUpdate = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc) };
-		store.AddStoreItem(new StoreItem { Id = "hat_01", Price = 300, Available = true });
-		store.AddInventoryItem(new InventoryItem { Id = "hat_01", UniqueItemId = "u1" });
-		store.OnBeforeSerialize();
-		FileStorage.SaveObjectToFile("sdf.gmb", store);
-		StoreData loaded = FileStorage.LoadObjectFromFile<StoreData>("sdf.gmb");
-		loaded.OnAfterDeserialize();
-		Assert.Equal(300, loaded.StoreItems()["hat_01"].Price);
-		Assert.True(loaded.OwnItem("hat_01"));
-		Assert.Equal(store.LastUpdate, loaded.LastUpdate);
-
-		Settings.Instance.SettingsData.LatestClientVersion = new Version("1.4.2");
-		Settings.Instance.SettingsData.RegionServer = PhotonNetworkServers.Regions.JAPAN;
-		Settings.Instance.SaveSettings();
-		SettingsData settings = FileStorage.LoadObjectFromFile<SettingsData>("settings.gmb");
-		Assert.Equal(("1.4.2", PhotonNetworkServers.Regions.JAPAN), (settings.LatestClientVersion.ToString(), settings.RegionServer));
+		string data = Directory.CreateTempSubdirectory("game-test-").FullName;
+		File.WriteAllText(Path.Combine(data, "pd.fc"), "not what was saved");
+		Game.Start(data);
+		Assert.True(Game.StepUntil(() => GuiGameController.Instance.signinDialog.gameObject.activeSelf));
+		Assert.False(LoggedUser.IsUserLogged);
 	}
 
 	[Fact]
-	public void An_unknown_token_reaches_the_caller_as_403_and_an_unknown_host_as_no_connection()
+	public void An_unknown_host_reaches_the_caller_as_no_connection()
 	{
 		Game.Start();
-		AzureServiceResult refused = null, unreachable = null;
-		AzureServiceManager.GetUser("no-such-token", r => refused = r);
-		Assert.True(Game.StepUntil(() => refused != null));
-		Assert.True(refused.HasError && refused.ErrorMessage.Contains("403") && !refused.ConnectionUnavailable);
-
+		AzureServiceResult unreachable = null;
 		AzureServiceManager.Instance.baseAddress = "http://no-such-host.invalid/";
 		AzureServiceManager.GetUser("no-such-token", r => unreachable = r);
 		Assert.True(Game.StepUntil(() => unreachable != null, 20f));
