@@ -37,7 +37,7 @@ public class SocialTests
 	{
 		string token;
 		lock (Game.Backend.State)
-			token = Game.Backend.State.SignIn(player, "other-phone", "Other phone");
+			token = Game.Backend.State.SignIn(player);
 		Dictionary<string, string> form = values.ToDictionary(v => v.key, v => v.value);
 		form["logintoken"] = token;
 		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
@@ -119,6 +119,10 @@ public class SocialTests
 		Assert.True(GameHost.Get<GameObject>(requests[0], "processingContainer").activeSelf);
 		Game.Click(requests[1].gameObject, "dismiss");
 		Assert.True(Game.StepUntil(() => !requests[0].gameObject.activeSelf && !requests[1].gameObject.activeSelf));
+		// The answered requests do not come back with the next sync.
+		LoggedUser.Current.SyncUserData();
+		Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return LoggedUser.Current.Notifications.LastNotificationUpdate == me.NotificationsChanged; }));
+		Assert.Empty(dialog.GetComponentsInChildren<GUIFriendRequestNotificationController>());
 		// Online as Photon finds the friends (a connected client with the friend's id).
 		Text online = Nav.friendsButton.GetComponentInChildren<GUIOnlineFriendsCountController>().GetComponent<Text>();
 		Assert.True(Game.StepUntil(() => online.text == "1" && LoggedUser.Current.Friends.FriendsStatusLoaded, 70f));
@@ -239,6 +243,22 @@ public class SocialTests
 		Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return me.Notifications.Single(n => n.Type == Notification.News).Dismissed; }));
 		Nav.backButton.onClick.Invoke();
 		Assert.False(gg.newsDialog.gameObject.activeSelf);
+	}
+	[Fact]
+	public void News_whose_image_fails_to_download_is_not_shown_nor_saved()
+	{
+		string data = Game.Start();
+		string email = "lost" + Guid.NewGuid().ToString("N") + "@example.com";
+		Game.CreateAccount(email, "secret1");
+		lock (Game.Backend.State)
+			Game.Backend.State.AccountByEmail(email).Notifications.Single(n => n.Type == Notification.News).NewsItem = new NewsItem { Title = "Lost", Image = "missing.png" };
+		Game.SignIn(email);
+		List<Notifications.Notification> news = LoggedUser.Current.Notifications.GetNotificationByType(Notifications.NotificationType.News);
+		Assert.True(Game.StepUntil(() => news.Count == 1));
+		Assert.False(Game.StepUntil(() => ((Notifications.NewsNotification)news[0]).IsReady, 3f));
+		Game.Click(Game.Screen(MainMenu), "play");
+		Assert.False(GuiGameController.Instance.newsDialog.gameObject.activeSelf);
+		Assert.DoesNotContain("imagedata", System.IO.File.ReadAllText(System.IO.Path.Combine(data, "pd.fc")));
 	}
 	[Fact]
 	public void The_rank_path_shows_its_checkpoints_and_previews_the_rewards_reached_since_the_last_visit()
