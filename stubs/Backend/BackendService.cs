@@ -507,7 +507,7 @@ public class BackendService
 				["id"] = n.Id,
 				["type"] = n.Type,
 				["message"] = Message(n),
-				["isdismissed"] = 0,
+				["isdismissed"] = n.Dismissed ? 1 : 0,
 				["created"] = Date(n.Created)
 			});
 		}
