@@ -126,6 +126,10 @@ public static partial class GameHost
 			(EventTriggerType.PointerUp, _ => chat.HideChatwheel()));
 		PlayerJumpInput jump = Add<PlayerJumpInput>(Obj("jump area", gameUi));
 		Pointer(jump.gameObject, (EventTriggerType.PointerDown, _ => jump.JumpInputPressed()), (EventTriggerType.PointerUp, _ => jump.JumpInputReleased()));
+		Add<DistanceCounter>(Obj("distance", gameUi));
+		// The chat phrase's speaker: the character and its bubble, hidden until a phrase shows them.
+		GameObject speech = Obj("speech character", gameUi, false);
+		Set(gg, "speechCharacterContainer", speech, "speechCharacter", Ui<Character>(speech, "character"), "speechBubbleController", Ui<GUIBubbleSpeachController>(speech, "bubble"));
 		GameObject actionText = Obj("action information", gameUi, false);
 		actionText.AddComponent<Animation>();
 		Set(gg, "rangeBar", Set(Ui<GUIDistanceBarController>(gameUi, "range bar"), "maxWidth", 300f).gameObject, "friendsRunDistance", friendsRun.gameObject,

@@ -132,7 +132,11 @@ public static partial class GameHost
 		go.layer = PlayersLayer;
 		PhotonView view = Add<PhotonView>(go);
 		Add<Rigidbody2D>(go);
+		PlayerEventHandler events = Add<PlayerEventHandler>(go);
 		Player player = Add<Player>(go);
+		events.player = player;
+		// The events come first, so that the player's state read after them carries its own packet's events.
+		view.ObservedComponents.Add(events);
 		view.ObservedComponents.Add(player);
 		Add<PlayerAbilities>(go).abilities = abilities;
 		GameObject body = Obj("character", go);

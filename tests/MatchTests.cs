@@ -37,10 +37,10 @@ public class MatchTests
 			Client.Player.SetCustomProperties(new Hashtable { { "loaded", true }, { "isready", true } });
 		}
 
-		/// <summary>Its player's state as Player.OnPhotonSerializeView writes it.</summary>
-		public void Send(float x, bool active = true)
+		/// <summary>Its player's events and state as PlayerEventHandler and Player.OnPhotonSerializeView write them.</summary>
+		public void Send(float x, bool active = true, Hashtable events = null)
 		{
-			Client.SendSerialized(PlayerView, new Vector2(x, 0.5f), active, false, true, false, 0f, 0f, false);
+			Client.SendSerialized(PlayerView, events, new Vector2(x, 0.5f), active, false, true, false, 0f, 0f, false);
 		}
 	}
 
@@ -123,6 +123,24 @@ public class MatchTests
 		Assert.Equal(won ? 1 : 0, LoggedUser.Current.UserData.PlayerRank);
 		Assert.False(PhotonNetwork.inRoom);
 	}
+	[Fact]
+	public void Abilities_used_in_a_ranked_race_reach_the_other_runner_in_the_stream()
+	{
+		Opponent rival = StartRankedRace();
+		Player me = GameManager.MyPlayer;
+		// The rival's second ability (Stun) as its event recorder writes it: event 3 at the start of the packet's interval.
+		var stun = new Hashtable { { 0f, new Hashtable { { 0, new Hashtable { { 0, 3 }, { 1, null } } } } } };
+		rival.Send(3f, true, stun);
+		Assert.True(Game.StepUntil(() => { rival.Send(3f); return rival.Got("ExecuteAbilitySync2"); }));
+		Assert.True(Game.StepUntil(() => me.IsStunned));
+
+		Assert.True(Game.StepUntil(() => { rival.Send(3f); return !me.IsStunned; }));
+		me.mana = 100f;
+		GameHost.Find<GUIAbilityController>().abilityButton1.onClick.Invoke();
+		Assert.True(Game.StepUntil(() => rival.Client.Serialized.Any(s => s.Values[0] is Hashtable events
+			&& events.Values.Cast<Hashtable>().SelectMany(bucket => bucket.Values.Cast<Hashtable>()).Any(e => (int)e[0] == 2))));
+	}
+
 	static bool Shown(string text)
 	{
 		return Engine.Behaviours.OfType<UnityEngine.UI.Text>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
@@ -145,6 +163,13 @@ public class MatchTests
 		Assert.Equal(new object[] { LoggedUser.Current.UserData.PlayerId, 2 }, rival.Client.Rpcs.Last(r => r.Method == "ShowChatPhrase").Args);
 		rival.Client.RPC(1, "ShowChatPhrase", PhotonTargets.All, rival.Id, 1);
 		Assert.True(Game.StepUntil(() => Shown(GameManager.ChatPhrases.GetPhrase(1))));
+		// A rival out of sight speaks through the game UI's speech character, hidden before and after.
+		GameObject speaker = GuiGameController.Instance.speechCharacterContainer;
+		Assert.False(speaker.activeInHierarchy);
+		Assert.True(Game.StepUntil(() => { rival.Send(80f); return GameManager.GetPlayer(rival.Id).transform.position.x > 70f; }));
+		rival.Client.RPC(1, "ShowChatPhrase", PhotonTargets.All, rival.Id, 0);
+		Assert.True(Game.StepUntil(() => Shown(GameManager.ChatPhrases.GetPhrase(0)) && speaker.activeInHierarchy));
+		Assert.True(Game.StepUntil(() => !speaker.activeSelf));
 
 		rival.Client.Disconnect();
 		GUIVersusEndController end = GuiGameController.Instance.versusEndDialog.GetComponent<GUIVersusEndController>();

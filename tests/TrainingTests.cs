@@ -101,6 +101,10 @@ public class TrainingTests
 		float distance = player.transform.position.x;
 		Game.Wait(0.5f);
 		Assert.Equal(distance, player.transform.position.x);
+		// The distance counter shows the metres run and the seconds of the run.
+		string[] counter = GameHost.Find<DistanceCounter>().GetComponent<Text>().text.Split(' ');
+		Assert.Equal(distance.ToString("0.0"), counter[0]);
+		Assert.InRange(float.Parse(counter[3]), GameManager.Current.gameTime - 0.3f, GameManager.Current.gameTime);
 
 		// The end dialog; the result is queued, the coins and the longest run change.
 		Assert.True(Game.StepUntil(() => GameHost.Get<GUIDialog>(gg, "trainingEndDialog").gameObject.activeSelf));

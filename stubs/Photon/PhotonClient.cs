@@ -14,7 +14,7 @@
 //   other.Instantiate("Prefab", position, rotation, data)   // as PhotonNetwork.Instantiate; returns the view id
 //   other.FindFriends(ids)   other.Disconnect()   other.Drop(cause)   // Drop: the connection is lost
 // and read what reached it (each frame, as the engine steps):
-//   other.Callbacks (Name, Args)   other.Rpcs (ViewId, Method, Args, Sender)
+//   other.Callbacks (Name, Args)   other.Rpcs (ViewId, Method, Args, Sender)   other.Serialized (ViewId, Values)
 //   other.Instantiations (Prefab, ViewId, Owner, Data)
 //   other.State, InRoom, InLobby, IsMasterClient, Player, Players, Room, RoomList, Friends, UserId
 using System;
@@ -26,6 +26,7 @@ using UnityEngine;
 
 public record PhotonCallback(string Name, object[] Args);
 public record ReceivedRpc(int ViewId, string Method, object[] Args, PhotonPlayer Sender);
+public record ReceivedSerialized(int ViewId, object[] Values);
 public record ReceivedInstantiation(string Prefab, int ViewId, PhotonPlayer Owner, object[] Data);
 
 public class PhotonClient
@@ -53,6 +54,7 @@ public class PhotonClient
     public List<PhotonCallback> Callbacks { get; } = new List<PhotonCallback>();
     public List<ReceivedRpc> Rpcs { get; } = new List<ReceivedRpc>();
     public List<ReceivedInstantiation> Instantiations { get; } = new List<ReceivedInstantiation>();
+    public List<ReceivedSerialized> Serialized { get; } = new List<ReceivedSerialized>();
 
     public PhotonPeer Peer { get; } = new PhotonPeer();
     public PeerState State { get; private set; } = PeerState.PeerCreated;
@@ -649,7 +651,7 @@ public class PhotonClient
 
     private void ReceiveSerialized(int viewId, object[] values, int senderId, double time)
     {
-        if (!isGame) return;
+        if (!isGame) { Serialized.Add(new ReceivedSerialized(viewId, values)); return; }
         PhotonPlayer sender = FindPlayer(senderId);
         PhotonView view = FindView(viewId);
         if (view == null || view.IsMine) return;
