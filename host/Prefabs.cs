@@ -35,14 +35,15 @@ public static partial class GameHost
 	};
 
 	// Map sections, content at x: c coin, m mana potion, k obstacle that kills, s obstacle that slows,
-	// n next tutorial block (generates it and moves the tutorial on), g one more block like the last;
+	// o obstacle that kills moving up and down, n next tutorial block (generates it and moves the tutorial on),
+	// g one more block like the last, h the tutorial guide's zone (slows time until the guide's action is tapped);
 	// the AI guide's zones: j a jump, a its first ability, f following 2 m behind the player.
 	static readonly (string name, float length, string content)[] SectionTable =
 	{
 		("start", 30f, ""),
 		("coins", 24f, "c4 c6 c8 c10 c12 m18"),
-		("hazards", 24f, "c4 s8 k16 c20"),
-		("tutorial0", 30f, "n2 c8 c10 c12"),
+		("hazards", 24f, "c4 s8 o12 k16 c20"),
+		("tutorial0", 30f, "n2 h4 c8 c10 c12"),
 		("tutorial1", 30f, "n2 c6 c8 j10 m14 a16 c20 f24"),
 		("tutorial2", 30f, "g2 c6 c10 c14 c18"),
 	};
@@ -189,10 +190,13 @@ public static partial class GameHost
 				Set(Add<AIFollowControl>(go), "followDistance", 2f, "followDistanceType", AIPlayerController.FollowDistanceType.Follow);
 			return;
 		}
-		if (kind == 'k' || kind == 's')
+		if (kind == 'k' || kind == 's' || kind == 'o')
 		{
 			go.tag = "Obstacle";
-			Add<ObstacleObject>(go).obstacleType = kind == 'k' ? ObstacleObject.ObstacleType.KillerObject : ObstacleObject.ObstacleType.SlowObject;
+			Add<ObstacleObject>(go).obstacleType = kind == 's' ? ObstacleObject.ObstacleType.SlowObject : ObstacleObject.ObstacleType.KillerObject;
+			if (kind == 'o')
+				Set(Add<LinearObsticleController>(go), "isMoving", true, "from", go.transform.localPosition, "to", new Vector3(x, 4f, 0f), "time", 2f,
+					"curve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)), "loop", true);
 			return;
 		}
 		go.tag = "ManagedTrigger";
@@ -217,6 +221,9 @@ public static partial class GameHost
 					if (kind == 'n')
 						MapGenerator.Instance.NextTutorialStep();
 				});
+				break;
+			case 'h':
+				trigger.onTiggered.AddListener(e => GuiGameController.Instance.tutorialGuideContainer.GetComponent<GUITutorialGuideController>().SlowTimeForGuidance());
 				break;
 		}
 	}

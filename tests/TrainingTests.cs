@@ -110,6 +110,17 @@ public class TrainingTests
 		Assert.InRange(LoggedUser.Current.UserData.LongestRunDistance, distance - 0.2f, distance);
 	}
 
+	[Fact]
+	public void A_moving_obstacle_goes_along_its_path_and_kills_as_the_others_do()
+	{
+		Player player = StartTraining("train-moving@example.com");
+		LinearObsticleController moving = Ahead<LinearObsticleController>(player);
+		Assert.True(Game.StepUntil(() => (moving.transform.localPosition - moving.to).magnitude < 0.1f, 3f));
+		Assert.True(Game.StepUntil(() => (moving.transform.localPosition - moving.from).magnitude < 0.1f, 3f));
+		Touch(player, moving);
+		Assert.True(player.IsDead);
+	}
+
 	// Dies on the next obstacle that kills and steps until the end dialog shows.
 	static GUITrainingEndController Die(Player player)
 	{

@@ -49,6 +49,19 @@ public class TutorialTests
 		return zone;
 	}
 
+	// Runs the given seconds into the tutorial guide's zone: time slows and the AI's speech bubble shows its
+	// action button, whose tap resumes time and brings the jump area back.
+	static void Guidance(float seconds, Player me, Player ai)
+	{
+		Run(seconds, me, ai);
+		Assert.True(Game.StepUntil(() => Time.timeScale == 0.3f));
+		Assert.False(GuiGameController.Instance.jumpAreaButton.activeSelf);
+		Assert.True(GameHost.Get<UnityEngine.UI.Button>(ai.speechController, "actionButton").gameObject.activeInHierarchy);
+		Game.Click(ai.speechController.gameObject, "actionButton");
+		Assert.True(Game.StepUntil(() => Time.timeScale == 1f));
+		Assert.True(GuiGameController.Instance.jumpAreaButton.activeSelf && !ai.speechController.gameObject.activeSelf);
+	}
+
 	[Fact]
 	public void The_AI_guide_jumps_uses_its_ability_and_follows_by_its_zones_and_a_restart_lays_the_map_again()
 	{
@@ -60,15 +73,8 @@ public class TutorialTests
 		Ground ground = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentsInChildren<Ground>().First();
 		Engine.SendTrigger(ai.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), true);
 
-		// The guide slows time for guidance; the action button of the AI's speech bubble resumes it.
-		Assert.True(Game.StepUntil(() => ai.speechController.gameObject.activeSelf));
-		GameHost.Find<GUITutorialGuideController>().SlowTimeForGuidance();
-		Assert.True(Game.StepUntil(() => Time.timeScale == 0.3f));
-		Assert.False(GuiGameController.Instance.jumpAreaButton.activeSelf);
-		Assert.True(GameHost.Get<UnityEngine.UI.Button>(ai.speechController, "actionButton").gameObject.activeInHierarchy);
-		Game.Click(ai.speechController.gameObject, "actionButton");
-		Assert.True(Game.StepUntil(() => Time.timeScale == 1f));
-		Assert.True(GuiGameController.Instance.jumpAreaButton.activeSelf && !ai.speechController.gameObject.activeSelf);
+		// The guide's zone slows time for guidance; the action button of the AI's speech bubble resumes it.
+		Guidance(6f, me, ai);
 
 		// A jump zone: the AI on the ground jumps.
 		Run(2f, me, ai);
@@ -115,6 +121,7 @@ public class TutorialTests
 		Assert.Equal("Tap and hold to jump.", guide.text);
 		Run(4f, me, ai);
 		Assert.Equal(3f, ai.transform.position.x - me.transform.position.x, 0);
+		Guidance(1f, me, ai);
 
 		// 100 m end the first quest and the run; coins of the tutorial blocks count.
 		Run(16f, me, ai);
@@ -125,6 +132,7 @@ public class TutorialTests
 		// A second run of 200 m within the minute ends the quests; the sign-in step shows its button.
 		Assert.True(Game.StepUntil(() => end.gameObject.activeSelf));
 		Game.Click(end.gameObject, "restart");
+		Guidance(6f, me, ai);
 		Run(36f, me, ai);
 		Assert.True(LoggedUser.Current.UserData.DailyQuests.All(q => q.IsComplete));
 		Assert.Equal(Step.SignIn, CurrentStep().TutorialStepType);
