@@ -200,7 +200,9 @@ public static partial class GameHost
 
 		GUILoadoutAbilityController abilityLoadout = Screen<GUILoadoutAbilityController>(AbilityLoadout);
 		OnNavigate(AbilityLoadout, abilityLoadout.LoadAbilities, abilityLoadout.SaveAbilities);
-		Fill(Add<GUIPreviewController>(screens[AbilityLoadout])).onAbilitySelect.AddListener(abilityLoadout.SelectAbility);
+		GUIPreviewController abilityPreview = Fill(Add<GUIPreviewController>(screens[AbilityLoadout]));
+		abilityPreview.onAbilitySelect.AddListener(abilityLoadout.SelectAbility);
+		Btn(abilityPreview.gameObject, "select", abilityPreview.SelectPreviewedAbility);
 		AbilityButtons(screens[AbilityLoadout], true, null);
 
 		GUILeaderBoardController board = Screen<GUILeaderBoardController>(LeaderBoard);
@@ -274,6 +276,13 @@ public static partial class GameHost
 		Set(Ui<FadeOverlay>(gui, "fade overlay"), "fadeInCurve", Curve(1f, 0f), "fadeOutCurve", Curve(0f, 1f));
 		FacebookIntegration facebook = Add<FacebookIntegration>(Obj("facebook", scene));
 		Set(facebook, "appId", "host-app", "redirectUri", BackendUrl + "fbcallback", "permissions", "public_profile,email");
+		// The debug build's tools: the debug camera on the main camera, and a panel of every item whose buttons equip theirs.
+		if (Debug.isDebugBuild)
+		{
+			Set(Add<PreviewCamera>(cameraObject), "mainUIContainer", gui, "zoomSpeed", 0.1f, "cameraSpeed", 0.2f);
+			TestGUIItem item = Ui<TestGUIItemPanel>(gui, "item panel").itemObject;
+			Click(item.button, item.EquipItem);
+		}
 
 		// The listeners the scene wires.
 		settings.onLoadSettings.AddListener(audio.SetMasterVolumeFromSettings);
@@ -349,7 +358,7 @@ public static partial class GameHost
 
 		InputField nickname = Add<InputField>(Obj("nickname", D("changeNicknameDialog")));
 		Buttons(D("changeNicknameDialog"), ("ok", () => settingsMenu.ChangeNickname(nickname)), ("cancel", () => gg.ShowChangeNicknameDialog(false)));
-		Buttons(D("soundSettingsDialog"), ("default", audio.SetDefaultVolumeSettings), ("close", () => gg.ShowSoundSettingsDialog(false)));
+		Buttons(D("soundSettingsDialog"), ("default", () => { audio.SetDefaultVolumeSettings(); settingsMenu.BindValues(); }), ("close", () => gg.ShowSoundSettingsDialog(false)));
 		GUIFeedbackDialogController feedback = C<GUIFeedbackDialogController>("feedbackDialog");
 		for (int i = 0; i < feedback.starButtons.Length; i++)
 		{

@@ -371,11 +371,19 @@ public class AccountTests
 		Assert.Equal((-30f, -40f, -80f), (Mixer("masterVolume"), Mixer("backgroundVolume"), Mixer("sfxVolume")));
 		Assert.True(GameHost.Find<FpsCounter>().gameObject.activeSelf);
 
-		// The sound dialog's default button puts the volumes back.
+		// The sound dialog's default button puts the volumes and the sliders back, kept once the settings are left.
 		Assert.True(Game.StepUntil(() => LoggedUser.IsUserLogged));
 		Game.Click(Game.Screen(MenuScreens.MainMenu), "settings");
+		settings = GameHost.Find<GUISettingsController>();
+		Assert.Equal(-30f, settings.masterVolumeSlider.value);
 		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "sound");
 		Game.Click(Dialog("soundSettingsDialog"), "default");
+		Assert.Equal((-12f, -20f, -5f), (Mixer("masterVolume"), Mixer("backgroundVolume"), Mixer("sfxVolume")));
+		Assert.Equal((-12f, -12f, -20f, -5f), (settings.masterVolumeSlider.value, settings.masterVolumeSlider2.value, settings.backgroundVolumeSlider.value, settings.sfxVolumeSlider.value));
+		Game.Click(Dialog("soundSettingsDialog"), "close");
+		MenuNavigationController.Instance.NavigateBack();
+
+		Game.Start(data);
 		Assert.Equal((-12f, -20f, -5f), (Mixer("masterVolume"), Mixer("backgroundVolume"), Mixer("sfxVolume")));
 	}
 

@@ -35,6 +35,9 @@ public class LoadoutTests
 		Game.Click(Game.Screen(MenuScreens.Loadout), "abilities");
 		Assert.True(nav.IsActive(MenuScreens.AbilityLoadout));
 		Game.Wait(0.1f);
+		// The preview shows the first ability until one is tapped; its select button puts it in the first slot.
+		Game.Click(Game.Screen(MenuScreens.AbilityLoadout), "select");
+		Assert.Equal((Defence1, Speed1), (GUILoadoutAbilityController.selectedAbility1, GUILoadoutAbilityController.selectedAbility2));
 		TapAbility(Offence1);
 		TapAbility(Speed2);
 		nav.NavigateBack();

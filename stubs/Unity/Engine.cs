@@ -63,6 +63,7 @@ namespace UnityEngine
 			quitSent = false;
 			fixedTimeDue = 0;
 			Time.Reset();
+			Input.held.Clear();
 		}
 
 		public static void RegisterScene(int index, Action build) { scenes[index] = build; }

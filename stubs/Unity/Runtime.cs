@@ -1,5 +1,6 @@
 // Stand-in for the Unity runtime services the game calls: Application, Resources, Debug, Input, SystemInfo.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -69,16 +70,46 @@ namespace UnityEngine
 		R = 114,
 		T = 116,
 		V = 118,
-		Y = 121
+		Y = 121,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276
 	}
 
-	// No keyboard or mouse here: no key or button is ever down.
+	// The keys that the start or a test presses, as a keyboard would: held from Press to Release,
+	// down in the first frame after the press; the arrow keys give the axes. No mouse or touch.
 	public static class Input
 	{
+		internal static readonly Dictionary<KeyCode, int> held = new Dictionary<KeyCode, int>();
+
+		public static void Press(KeyCode key)
+		{
+			if (!held.ContainsKey(key))
+				held[key] = Time.frameCount + 1;
+		}
+
+		public static void Release(KeyCode key) { held.Remove(key); }
+
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static float GetAxis(string axisName) { return 0f; }
-		public static bool GetKey(KeyCode key) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+
+		public static float GetAxis(string axisName)
+		{
+			if (axisName == "Horizontal")
+				return (GetKey(KeyCode.RightArrow) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) ? 1f : 0f);
+			if (axisName == "Vertical")
+				return (GetKey(KeyCode.UpArrow) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) ? 1f : 0f);
+			return 0f;
+		}
+
+		public static bool GetKey(KeyCode key) { return held.ContainsKey(key); }
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			int frame;
+			return held.TryGetValue(key, out frame) && frame == Time.frameCount;
+		}
+
 		public static bool GetMouseButtonDown(int button) { return false; }
 	}
 
