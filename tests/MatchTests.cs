@@ -120,7 +120,7 @@ public class MatchTests
 			Assert.Equal(reason, (GameManager.WinReason)(int)rival.Client.Rpcs.Last(r => r.Method == "OnFinishGame").Args[1]);
 		Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return Game.Backend.State.Runs.Values.Any(r => r.Reported.Contains(me)); }, 10f));
 		Game.Wait(1f);
-		Assert.Equal(won ? 1 : 0, LoggedUser.Current.UserData.PlayerRank);
+		Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerRank == (won ? 1 : 0)));
 		Assert.False(PhotonNetwork.inRoom);
 	}
 	[Fact]
