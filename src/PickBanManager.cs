@@ -52,12 +52,12 @@ public class PickBanManager : Photon.PunBehaviour
 
     
     [PunRPC]
-    void SelectValue(string playerId, int data)
+    void SelectValue(string playerId, int data, PhotonMessageInfo info)
     {
         if (PhotonNetwork.isMasterClient)
         {
             var turnIndex = GetCurrentTurnIndex();
-            if (currentSession.Select(playerId, data))
+            if ((info == null || (string)info.sender.customProperties["id"] == playerId) && currentSession.Select(playerId, data))
             {
                 photonView.RPC("OnSelectValue", PhotonTargets.Others, playerId, data, turnIndex);
                 onPickBanSelected.Invoke(playerId, turnIndex);
@@ -73,10 +73,10 @@ public class PickBanManager : Photon.PunBehaviour
     }
 
     [PunRPC]
-    void OnSelectValue(string playerId, int data, int currentTurnIndex)
+    void OnSelectValue(string playerId, int data, int currentTurnIndex, PhotonMessageInfo info)
     {
 
-        if (currentSession.Select(playerId, data))
+        if (info.sender.isMasterClient && currentSession.Select(playerId, data))
         {
 
 
@@ -127,7 +127,7 @@ public class PickBanManager : Photon.PunBehaviour
 
     public static void Select(string playerId, int data)
     {
-        instance.SelectValue(playerId, data);
+        instance.SelectValue(playerId, data, null);
         
     }
     public static bool IsPlayerTurn(string playerId)
@@ -151,7 +151,7 @@ public class PickBanManager : Photon.PunBehaviour
     public static void CreateSession(string[] playerIds)
     {
         currentSession = CreateNewSession(playerIds);
-        currentSession.RandomSelect += instance.SelectValue;
+        currentSession.RandomSelect += (playerId, data) => instance.SelectValue(playerId, data, null);
     }
     public static void ResetSession(string[] playerIds)
     {
@@ -293,9 +293,11 @@ public class PickBanTurnSession {
         {
             availableDataValues.Add(allowedDataValues[i]);
         }
+        playerData = new PickBanPlayerData[playerIds.Length];
         for (int i = 0; i < playerIds.Length; i++)
         {
             playerOrder.Add(playerIds[i]);
+            playerData[i] = new PickBanPlayerData(playerIds[i], this);
             playerData[i].Reset();
         }
 

@@ -66,6 +66,11 @@ public class PrivateGameTests
 		Assert.False(PickBanMenu.GetComponentsInChildren<GUISelectAbilityButtonController>(true).First(b => b.abilityTypeButton == Abilities.Speed2).abilityButton.interactable);
 		Choose(Abilities.Speed1);
 		Assert.True(PickBanManager.IsPlayerTurn(me));
+		// The rival can't choose for the player.
+		rival.Client.RPC(2, "SelectValue", PhotonTargets.MasterClient, me, (int)Abilities.Offence1);
+		rival.Client.RPC(2, "OnSelectValue", PhotonTargets.Others, me, (int)Abilities.Offence1, 2);
+		Game.Wait(0.2f);
+		Assert.True(PickBanManager.IsPlayerTurn(me));
 		Choose(Abilities.Offence2);
 		RivalChooses(rival, Abilities.Defence1);
 		Assert.True(Game.StepUntil(() => PickBanManager.GetCurrentTurnIndex() == 3));
