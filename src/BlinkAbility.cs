@@ -75,6 +75,9 @@ public class BlinkAbility : BaseAbility
 	{
 		var x = startBlinkPosition.x + blinkDistance;
 		var point = Physics2D.Raycast(new Vector2(x, startBlinkPosition.y - 200), Vector2.up,400, LayerMask.GetMask("Ground"));
+		// No ground under the target: the player lands at its own height there.
+		if (point.collider == null)
+			return new Vector3(x, startBlinkPosition.y, player.transform.position.z);
 		RaycastHit2D groundPlayerPosition;
 		int ct = 0;
 		do

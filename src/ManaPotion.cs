@@ -16,8 +16,8 @@ public class ManaPotion : MonoBehaviour
 			AudioManager.PlayEffect(EffectClip.ManaGain, player.transform.position);
 			EffectsManager.GetEffect(GameVisualEffect.ManaGainEffect, player.transform);
 			
-			// The pickup only hides once its trigger has fired at least once.
-			if (eventArg.Trigger.TriggeredCount > 0)
+			// The pickup hides at once, or, when each player may take it, once its trigger has fired before.
+			if (!eventArg.Trigger.allowMultitrigger || eventArg.Trigger.TriggeredCount > 0)
 			{
 				gameObject.SetActive(false);
 			}

@@ -82,6 +82,7 @@ public class TrainingTests
 		ManaPotion potion = Ahead<ManaPotion>(player);
 		Touch(player, potion);
 		Assert.Equal(60f, player.mana);
+		Assert.False(potion.gameObject.activeSelf);
 
 		// The ability buttons: the first (Speed1, boost) costs its mana, starts its cooldown and speeds the run.
 		GUIAbilityController abilities = GameHost.Find<GUIAbilityController>();
@@ -235,6 +236,20 @@ public class TrainingTests
 		Game.Wait(0.1f);
 		Assert.Equal(from.x + blink.blinkDistance, player.transform.position.x, 3);
 		Assert.Equal(blink.blinkGroundOffset, player.transform.position.y, 3);
+
+		// Over a gap, with no ground under the spot, the player lands there at its own height and runs on, seen.
+		Assert.True(Game.StepUntil(() => blink.CooldownProgress == 0f, 30f));
+		foreach (EdgeCollider2D edge in GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentsInChildren<EdgeCollider2D>())
+			edge.enabled = false;
+		player.mana = 100f;
+		from = player.transform.position;
+		GameHost.Find<GUIAbilityController>().abilityButton1.onClick.Invoke();
+		Game.Wait(0.05f);
+		Assert.Equal(from.x + blink.blinkDistance, player.transform.position.x, 3);
+		Assert.Equal(from.y, player.transform.position.y, 3);
+		Game.Wait(blink.blinkDuration);
+		Assert.False(player.isStopped);
+		Assert.True(player.Character.Body.activeSelf);
 	}
 
 	[Fact]
