@@ -518,7 +518,7 @@ public class Player : Photon.MonoBehaviour
                         FinishRun();
                     }
 
-                    if (LoggedUser.Current.UserData.DailyQuests[0].IsComplete)
+                    else if (LoggedUser.Current.UserData.DailyQuests[0].IsComplete)
                     {
                         if (LoggedUser.Current.UserData.DailyQuests[1].IsComplete || LoggedUser.Current.UserData.DailyQuests[1].RequiredBrocoinCount <= this.Brocoins)
                         {

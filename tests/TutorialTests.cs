@@ -62,13 +62,19 @@ public class TutorialTests
 		Assert.True(GuiGameController.Instance.jumpAreaButton.activeSelf && !ai.speechController.gameObject.activeSelf);
 	}
 
-	[Fact]
-	public void The_AI_guide_jumps_uses_its_ability_and_follows_by_its_zones_and_a_restart_lays_the_map_again()
+	// A new start; the sign-in dialog's tutorial button starts the tutorial run.
+	static void StartTutorial()
 	{
 		Game.Start();
 		Assert.True(Game.StepUntil(() => GuiGameController.Instance.signinDialog.gameObject.activeSelf));
 		Game.Click(GuiGameController.Instance.signinDialog.gameObject, "tutorial");
 		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Waiting));
+	}
+
+	[Fact]
+	public void The_AI_guide_jumps_uses_its_ability_and_follows_by_its_zones_and_a_restart_lays_the_map_again()
+	{
+		StartTutorial();
 		Player me = GameManager.MyPlayer, ai = GameManager.Current.TutotrialPlayer;
 		Ground ground = GameHost.Get<GameObject>(MapGenerator.Instance, "worldObjectContainer").GetComponentsInChildren<Ground>().First();
 		Engine.SendTrigger(ai.groundTouchDetector.gameObject, ground.GetComponent<Collider2D>(), true);
@@ -101,6 +107,25 @@ public class TutorialTests
 		Assert.True(Game.StepUntil(() => world.childCount >= 2, 2f));
 		Assert.StartsWith("start", world.GetChild(0).name);
 		Assert.StartsWith("tutorial0", world.GetChild(1).name);
+	}
+
+	[Fact]
+	public void A_tutorial_run_that_ends_the_first_quest_with_the_others_done_ends_once()
+	{
+		StartTutorial();
+		// The third quest was done before: the first quest's 100 m with the coins end all three.
+		LoggedUser.Current.UserData.DailyQuests[2].IsComplete = true;
+		int coins = LoggedUser.Current.UserData.Brocoins;
+		Player me = GameManager.MyPlayer, ai = GameManager.Current.TutotrialPlayer;
+		Run(5f, me, ai);
+		Guidance(1f, me, ai);
+		Run(16f, me, ai);
+		Assert.True(LoggedUser.Current.UserData.DailyQuests.All(q => q.IsComplete));
+
+		// The run's result is sent once, its coins counted once.
+		AzureServiceManagerQueue queue = GameHost.Get<AzureServiceManagerQueue>(AzureServiceManager.Instance, "queue");
+		Assert.Single(queue.QueueItems, i => i.Endpoint == "updatesoloresults");
+		Assert.Equal(coins + me.Brocoins - GameManager.CurrentGameCost, LoggedUser.Current.UserData.Brocoins);
 	}
 
 	[Fact]
