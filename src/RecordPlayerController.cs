@@ -170,7 +170,7 @@ public class RecordPlayerController : PlayerControllerBase
 
     public override bool IsJumping()
     {
-        return  jumpTimer > 0 || PlayerJumpInput.JumpPressed || Input.GetKey(KeyCode.Space) || Input.GetKeyDown(KeyCode.Space);
+        return  jumpTimer > 0;
 
     }
 }

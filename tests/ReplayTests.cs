@@ -110,6 +110,11 @@ public class ReplayTests : IDisposable
 		player = GameManager.MyPlayer;
 		Assert.IsType<RecordPlayerController>(player.PlayerController);
 		OnGround(player);
+		// The jump area pressed meanwhile does not make the replayed runner jump.
+		GameHost.Find<PlayerJumpInput>().JumpInputPressed();
+		Game.Wait(0.1f);
+		Assert.False(player.inJump);
+		GameHost.Find<PlayerJumpInput>().JumpInputReleased();
 		Assert.True(Game.StepUntil(() => player.inJump));
 		Assert.InRange(player.transform.position.x, jumpAt, jumpAt + 0.3f);
 		player.mana = 100f;
