@@ -122,7 +122,7 @@ public class AutoRecycle : MonoBehaviour
                 }
                 // Only a block that is already cooled can be recycled, so a visible block is never
                 // pulled back to the pool.
-                if (!MapGenerator.DisableBlockRecycling)
+                else if (!MapGenerator.DisableBlockRecycling)
                 {
                     if (pooledObject != null && isActiveAndEnabled)
                     {

@@ -74,9 +74,7 @@ public class FriendFlagsManager : MonoBehaviour {
     {
         public override int Compare(UserFriends.UserFriend x, UserFriends.UserFriend y)
         {
-            // The difference is truncated to int, so friends less than one unit apart compare as
-            // equal and their order among themselves is unspecified.
-            return (int)(x.LongestRunDistance - y.LongestRunDistance);
+            return x.LongestRunDistance.CompareTo(y.LongestRunDistance);
         }
     }
 }

@@ -57,8 +57,8 @@ public sealed class InterpolationEventsRecorder
         foreach (var item in events)
         {
             // Normalises each bucket's time to 0..1 over the interval since the last fetch, e.g.
-            // 30 of 60 ms gives 0.5. With zero recorded time this divides by zero.
-            float timeKey = item.Key / this.recordedTime;
+            // 30 of 60 ms gives 0.5. With zero recorded time the events are at the interval's start.
+            float timeKey = this.recordedTime > 0 ? item.Key / this.recordedTime : 0;
 
             Hashtable eventsData = new Hashtable();
 

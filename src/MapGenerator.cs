@@ -418,16 +418,18 @@ public class MapGenerator : MonoBehaviour {
 
 	/// <summary>
 	/// Returns shares of 100 per group, and groups without sections get 0. Example: curve values 1
-	/// and 3 give 25 and 75. If all are zero, each group gets 100 / count.
+	/// and 3 give 25 and 75. If all are zero, each group with sections gets 100 / their count.
 	/// </summary>
 	private float[] GetSectionGroupRepresentations(float lvlProgress) {
 		var result = 0f;
+		var groups = 0;
 		var representations = new float[worldBuildingSectionGroups.Length];
 
 		for (int i = 0; i < representations.Length; i++) {
 			if (worldBuildingSectionGroups[i].wolrdBuildingSections.Length > 0) {
 				representations[i] = worldBuildingSectionGroups[i].generatingCurve.Evaluate(lvlProgress);
 				result += representations[i];
+				groups++;
 			} else {
 				representations[i] = 0;
 			}
@@ -436,7 +438,7 @@ public class MapGenerator : MonoBehaviour {
 
 		for (int i = 0; i < representations.Length; i++) {
 			if (result == 0) {
-				representations[i] = 100f / representations.Length;
+				representations[i] = worldBuildingSectionGroups[i].wolrdBuildingSections.Length > 0 ? 100f / groups : 0;
 			} else {
 				representations[i] = (representations[i] / result) * 100f;
 			}

@@ -32,7 +32,7 @@ public class SlowMotion : MonoBehaviour {
 		if(changingTimesScale) {
 			if (currentTime < slowingDuration) {
                 float t = slowTimeCurve.Evaluate(currentTime / slowingDuration);
-                Time.timeScale = startTimeScale - slowTimeCurve.Evaluate(t) * (startTimeScale - targetTimeScale);
+                Time.timeScale = startTimeScale - t * (startTimeScale - targetTimeScale);
                 // Keeps physics steps per frame constant, e.g. timeScale 0.5 turns 0.02 into 0.01.
                 Time.fixedDeltaTime = originalFixedDeltaTime * Time.timeScale;
                 // Time.deltaTime is scaled, so the transition lasts longer in real time as time
