@@ -10,13 +10,14 @@ public class GUIBubbleSpeachController : MonoBehaviour
     private Button actionButton;
     private System.Action actionCallback;
     private System.Action timeoutCallback;
+    private Coroutine autohideRutine;
 
     private IEnumerator AutohideRutine(float delay)
     {
         yield return new WaitForSeconds(delay);
         HideText();
-        // The timeout callback runs after hiding. An earlier auto-hide coroutine is never stopped,
-        // so it can hide a newer bubble early.
+        // The timeout callback runs after hiding. Showing text again stops this coroutine, so it
+        // never hides a newer bubble.
         TimeoutCallback();
     }
 
@@ -29,7 +30,7 @@ public class GUIBubbleSpeachController : MonoBehaviour
     {
         ShowText(text, null);
         this.timeoutCallback = timeoutCallback;
-        StartCoroutine(AutohideRutine(showTime));
+        autohideRutine = StartCoroutine(AutohideRutine(showTime));
     }
 
     public void ShowText(string text, float showTime)
@@ -38,10 +39,15 @@ public class GUIBubbleSpeachController : MonoBehaviour
     }
 
     /// <summary>
-    /// Showing text always replaces any previous button callback; a null callback hides the button.
+    /// Showing text always replaces any previous button callback and stops a pending auto-hide; a null
+    /// callback hides the button.
     /// </summary>
     public void ShowText(string text, System.Action buttonCallback)
     {
+        if (autohideRutine != null)
+        {
+            StopCoroutine(autohideRutine);
+        }
         gameObject.SetActive(true);
         bubbleText.text = text;
         actionCallback = buttonCallback;

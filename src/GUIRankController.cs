@@ -105,14 +105,14 @@ public class GUIRankController : MonoBehaviour {
 
         rankText.text = showedRank.ToString();
         // The first calculation uses the active count. Later rank changes start the new rank empty
-        // when moving down and full when moving up, for the step animations.
+        // when moving up and full when moving down, for the step animations.
         if (this.rankCalculated != showedRank) {
             this.rankWinIndicatorsCount = indicatorsCount;
             if (this.rankCalculated == 0) {
                 this.rankActiveWinIndicatorsCount = activeIndicatorsCount;
             }
             else {
-                this.rankActiveWinIndicatorsCount = this.rankCalculated > showedRank ? 0 : indicatorsCount;
+                this.rankActiveWinIndicatorsCount = this.rankCalculated < showedRank ? 0 : indicatorsCount;
             }
             this.rankCalculated = showedRank;
         }

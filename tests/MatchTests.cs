@@ -69,6 +69,11 @@ public class MatchTests
 	public void A_ranked_match_is_won_by_outrunning_and_the_result_raises_the_rank()
 	{
 		FindRankedGame();
+		// Two wins of rank 1's three: this win takes the player into rank 2.
+		lock (Game.Backend.State)
+			Game.Backend.State.AccountById(LoggedUser.Current.UserData.PlayerId).Rank = 2;
+		LoggedUser.Current.SyncUserData();
+		Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerRank == 2));
 		Opponent rival = JoinRanked();
 
 		Assert.True(Game.StepUntil(() => GameManager.GameState == GameManager.PlayerGameState.Loaded, 20f));
@@ -80,7 +85,12 @@ public class MatchTests
 		Assert.True(Game.StepUntil(() => { rival.Send(2f); return GameManager.GameState == GameManager.PlayerGameState.Finished; }, 30f));
 		Assert.True(Game.StepUntil(() => GuiGameController.Instance.versusEndDialog.gameObject.activeSelf, 10f));
 		Assert.Equal(GameManager.WinReason.Outrun, (GameManager.WinReason)(int)rival.Client.Rpcs.Last(r => r.Method == "OnFinishGame").Args[1]);
-		Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerRank == 1, 10f));
+		Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerRank == 3, 10f));
+		// The end dialog fills rank 1's last win, then shows rank 2 with none of its wins yet.
+		GUIRankController rank = GuiGameController.Instance.versusEndDialog.GetComponent<GUIVersusEndController>().rankController;
+		Game.Wait(2.5f);
+		Assert.Equal("2", rank.rankText.text);
+		Assert.All(rank.GetComponentsInChildren<GUIWinIndicator>(true), w => Assert.False(GameHost.Get<GameObject>(w, "activeIndicator").activeSelf));
 	}
 	/// <summary>Through the countdown into the race.</summary>
 	static Opponent StartRankedRace()
@@ -169,6 +179,12 @@ public class MatchTests
 		Assert.True(Game.StepUntil(() => { rival.Send(80f); return GameManager.GetPlayer(rival.Id).transform.position.x > 70f; }));
 		rival.Client.RPC(1, "ShowChatPhrase", PhotonTargets.All, rival.Id, 0);
 		Assert.True(Game.StepUntil(() => Shown(GameManager.ChatPhrases.GetPhrase(0)) && speaker.activeInHierarchy));
+		// A phrase said a second later stays its own two seconds.
+		Game.Wait(1f);
+		rival.Client.RPC(1, "ShowChatPhrase", PhotonTargets.All, rival.Id, 3);
+		Assert.True(Game.StepUntil(() => Shown(GameManager.ChatPhrases.GetPhrase(3))));
+		Game.Wait(1.5f);
+		Assert.True(Shown(GameManager.ChatPhrases.GetPhrase(3)) && speaker.activeSelf);
 		Assert.True(Game.StepUntil(() => !speaker.activeSelf));
 
 		rival.Client.Disconnect();
