@@ -77,10 +77,9 @@ public class GUIShopItem : MonoBehaviour
             }
             else {
 				// An ActionPrice of 0 or less means no sale. sale uses integer division, so Price
-				// 300 and ActionPrice 200 give 100 - 66 = 34%. A Price of 0 throws here even when
-				// not on sale.
+				// 300 and ActionPrice 200 give 100 - 66 = 34%. A Price of 0 gives no discount.
 				bool onSale = item.ActionPrice > 0 ;
-                int sale = 100 - (item.ActionPrice * 100 / item.Price);
+                int sale = item.Price > 0 ? 100 - (item.ActionPrice * 100 / item.Price) : 0;
                 // ItemPrice is set only in this branch, so otherwise it keeps its previous value.
                 this.ItemPrice = onSale ? item.ActionPrice : item.Price;
 

@@ -123,6 +123,29 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void A_free_item_shows_its_price_of_zero_among_the_slots_items()
+	{
+		Game.Start();
+		StoreEntry glasses;
+		lock (Game.Backend.State)
+			(glasses = Game.Backend.State.StoreEntry("glasses_01")).Price = 0;
+		try
+		{
+			SignIn(500);
+			MenuNavigationController.Instance.NavigateToCustomizationLoadoutMenu();
+			Game.Click(Game.Screen(MenuScreens.CustomizationLoadout), ItemDescriptor.ItemType.Glasses.ToString());
+			GUIShopItem tile = Tile(MenuScreens.CustomizationLoadoutItem, "glasses_01");
+			Assert.Equal("0", GameHost.Get<Text>(tile, "itemPriceText").text);
+			Assert.False(GameHost.Get<Text>(tile, "itemOldPriceText").gameObject.activeSelf);
+		}
+		finally
+		{
+			lock (Game.Backend.State)
+				glasses.Price = 200;
+		}
+	}
+
+	[Fact]
 	public void The_catalogue_and_items_load_at_sign_in_and_a_new_start_takes_the_cache_and_only_what_changed()
 	{
 		Game.Start();
