@@ -147,12 +147,12 @@ public class AudioManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Asking for the clip that is already current does not restart it; it forces looping and full
+	/// Asking for the clip that is already playing does not restart it; it forces looping and full
 	/// volume and returns the same source.
 	/// </summary>
 	public static AudioSource PlayBackground(BackgroundClip clip) {
 		Debug.Log("Background music changed to " + clip.ToString());
-		if (Instance.currentPlayingBackground != null && Instance.currentPlayingBackgroundClip == clip) {
+		if (Instance.currentPlayingBackground != null && Instance.currentPlayingBackground.isPlaying && Instance.currentPlayingBackgroundClip == clip) {
 			Instance.currentPlayingBackground.loop = true;
 			Instance.currentPlayingBackground.volume = 1;
 			return Instance.currentPlayingBackground;

@@ -155,14 +155,21 @@ public class AccountTests
 	public void Signing_out_deletes_the_saved_player_and_store_and_shows_the_sign_in()
 	{
 		Game.Start();
-		SignedIn(Player("signout"));
+		Account account = Player("signout");
+		SignedIn(account);
 		Assert.True(Game.StepUntil(() => Saved("sdf.gmb")));
+		Assert.True(Game.StepUntil(() => GameHost.Get<BackgroundClip>(AudioManager.Instance, "currentPlayingBackgroundClip") == BackgroundClip.Menu1, 20f));
 
 		Game.Click(GameHost.Find<GUISettingsController>().gameObject, "log out");
 
 		Assert.False(LoggedUser.IsUserLogged);
 		Assert.False(Saved("pd.fc") || Saved("sdf.gmb"));
 		Assert.True(Dialog("signinDialog").activeSelf);
+
+		// Signing in again over the menu music plays it on once the current pass ends.
+		SignedIn(account);
+		Game.Wait(12f);
+		Assert.True(GameHost.Get<AudioSource>(AudioManager.Instance, "currentPlayingBackground").isPlaying);
 	}
 
 	/// <summary>The code the service last "emailed" to the address (passwordreset or emailverification).</summary>

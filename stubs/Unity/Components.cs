@@ -346,9 +346,10 @@ namespace UnityEngine
         public float time { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
+        // A clip that reaches its end without looping stops the source, as the engine's does.
         public bool isPlaying
         {
-            get { return playing && clip != null && (loop || Time.time - startedAt < clip.length - time); }
+            get { return playing = playing && clip != null && (loop || Time.time - startedAt < clip.length - time); }
         }
 
         public void Play()
