@@ -58,9 +58,9 @@ public class DashedLineRenderer : MonoBehaviour
         for (int i = 0; i < curveSampling; i++)
         {
             movement += distanceSamples[i];
-            if (movement > maxMovement)
+            if (movement > maxMovement && index < dashNumber * 4)
             {
-                movement = 0.0f;
+                movement -= maxMovement;
                 Vector3 curvePoint = GetCurvePoint(i);
                 Vector3 curvePointNext = GetCurvePoint(i + 1);
                 // Each dash reaches half of dashLength either side of the sample along the local

@@ -11,9 +11,18 @@ public class GUIDailyQuestCountController : MonoBehaviour
     void Start()
     {
         counterText = GetComponent<Text>();
-        // Counts refresh on both data updates and saves; nothing removes these listeners.
+        // Counts refresh on both data updates and saves until this counter is destroyed.
         LoggedUser.Current.onDataUpdate.AddListener(UpdateCounter);
         LoggedUser.Current.onSave.AddListener(UpdateCounter);
+    }
+
+    void OnDestroy()
+    {
+        if (LoggedUser.Current != null)
+        {
+            LoggedUser.Current.onDataUpdate.RemoveListener(UpdateCounter);
+            LoggedUser.Current.onSave.RemoveListener(UpdateCounter);
+        }
     }
 
     private void UpdateCounter()

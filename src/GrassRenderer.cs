@@ -244,9 +244,8 @@ public class GrassRenderer : MonoBehaviour
 		joint.connectedBody = parentRigidBody;
 		// Bones may move closer to their parent but never farther than the starting spacing.
 		joint.maxDistanceOnly = true;
-		// Measured between local positions; both objects are children of this transform, so the
-		// spacing matches.
-		joint.distance = Vector2.Distance(parentRigidBody.transform.localPosition, position);
+		// Measured in world units, as the joint works, so a scaled patch keeps its spacing.
+		joint.distance = Vector2.Distance(parentRigidBody.transform.position, transform.TransformPoint(position));
 
 		go.transform.SetParent(transform);
 		go.transform.localPosition = position;

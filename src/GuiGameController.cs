@@ -1015,8 +1015,8 @@ public class GuiGameController : MonoBehaviour
     {
         if(show)
         {
-            // Closing reopens the dialog that was active on open. previouseDialog is not cleared
-            // here, unlike in the daily quests dialog.
+            // Closing reopens the dialog that was active on open, then clears it, as the daily
+            // quests dialog does.
             this.previouseDialog = this.activeDialog;
             ShowDialog(soundSettingsDialog);
         }
@@ -1025,6 +1025,7 @@ public class GuiGameController : MonoBehaviour
             if(this.previouseDialog != null)
             {
                 ShowDialog(previouseDialog);
+                this.previouseDialog = null;
             }
             else
             {
@@ -1047,6 +1048,7 @@ public class GuiGameController : MonoBehaviour
             feedbackDialog.GetComponent<GUIFeedbackDialogController>().SetReturnCallback(() =>
                 {
                     this.ShowDialog(this.previouseDialog);
+                    this.previouseDialog = null;
                 });
         }
         else

@@ -29,10 +29,20 @@ public class OcclusionCooling : MonoBehaviour {
 
 	// Use this for initialization
 	void Start() {
-		coolingRutine = StartCoroutine(CoolingRutine());
+		// OnEnable has already started the routine; it is started here only when it did not run.
+		if (coolingRutine == null) {
+			coolingRutine = StartCoroutine(CoolingRutine());
+		}
 		PlayerCamera.Instance.onCameraReset.AddListener(CoolObjects);
 		PlayerCamera.Instance.onFastMove.AddListener(CoolObjects);
 
+	}
+
+	private void OnDestroy() {
+		if (PlayerCamera.Instance != null) {
+			PlayerCamera.Instance.onCameraReset.RemoveListener(CoolObjects);
+			PlayerCamera.Instance.onFastMove.RemoveListener(CoolObjects);
+		}
 	}
 
 

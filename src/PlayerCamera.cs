@@ -30,8 +30,8 @@ public class PlayerCamera : MonoBehaviour
 	[SerializeField]
 	private float navigateTime;
 	/// <summary>
-	/// Copy of the inspector navigateTime, restored after each navigation so a one-off travel time
-	/// does not persist.
+	/// Copy of the inspector navigateTime, restored after each navigation, skip or reset so a
+	/// one-off travel time does not persist.
 	/// </summary>
 	private float initilizedNavigateTime;
 
@@ -181,6 +181,7 @@ public class PlayerCamera : MonoBehaviour
 		camera.orthographicSize = cameraSets[0].Size;
 		this.transform.position = new Vector3(position.x, position.y, this.transform.position.z);
 		FollowPlayer = true;
+		navigateTime = this.initilizedNavigateTime;
 		MapGenerator.Instance.UpdateBackgroundLayers();
 		onCameraReset.Invoke();
 	}
@@ -246,6 +247,7 @@ public class PlayerCamera : MonoBehaviour
 		if (navigateToSet)
 		{
 			navigateToSet = false;
+			navigateTime = this.initilizedNavigateTime;
 			SetCameraPosition(navigationEndPoint);
 			camera.orthographicSize = navigationEndSize;
 		}
