@@ -37,9 +37,9 @@ public class GUIDistanceBarController : MonoBehaviour
 				other = GameManager.AllPlayers [1];
 			}
 
-			// calculate width in positive x axis, ratio is capped at 1
+			// calculate width in positive x axis, ratio is kept between -1 and 1
 			// Sign of width tells wheter left player is leading
-			float myWidth = maxWidth * Mathf.Min ((my.transform.position.x - other.transform.position.x) / winDistance, 1);
+			float myWidth = maxWidth * Mathf.Max (Mathf.Min ((my.transform.position.x - other.transform.position.x) / winDistance, 1), -1);
 
 			// Left player is leading
 			if (myWidth > 0) {

@@ -39,10 +39,12 @@ public class GUIFriendRequestNotificationController : GUIGroupListItemController
 						LoggedUser.Current.Friends.GetUserFriends ();
 						gameObject.SetActive (false);
 					} else {
+						notificationItem.Processing = false;
 						SetActionControls (true);
 					}
 				});
 			} else {
+				notificationItem.Processing = false;
 				SetActionControls (true);
 			}
 
@@ -64,10 +66,12 @@ public class GUIFriendRequestNotificationController : GUIGroupListItemController
 					if (!syncResult.HasError) {
 						gameObject.SetActive (false);
 					} else {
+						notificationItem.Processing = false;
 						SetActionControls (true);
 					}
 				});
 			} else {
+				notificationItem.Processing = false;
 				SetActionControls (true);
 			}
 

@@ -195,7 +195,7 @@ public class GUILeaderBoardController : MonoBehaviour
 
                 // The user ranked below every friend goes at the end, but only if the friend list
                 // did not already fill showMax.
-                if (!userPanelWasAdded && sortedFriends.Count <= showMax)
+                if (!userPanelWasAdded && sortedFriends.Count < showMax)
                 {
                     if (orderBy != FriendsOrder.ByDistance || LoggedUser.Current.UserData.LongestRunDistance > 0)
                     {

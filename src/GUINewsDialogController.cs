@@ -21,6 +21,8 @@ public class GUINewsDialogController : MonoBehaviour
 
     private int currentIndex;
 
+    private Sprite newsSprite;
+
     public Notifications.NewsNotification CurrentNewsNotification
     {
         // Throws if Initialize has not run or was given an empty array.
@@ -84,8 +86,13 @@ public class GUINewsDialogController : MonoBehaviour
         this.title.text = notification.Title;
         this.titlecolor.effectColor = notification.TitleColor;
         this.subtitle.text = notification.SubTitle;
-        // A new sprite covering the whole texture with a centred pivot is created on each load.
-        this.image.sprite = Sprite.Create(notification.Image, new Rect(0, 0, notification.Image.width, notification.Image.height), new Vector2(0.5f, 0.5f));
+        // A new sprite covering the whole texture with a centred pivot is created on each load,
+        // and the one made for the previous news is destroyed.
+        if (this.newsSprite != null)
+        {
+            Destroy(this.newsSprite);
+        }
+        this.newsSprite = this.image.sprite = Sprite.Create(notification.Image, new Rect(0, 0, notification.Image.width, notification.Image.height), new Vector2(0.5f, 0.5f));
         this.actionButtonText.text = notification.ButtonText;
         // The button reads "Close" on the last notification, matching what Next does there.
         this.nextButtonText.text = this.currentIndex + 1 < this.notifications.Length ? "Next" : "Close";

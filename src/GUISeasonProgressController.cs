@@ -23,8 +23,9 @@ public class GUISeasonProgressController : MonoBehaviour
     public void UpdateProgress()
     {
         this.seasonText.text = LoggedUser.Current.UserData.Season.ToString();
-        // The "th" suffix is added to every day number.
-        this.seasonDayText.text = LoggedUser.Current.UserData.SeasonDay.ToString() + "th";
+        // The day number takes its English ordinal suffix: 1st, 2nd, 3rd, 4th, ... 11th, ... 21st.
+        int day = LoggedUser.Current.UserData.SeasonDay;
+        this.seasonDayText.text = day.ToString() + (day / 10 % 10 == 1 ? "th" : day % 10 == 1 ? "st" : day % 10 == 2 ? "nd" : day % 10 == 3 ? "rd" : "th");
         this.seasonProgressImage.fillAmount = LoggedUser.Current.UserData.SeasonProgress;
 
         this.UpdateTournamentInfo();
@@ -135,11 +136,11 @@ public class GUISeasonProgressController : MonoBehaviour
 		
 	/// <summary>
 	/// Offset from the start of the tournament's month, divided by a fixed 28 days. Day 15 at 00:00
-	/// gives 14/28 = 0.5. Dates after day 28 give more than 1.
+	/// gives 14/28 = 0.5. Dates after day 28 are kept at the end of the bar, 1.
 	/// </summary>
 	private float GetTournamentPosition(Tournaments.Tournament tournament) 
     {
-		return (float)((tournament.Time - new DateTime(tournament.Time.Year, tournament.Time.Month, 1)).TotalMinutes / TimeSpan.FromDays(28).TotalMinutes);
+		return Mathf.Min((float)((tournament.Time - new DateTime(tournament.Time.Year, tournament.Time.Month, 1)).TotalMinutes / TimeSpan.FromDays(28).TotalMinutes), 1f);
 	}
 		
 }

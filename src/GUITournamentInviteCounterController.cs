@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,8 +17,8 @@ public class GUITournamentInviteCounterController : MonoBehaviour
 	#region Public methods
 	public void UpdateInviteCounter()
 	{
-		// The count includes invites in every state, not only unanswered ones.
-		int notifications = LoggedUser.Current.Notifications.GetNotificationByType(NotificationType.TournamentIvite).Count;
+		// Only invites still waiting for an answer are counted.
+		int notifications = LoggedUser.Current.Notifications.GetNotificationByType(NotificationType.TournamentIvite).Count(n => ((TournamentInviteNotification)n).InviteStatus == TournamentInviteNotification.Status.Invited);
 		if (notifications > 0)
 		{
 			counter.text = notifications.ToString();

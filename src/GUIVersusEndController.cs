@@ -44,8 +44,16 @@ public class GUIVersusEndController : MonoBehaviour
 
     private void Start()
     {
-        // Quest panels redraw whenever the user's data updates.
+        // Quest panels redraw whenever the user's data updates, until this screen is destroyed.
         LoggedUser.Current.onDataUpdate.AddListener(UpdateQuests);
+    }
+
+    private void OnDestroy()
+    {
+        if (LoggedUser.Current != null)
+        {
+            LoggedUser.Current.onDataUpdate.RemoveListener(UpdateQuests);
+        }
     }
 
     private void UpdateQuests()
