@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
@@ -168,9 +169,10 @@ public class AutoplayManager : MonoBehaviour {
 				LoggedUser.Current.UserData.EquipedItems.Clear();
 				LoggedUser.Current.UserData.EquipedItems = GetBotItems(loginToken);
 				LoggedUser.Current.SaveUser();
-				NetworkManager.Current.ReconnectToPhoton();
-				GuiGameController.HideProcessingDialog();
 			}
+			// On an error the current user stays and goes back online for the next game.
+			NetworkManager.Current.ReconnectToPhoton();
+			GuiGameController.HideProcessingDialog();
 		});
 	}
 
@@ -353,15 +355,15 @@ public class GameRecord {
 
 	private RecordEvent ParseRecordEvent(XElement data) {
 		var recordEvent = new RecordEvent();
-		recordEvent.Time = float.Parse(data.Attribute("time").Value);
-		recordEvent.Distance = float.Parse(data.Attribute("distance").Value);
+		recordEvent.Time = float.Parse(data.Attribute("time").Value, CultureInfo.InvariantCulture);
+		recordEvent.Distance = float.Parse(data.Attribute("distance").Value, CultureInfo.InvariantCulture);
 		recordEvent.Action = (RecordAction)int.Parse(data.Attribute("action").Value);
 
 		switch (recordEvent.Action) {
 			case RecordAction.None:
 				break;
 			case RecordAction.Jump:
-				recordEvent.JumpLength = float.Parse(data.Attribute("jump-length").Value);
+				recordEvent.JumpLength = float.Parse(data.Attribute("jump-length").Value, CultureInfo.InvariantCulture);
 				recordEvent.WallJump = bool.Parse(data.Attribute("wall-jump").Value);
 				break;
 			case RecordAction.Ability1:

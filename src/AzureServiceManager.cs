@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Xml.Linq;
+using System.Globalization;
 
 
 /// <summary>
@@ -70,7 +71,6 @@ public class AzureServiceManager : MonoBehaviour
     {
         instance = this;
       
-        queue = AzureServiceManagerQueue.LoadQueue();
         StartCoroutine(ProcessQueueCorutine());
         
     }
@@ -200,7 +200,8 @@ public class AzureServiceManager : MonoBehaviour
 
     public void Awake()
     {
-       
+        // Loaded here, not in Start, so a manager that Instance has just created has its queue at once.
+        queue = AzureServiceManagerQueue.LoadQueue();
     }
 
     /// <summary>
@@ -208,17 +209,16 @@ public class AzureServiceManager : MonoBehaviour
     /// </summary>
     private void ServiceCall(string endpoint, AzureServiceCallback callback, HttpType httpType, params KeyValuePair<string, string>[] serviceParams)
     {
-        // GET parameters go into the query string without URL encoding, so values that contain
-        // '&', '=' or spaces would change the request.
+        // GET parameter values are URL encoded into the query string.
         if (httpType == HttpType.Get)
         {
             string params_string = string.Empty;
             if (serviceParams.Length > 0)
             {
-                params_string = "?" + serviceParams[0].Key + "=" + serviceParams[0].Value;
+                params_string = "?" + serviceParams[0].Key + "=" + WWW.EscapeURL(serviceParams[0].Value);
                 for (int i = 1; i < serviceParams.Length; i++)
                 {
-                    params_string += "&" + serviceParams[i].Key + "=" + serviceParams[i].Value;
+                    params_string += "&" + serviceParams[i].Key + "=" + WWW.EscapeURL(serviceParams[i].Value);
                 }
             }
 
@@ -289,11 +289,12 @@ public class AzureServiceManager : MonoBehaviour
         }
         else
         {
+            JSONObject json_object = null;
             try
             {
                 Debug.Log(string.Format("Service response:{0}", result));
 
-                JSONObject json_object = new JSONObject(result, false);
+                json_object = new JSONObject(result, false);
 
                 if (callback != null)
                 {
@@ -309,7 +310,8 @@ public class AzureServiceManager : MonoBehaviour
                 {
                     Debug.LogError(e.InnerException.Message);
                 }
-                if (callback != null)
+                // A callback that throws has already had its answer, so only a parse failure calls it.
+                if (callback != null && json_object == null)
                 {
                     callback.Invoke(new AzureServiceResult() { HasError = true, ErrorMessage = e.Message });
                 }
@@ -539,8 +541,8 @@ public class AzureServiceManager : MonoBehaviour
         Instance.ServiceCall("updateresults", callback, HttpType.Post,
             new KeyValuePair<string, string>("runId", runId),
             new KeyValuePair<string, string>("winnerId", winnerId),
-            new KeyValuePair<string, string>("runDistance", distance.ToString()),
-            new KeyValuePair<string, string>("runTime", time.ToString()),
+            new KeyValuePair<string, string>("runDistance", distance.ToString(CultureInfo.InvariantCulture)),
+            new KeyValuePair<string, string>("runTime", time.ToString(CultureInfo.InvariantCulture)),
             new KeyValuePair<string, string>("bcCollected", bcCollected.ToString()),
             new KeyValuePair<string, string>("isPrivate", isPrivate ? "1" : "0"),
             new KeyValuePair<string, string>("runData", runXmlData),
@@ -568,8 +570,8 @@ public class AzureServiceManager : MonoBehaviour
                 new StringKeyValuePair("runCost", runcost.ToString()),
                 new StringKeyValuePair("bcCollected", bcCollected.ToString()),
                 new StringKeyValuePair("logintoken", LoggedUser.Current.UserData.LoginToken??string.Empty),
-                new StringKeyValuePair("runDistance", distance.ToString()),
-                new StringKeyValuePair("runTime", time.ToString()),
+                new StringKeyValuePair("runDistance", distance.ToString(CultureInfo.InvariantCulture)),
+                new StringKeyValuePair("runTime", time.ToString(CultureInfo.InvariantCulture)),
                 new StringKeyValuePair("runData", runXmlData)
             }
         }

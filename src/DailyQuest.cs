@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -269,9 +270,7 @@ public class DailyQuest
 		DateTime.TryParse(data["created"].str, out result);
 		IsComplete = data["questacquired"].b;
 		Created = result.ToUniversalTime();
-		// Both this and IsComplete read the "questacquired" key, and IsClaimed then copies
-		// IsComplete.
-		QuestRewardType = (int)data["questacquired"].n;
+		QuestRewardType = (int)data["rewardtype"].n;
 		RewardValue = data["rewardvalue"].str;
 		Title = data["title"].str;
 		IsClaimed = IsComplete;
@@ -324,13 +323,12 @@ public class DailyQuest
 		string result = string.Empty;
 		if (GetQuestType() == QuestType.TimeChallenge && runTimeCaptured)
 		{
-			// Values are formatted with the current culture, so a decimal separator may be a
-			// comma.
-			result = string.Format("<quest id=\"{0}\" time=\"{1}\" />", QuestId, runTime);
+			// Values are formatted with the invariant culture, so the decimal separator is a point.
+			result = string.Format(CultureInfo.InvariantCulture, "<quest id=\"{0}\" time=\"{1}\" />", QuestId, runTime);
 		}
 		else if (GetQuestType() == QuestType.RunTotalAny || GetQuestType() == QuestType.RunTotalRanked || GetQuestType() == QuestType.RunTotalRankedWin)
 		{
-			result = string.Format("<quest id=\"{0}\" distance=\"{1}\" />", QuestId, runDistance);
+			result = string.Format(CultureInfo.InvariantCulture, "<quest id=\"{0}\" distance=\"{1}\" />", QuestId, runDistance);
 		}
 		return result;
 	}

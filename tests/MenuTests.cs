@@ -85,6 +85,7 @@ public class MenuTests
 		Assert.Equal(new[] { "Warm up", "Long run", "Sprint" }, panels.Take(3).Select(p => GameHost.Get<Text>(p, "questTitle").text));
 		Assert.Equal(new[] { "0/3", "0/500m", "-" }, panels.Take(3).Select(p => GameHost.Get<Text>(p, "questProgress").text));
 		Assert.Equal("Make 3 runs in any play mode.", GameHost.Get<Text>(panels[0], "questDescription").text);
+		Assert.All(LoggedUser.Current.UserData.DailyQuests, q => Assert.Equal(DailyQuest.RewardType.Brocoins, q.GetRewardType()));
 		Game.Wait(0.1f);
 		Assert.StartsWith("Time left \n 23:", GameHost.Get<Text>(dialog.GetComponent<GUIDailyQuestDialogController>(), "timeLeft").text);
 		Assert.False(bubble.activeSelf);

@@ -2,6 +2,7 @@
 // recording the player's jumps and abilities against the second phone, the record saved to amd.gmb,
 // and a later start replaying it with RecordPlayerController, then going on as one of the bots.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -97,30 +98,40 @@ public class ReplayTests : IDisposable
 		}
 		File.WriteAllText(Path.Combine(data, "bots.xml"), "<ArrayOfString><string>" + botToken + "</string></ArrayOfString>");
 
-		// A later start: the record is offered for autoplay and replayed in the next ranked game.
-		Game.Start(data);
-		Assert.True(Game.StepUntil(() => NetworkManager.IsConnected && PhotonNetwork.insideLobby, 20f));
-		loadout = RankedLoadout();
-		Assert.Equal("Autoplay (1 available)", GameHost.Get<Text>(loadout, "replayText").text);
-		Toggle autoplay = GameHost.Get<Toggle>(loadout, "autoreplayToggle");
-		Assert.True(autoplay.interactable);
-		autoplay.isOn = true;
-		Assert.True(AutoplayManager.Instance.IsReplaying);
-		rival = Race(loadout);
-		player = GameManager.MyPlayer;
-		Assert.IsType<RecordPlayerController>(player.PlayerController);
-		OnGround(player);
-		Assert.True(Game.StepUntil(() => player.inJump));
-		Assert.InRange(player.transform.position.x, jumpAt, jumpAt + 0.3f);
-		player.mana = 100f;
-		Assert.True(Game.StepUntil(() => player.mana < 100f));
-		Assert.InRange(player.transform.position.x, abilityAt, abilityAt + 0.3f);
-		Assert.Equal(70f, player.mana, 0);
+		// A later start, on a device that writes decimals with a comma: the record is offered for
+		// autoplay and replayed as it was written in the next ranked game.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Game.Start(data);
+			Assert.True(Game.StepUntil(() => NetworkManager.IsConnected && PhotonNetwork.insideLobby, 20f));
+			loadout = RankedLoadout();
+			Assert.Equal("Autoplay (1 available)", GameHost.Get<Text>(loadout, "replayText").text);
+			Toggle autoplay = GameHost.Get<Toggle>(loadout, "autoreplayToggle");
+			Assert.True(autoplay.interactable);
+			autoplay.isOn = true;
+			Assert.True(AutoplayManager.Instance.IsReplaying);
+			rival = Race(loadout);
+			player = GameManager.MyPlayer;
+			Assert.IsType<RecordPlayerController>(player.PlayerController);
+			OnGround(player);
+			Assert.True(Game.StepUntil(() => player.inJump));
+			Assert.InRange(player.transform.position.x, jumpAt, jumpAt + 0.3f);
+			player.mana = 100f;
+			Assert.True(Game.StepUntil(() => player.mana < 100f));
+			Assert.InRange(player.transform.position.x, abilityAt, abilityAt + 0.3f);
+			Assert.Equal(70f, player.mana, 0);
 
-		// After the game the autoplay signs in as a bot and looks for the next game.
-		RivalDies(rival);
-		Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerId == botId, 20f));
-		Assert.True(Game.StepUntil(() => GuiGameController.Instance.findingGameDialog.gameObject.activeSelf, 20f));
+			// After the game the autoplay signs in as a bot and looks for the next game.
+			RivalDies(rival);
+			Assert.True(Game.StepUntil(() => LoggedUser.Current.UserData.PlayerId == botId, 20f));
+			Assert.True(Game.StepUntil(() => GuiGameController.Instance.findingGameDialog.gameObject.activeSelf, 20f));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 	// Steps the given seconds of game time with the rival standing at x.
 	static void Hold(MatchTests.Opponent rival, float x, float seconds)

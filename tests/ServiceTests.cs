@@ -1,6 +1,7 @@
 // The rules the account jobs rest on: the service queue's passes, a start on an unreadable saved
-// player, and an unreachable service as AzureServiceManager hands it on.
+// player, and an unreachable service and a failing caller as AzureServiceManager hands them on.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -66,5 +67,20 @@ public class ServiceTests
 		AzureServiceManager.GetUser("no-such-token", r => unreachable = r);
 		Assert.True(Game.StepUntil(() => unreachable != null, 20f));
 		Assert.True(unreachable.HasError && unreachable.ConnectionUnavailable);
+	}
+
+	[Fact]
+	public void A_caller_that_fails_on_its_answer_is_not_called_again_with_an_error()
+	{
+		Game.Start();
+		List<AzureServiceResult> answers = new List<AzureServiceResult>();
+		AzureServiceManager.GetLatestVersion(r =>
+		{
+			answers.Add(r);
+			throw new InvalidOperationException("the caller fails on the answer");
+		});
+		Assert.True(Game.StepUntil(() => answers.Count > 0));
+		Game.Wait(0.5f);
+		Assert.False(Assert.Single(answers).HasError);
 	}
 }

@@ -1,6 +1,7 @@
 // Training runs: the loadout's training button starts the offline game; the test plays the
 // engine's part (ground, coins, potions, checkpoints and obstacles reach the player as triggers).
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -257,5 +258,39 @@ public class TrainingTests
 			Assert.Equal(distance, Game.Backend.State.AccountById(me).LongestRunDistance, 1);
 		AzureServiceManagerQueue queue = GameHost.Get<AzureServiceManagerQueue>(AzureServiceManager.Instance, "queue");
 		Assert.True(Game.StepUntil(() => !queue.QueueItems.Any(i => i.Endpoint == "updatesoloresults")));
+	}
+
+	[Fact]
+	public void On_a_device_that_writes_decimals_with_a_comma_the_runs_distance_and_the_sprints_time_reach_the_service()
+	{
+		string email = "train-comma-" + System.Guid.NewGuid().ToString("N") + "@example.com";
+		Game.CreateAccount(email, "secret1");
+		Quest sprint;
+		lock (Game.Backend.State)
+		{
+			sprint = Game.Backend.State.AccountByEmail(email).Quests.Single(q => q.QuestType == (int)DailyQuest.QuestType.TimeChallenge);
+			sprint.RequiredRunDistance = 10f;
+		}
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Player player = StartTraining(email);
+			string me = LoggedUser.Current.UserData.PlayerId;
+			Game.Wait(2f);
+			GUITrainingEndController end = Die(player);
+			float distance = LoggedUser.Current.UserData.LongestRunDistance;
+			float time = LoggedUser.Current.UserData.DailyQuests.Single(q => q.GetQuestType() == DailyQuest.QuestType.TimeChallenge).RunTime;
+			Assert.True(time > 0f);
+
+			Game.Click(end.gameObject, "menu");
+			Assert.True(Game.StepUntil(() => { lock (Game.Backend.State) return Game.Backend.State.AccountById(me).LongestRunDistance > 0f; }, 40f));
+			lock (Game.Backend.State)
+				Assert.Equal((distance, time), (Game.Backend.State.AccountById(me).LongestRunDistance, sprint.RunTime));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 }

@@ -122,9 +122,8 @@ public class BackendService
 
 	private static float Number(string text)
 	{
-		// The client writes numbers in its own culture.
 		float value;
-		if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || float.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out value))
+		if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 			return value;
 		return 0f;
 	}
@@ -181,6 +180,7 @@ public class BackendService
 			{
 				["created"] = Date(q.Created),
 				["questacquired"] = q.Acquired,
+				["rewardtype"] = q.RewardType,
 				["rewardvalue"] = q.RewardValue,
 				["title"] = q.Title,
 				["questid"] = q.QuestId,

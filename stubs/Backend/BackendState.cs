@@ -260,7 +260,7 @@ public class StoreEntry
 /// <summary>A quest in the seed, and each player's copy of it with the progress.</summary>
 public class Quest
 {
-	public int QuestId, QuestType;
+	public int QuestId, QuestType, RewardType;
 	public string Title, RewardValue;
 	public int? RequiredAbility1, RequiredAbility2, RequiredBrocoinCount, RequiredRunCount;
 	public float? RequiredRunDistance, RequiredRunTime;
