@@ -257,12 +257,14 @@ public class Notifications
 		{
 			var request = new WWW(imageUrl);
 			yield return request;
-			// On a failed download IsReady stays false and nothing is saved.
-			if (string.IsNullOrEmpty(request.error))
+			var texture = new Texture2D(2, 2);
+			// On a failed download, or an answer that is no image, IsReady stays false and nothing
+			// is saved.
+			if (string.IsNullOrEmpty(request.error) && texture.LoadImage(request.bytes))
 			{
 
 
-				Image = request.texture;
+				Image = texture;
 				jsonData.AddField("imagedata", System.Convert.ToBase64String(Image.EncodeToPNG()));
 				// Writes the cached image into the wrapped notification's Message so it is kept
 				// when the user is saved.

@@ -244,14 +244,16 @@ public class SocialTests
 		Nav.backButton.onClick.Invoke();
 		Assert.False(gg.newsDialog.gameObject.activeSelf);
 	}
-	[Fact]
-	public void News_whose_image_fails_to_download_is_not_shown_nor_saved()
+	[Theory]
+	[InlineData("missing.png")]
+	[InlineData("getlatestclientversion")] // an answer that is no picture
+	public void News_whose_image_cannot_be_fetched_is_not_shown_nor_saved(string image)
 	{
 		string data = Game.Start();
 		string email = "lost" + Guid.NewGuid().ToString("N") + "@example.com";
 		Game.CreateAccount(email, "secret1");
 		lock (Game.Backend.State)
-			Game.Backend.State.AccountByEmail(email).Notifications.Single(n => n.Type == Notification.News).NewsItem = new NewsItem { Title = "Lost", Image = "missing.png" };
+			Game.Backend.State.AccountByEmail(email).Notifications.Single(n => n.Type == Notification.News).NewsItem = new NewsItem { Title = "Lost", Image = image };
 		Game.SignIn(email);
 		List<Notifications.Notification> news = LoggedUser.Current.Notifications.GetNotificationByType(Notifications.NotificationType.News);
 		Assert.True(Game.StepUntil(() => news.Count == 1));

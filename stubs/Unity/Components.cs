@@ -160,10 +160,11 @@ namespace UnityEngine
             this.height = height;
         }
 
-        // Keeps the bytes; a PNG's size is read from its header.
+        // Keeps the bytes of a PNG or a JPEG (by their signatures) and refuses others; a PNG's size
+        // is read from its header.
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length == 0)
+            if (data == null || data.Length < 3 || !((data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N') || (data[0] == 0xFF && data[1] == 0xD8 && data[2] == 0xFF)))
                 return false;
             this.data = data;
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')

@@ -63,17 +63,7 @@ namespace UnityEngine
 		public bool isDone { get { return task.IsCompleted; } }
 		public string error { get { return isDone ? failure : null; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(body) : ""; } }
-
-		public Texture2D texture
-		{
-			get
-			{
-				Texture2D tex = new Texture2D(2, 2);
-				if (isDone)
-					tex.LoadImage(body);
-				return tex;
-			}
-		}
+		public byte[] bytes { get { return isDone ? body : new byte[0]; } }
 
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 	}
