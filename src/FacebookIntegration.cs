@@ -71,6 +71,8 @@ public class FacebookIntegration : MonoBehaviour
     {
         GuiGameController.ShowProcessingDialog("Signing in with Facebook...", delegate
         {
+            FileStorage.Delete(FB_LOGIN_FILE);
+            instance.processToken = null;
             instance.StopCoroutine(instance.authenticationCheckCorutine);
             GuiGameController.ShowSignInDialog(true);
         });
@@ -110,6 +112,8 @@ public class FacebookIntegration : MonoBehaviour
 
         GuiGameController.ShowProcessingDialog("Signing in with Facebook...", delegate
         {
+            FileStorage.Delete(FB_LOGIN_FILE);
+            instance.processToken = null;
             instance.StopCoroutine(instance.authenticationCheckCorutine);
             GuiGameController.ShowSignInDialog(true);
         });
@@ -181,6 +185,13 @@ public class FacebookIntegration : MonoBehaviour
                                         MenuNavigationController.Instance.NavigateToMainMenu();
                                         AudioManager.PlayBackroundContinuous(BackgroundClip.Menu1, null);
                                     }
+                                    else
+                                    {
+                                        GuiGameController.ShowInformationDialog("Error", "Login failed.", delegate
+                                        {
+                                            GuiGameController.ShowSignInDialog(true);
+                                        });
+                                    }
                                 });
                             }
                             else
@@ -191,6 +202,10 @@ public class FacebookIntegration : MonoBehaviour
                                     {
                                         instance.OnOperationFinishCallabck();
                                         GuiGameController.HideProcessingDialog(false);
+                                    }
+                                    else
+                                    {
+                                        GuiGameController.ShowInformationDialog("Error", "Login failed.", null);
                                     }
                                 });
                             }

@@ -44,8 +44,7 @@ public class GUILoginController : MonoBehaviour
                     AzureServiceManager.GetUser(loginToken, (result) =>
                     { // login sequence is successfull
 						
-                        // On a user-data error the processing dialog is left open; only success
-                        // hides it.
+                        // On a user-data error the sign-in dialog shows again with a message.
                         if (!result.HasError) 
 						{
                             // The user is loaded and saved before the Photon reconnect, so the
@@ -57,6 +56,11 @@ public class GUILoginController : MonoBehaviour
 							GuiGameController.HideProcessingDialog(false);
 							AudioManager.PlayBackroundContinuous(BackgroundClip.Menu1, null);
 						}
+                        else
+                        {
+                            this.loginValidation.text = "Unable to get user data. Try again.";
+                            GuiGameController.ShowSignInDialog(true);
+                        }
                     });
                 }
                 else 

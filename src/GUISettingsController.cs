@@ -102,13 +102,14 @@ public class GUISettingsController : MonoBehaviour
     }
 
     /// <summary>
-    /// The nickname is set locally and shown before the service call, so it stays changed even if
-    /// the call fails. An unchanged name makes no call.
+    /// The nickname is set locally and shown before the service call, and set back if the call
+    /// fails. An unchanged name makes no call.
     /// </summary>
     public void ChangeNickname(InputField nicknameInput)
     {
         if (LoggedUser.Current.UserData.PlayerNick != nicknameInput.text)
         {
+            string previousNick = LoggedUser.Current.UserData.PlayerNick;
             LoggedUser.Current.UserData.PlayerNick = nicknameInput.text;
             this.BindValues();
 
@@ -128,10 +129,14 @@ public class GUISettingsController : MonoBehaviour
                             LoggedUser.Current.UserData.PlayerNickHash = "#" + result.Result["nicknamehash"].n.ToString();
                             LoggedUser.Current.SaveUser();
                         }
-                        else if (LoggedUser.Current.UserData.TutorialActive)
+                        else
                         {
-                            GameTutorialManager.Instance.ReInitializeTutorialStep(GameTutorialManager.TutorialStepEnum.SetNickName);
-
+                            LoggedUser.Current.UserData.PlayerNick = previousNick;
+                            this.BindValues();
+                            if (LoggedUser.Current.UserData.TutorialActive)
+                            {
+                                GameTutorialManager.Instance.ReInitializeTutorialStep(GameTutorialManager.TutorialStepEnum.SetNickName);
+                            }
                         }
                     }
                 )

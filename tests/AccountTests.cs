@@ -118,6 +118,20 @@ public class AccountTests
 	}
 
 	[Fact]
+	public void A_sign_in_whose_player_data_is_then_refused_reopens_the_sign_in_with_a_message()
+	{
+		Game.Start();
+		Account account = Player("nodata");
+		SignIn(account.Email);
+		// The connection drops once the credentials are on their way.
+		AzureServiceManager.Instance.baseAddress = "http://127.0.0.1:1/";
+
+		Assert.True(Game.StepUntil(() => Login.loginValidation.text == "Unable to get user data. Try again." && Dialog("signinDialog").activeSelf));
+		Assert.False(LoggedUser.IsUserLogged);
+		Assert.False(Dialog("processingDialog").activeSelf);
+	}
+
+	[Fact]
 	public void A_wrong_password_is_refused_and_reopens_the_sign_in()
 	{
 		Game.Start();
@@ -255,6 +269,28 @@ public class AccountTests
 	}
 
 	[Fact]
+	public void A_facebook_sign_in_whose_player_data_is_then_refused_says_so_and_offers_the_sign_in()
+	{
+		Game.Start();
+		Game.Click(Dialog("signinDialog"), "facebook");
+		string facebookId = "fb-" + Guid.NewGuid().ToString("N");
+		FacebookSignsIn(facebookId);
+		// The service ends the new player's session before the game asks for the player's data.
+		lock (Game.Backend.State)
+		{
+			string id = Game.Backend.State.Accounts.Single(a => a.FacebookId == facebookId).Id;
+			Game.Backend.State.Sessions.Remove(Game.Backend.State.Sessions.Single(s => s.Value.AccountId == id).Key);
+		}
+
+		Assert.True(Game.StepUntil(() => Dialog("informationDialog").activeSelf));
+		Assert.Equal("Login failed.", GameHost.Get<Text>(GuiGameController.Instance, "informationDialogText").text);
+		Assert.False(Dialog("processingDialog").activeSelf);
+		Game.Click(Dialog("informationDialog"), "ok");
+		Assert.True(Dialog("signinDialog").activeSelf);
+		Assert.False(LoggedUser.IsUserLogged);
+	}
+
+	[Fact]
 	public void A_facebook_sign_in_in_progress_resumes_at_the_next_start()
 	{
 		string data = Game.Start();
@@ -335,7 +371,7 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void A_new_nickname_shows_with_its_number_from_the_service()
+	public void A_new_nickname_the_service_does_not_take_is_set_back_and_sent_again_shows_with_its_number()
 	{
 		Game.Start();
 		Account account = Player("nick");
@@ -343,6 +379,15 @@ public class AccountTests
 		Game.Click(Game.Screen(MenuScreens.MainMenu), "settings");
 		Game.Click(Game.Screen(MenuScreens.SettingsMenu), "nickname");
 		Dialog("changeNicknameDialog").GetComponentInChildren<InputField>().text = "Speedy";
+
+		// The connection drops: the name is set back and the dialog stays for another try.
+		string address = AzureServiceManager.Instance.baseAddress;
+		AzureServiceManager.Instance.baseAddress = "http://127.0.0.1:1/";
+		Game.Click(Dialog("changeNicknameDialog"), "ok");
+		Assert.True(Game.StepUntil(() => GameHost.Find<GUISettingsController>().nicknameText.text == "Runner"));
+		Assert.Equal("Runner", LoggedUser.Current.UserData.PlayerNick);
+		Assert.True(Dialog("changeNicknameDialog").activeSelf);
+		AzureServiceManager.Instance.baseAddress = address;
 		Game.Click(Dialog("changeNicknameDialog"), "ok");
 
 		Assert.True(Game.StepUntil(() => !Dialog("changeNicknameDialog").activeSelf));
