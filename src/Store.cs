@@ -112,6 +112,10 @@ public sealed class Store {
                 SaveData();
             });
         }
+        else
+        {
+            SaveData();
+        }
     }
 
     /// <summary>
