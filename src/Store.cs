@@ -355,7 +355,9 @@ public class StoreData {
     public void RemoveInventoryItem(InventoryItem item) {
         if(inventory.ContainsKey(item.UniqueItemId)) {
             inventory.Remove(item.UniqueItemId);
-            inventoryStoreId.Remove(item.Id);
+            // The store id stays owned while another copy of the item remains.
+            if (!inventory.Values.Any(i => i.Id == item.Id))
+                inventoryStoreId.Remove(item.Id);
         }
     }
 
