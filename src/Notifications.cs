@@ -273,6 +273,10 @@ public class Notifications
 
 				IsReady = true;
 			}
+			else
+			{
+				UnityEngine.Object.Destroy(texture);
+			}
 		}
 
 	}

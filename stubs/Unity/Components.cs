@@ -164,10 +164,12 @@ namespace UnityEngine
         // is read from its header.
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 3 || !((data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N') || (data[0] == 0xFF && data[1] == 0xD8 && data[2] == 0xFF)))
+            bool png = data != null && data.Length >= 4 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G';
+            bool jpeg = data != null && data.Length >= 3 && data[0] == 0xFF && data[1] == 0xD8 && data[2] == 0xFF;
+            if (!png && !jpeg)
                 return false;
             this.data = data;
-            if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
+            if (png && data.Length >= 24)
             {
                 width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
                 height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
