@@ -47,9 +47,9 @@ public abstract class InterpolationBufferState
 
 					foreach (System.Collections.DictionaryEntry item in events) 
 					{
-						Hashtable eventigzhe = (Hashtable)(item.Value);
+						Hashtable eventData = (Hashtable)(item.Value);
 
-						tempEvents.Add (new KeyValuePair<int, Hashtable> ((int)eventigzhe [0], (Hashtable)eventigzhe [1]));
+						tempEvents.Add (new KeyValuePair<int, Hashtable> ((int)eventData [0], (Hashtable)eventData [1]));
 					}
 						
 					// Removed once returned, so each event fires only once even though this is
