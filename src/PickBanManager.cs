@@ -40,8 +40,8 @@ public class PickBanManager : Photon.PunBehaviour
                 stream.Serialize(ref currentTurnIndex);
             } else
             {
-                var currentRemainingTurnTime = (float)0;
-                var currentTurnIndex = (int)0;
+                var currentRemainingTurnTime = 0f;
+                var currentTurnIndex = 0;
                 stream.Serialize(ref currentRemainingTurnTime);
                 currentSession.RemainingTurnTime = currentRemainingTurnTime;
                 stream.Serialize(ref currentTurnIndex);
