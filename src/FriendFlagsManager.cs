@@ -35,9 +35,9 @@ public class FriendFlagsManager : MonoBehaviour {
                 Vector3 position = WorldBlock.GetGroundPosition(block, sortedFriends[processingFlagIndex].LongestRunDistance);
                 // Flags are parented here so that ResetFlags can find them among the children and
                 // recycle them.
-                GameObject gameObject = friendRunFlagObjectPool.GetObjectFromPool();
-                gameObject.transform.SetParent(transform);
-                gameObject.transform.position = position;
+                GameObject flagObject = friendRunFlagObjectPool.GetObjectFromPool();
+                flagObject.transform.SetParent(transform);
+                flagObject.transform.position = position;
                 processingFlagIndex++;
             }
         }
