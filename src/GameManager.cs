@@ -382,8 +382,8 @@ public class GameManager : Photon.PunBehaviour
                 myPlayer.PlayerController = myPlayer.gameObject.AddComponent<RecordPlayerController>();
                 myPlayer.PlayerController.Initialize(myPlayer);
 
-                RecordPlayerController rpc = (RecordPlayerController)myPlayer.PlayerController;
-                rpc.LoadRecord(AutoplayManager.Instance.GetSelectedGameRecord());
+                RecordPlayerController recordController = (RecordPlayerController)myPlayer.PlayerController;
+                recordController.LoadRecord(AutoplayManager.Instance.GetSelectedGameRecord());
             }
         }
     }
