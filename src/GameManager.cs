@@ -419,11 +419,11 @@ public class GameManager : Photon.PunBehaviour
 
     public static string[] GetPlayerItems(string playerId)
     {
-        var ph =  GetPhotonPlayer(playerId);
+        var photonPlayer =  GetPhotonPlayer(playerId);
 
-        if (ph != null)
+        if (photonPlayer != null)
         {
-            return ph.customProperties["items"] as string[];
+            return photonPlayer.customProperties["items"] as string[];
         }
 
         return new string[0];
@@ -617,11 +617,11 @@ public class GameManager : Photon.PunBehaviour
             if (PhotonNetwork.isMasterClient)
             {
                 bool allLoaded = true;
-                var ph = PhotonNetwork.playerList;
-                for (int i = 0; i < ph.Length; i++)
+                var photonPlayers = PhotonNetwork.playerList;
+                for (int i = 0; i < photonPlayers.Length; i++)
                 {
-                    Debug.Log("player id" + i + " " + (bool)ph[i].customProperties["loaded"]);
-                    allLoaded &= (bool)ph[i].customProperties["loaded"];
+                    Debug.Log("player id" + i + " " + (bool)photonPlayers[i].customProperties["loaded"]);
+                    allLoaded &= (bool)photonPlayers[i].customProperties["loaded"];
                 }
                 
                 if (allLoaded && PhotonNetwork.room.customProperties.ContainsKey("gameid") && !string.IsNullOrEmpty(PhotonNetwork.room.customProperties["gameid"] as string))
@@ -903,7 +903,7 @@ public class GameManager : Photon.PunBehaviour
 
     private static void SetUserData(bool loaded)
     {
-        var p = PhotonNetwork.player;
+        var localPlayer = PhotonNetwork.player;
 
         Hashtable props = new Hashtable();
         props.Add("loaded", (loaded));
@@ -915,17 +915,17 @@ public class GameManager : Photon.PunBehaviour
         props.Add("ability2", (int)GUILoadoutController.selectedAbility2);
         props.Add("items", LoggedUser.Current.UserData.EquipedItems.ToArray());
 
-        p.SetCustomProperties(props);
+        localPlayer.SetCustomProperties(props);
     }
 
     public static void SetUserReady(bool isReady)
     {
-        var p = PhotonNetwork.player;
+        var localPlayer = PhotonNetwork.player;
 
         Hashtable props = new Hashtable();
         props.Add("isready", (isReady));
 
-        p.SetCustomProperties(props);
+        localPlayer.SetCustomProperties(props);
     }
 
     public static void SetUserAsPlayer(int index)
@@ -1023,11 +1023,11 @@ public class GameManager : Photon.PunBehaviour
             return;
         }
 
-        var p = PhotonNetwork.player;
+        var localPlayer = PhotonNetwork.player;
 
         Hashtable props = new Hashtable();
         props.Add("loaded", (false));
-        p.SetCustomProperties(props);
+        localPlayer.SetCustomProperties(props);
 
         var resolut = PhotonNetwork.LeaveRoom();
         
