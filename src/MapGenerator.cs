@@ -333,8 +333,8 @@ public class MapGenerator : MonoBehaviour {
 			// Without a ceiling, the first block's top is aligned to the height of the previous
 			// section's last top.
 			if (createdSection.disableCeiling) {
-				var firstBlock = (WorldBlock)createdSection.fistBlock;
-				var lastBlock = (WorldBlock)((WorldSectionContainer)lastGeneratedBlock).lastBlock;
+				var firstBlock = createdSection.fistBlock;
+				var lastBlock = ((WorldSectionContainer)lastGeneratedBlock).lastBlock;
 				var posTemp = firstBlock.top.transform.position;
 				firstBlock.top.transform.position =
 					new Vector3(posTemp.x, lastBlock.top.transform.position.y, posTemp.z);
