@@ -412,8 +412,7 @@ public class MapGenerator : MonoBehaviour {
 	private float GetLvlProgress() {
 		// The curve is sampled at generatedDistance / maxLvlProgressDistance and the result is
 		// clamped to 0..1.
-		var progress = Mathf.Min(1, Mathf.Max(0, wolrdBuildingLvlProgress.Evaluate(generatedDistance / maxLvlProgressDistance)));
-		return progress;
+		return Mathf.Min(1, Mathf.Max(0, wolrdBuildingLvlProgress.Evaluate(generatedDistance / maxLvlProgressDistance)));
 	}
 
 	/// <summary>
