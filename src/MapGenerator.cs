@@ -244,9 +244,9 @@ public class MapGenerator : MonoBehaviour {
 	/// Takes a block from the layer's pool and chains it after the layer's last block. Then adds
 	/// its width to the layer's GeneratedDistance.
 	/// </summary>
-	private void GetBackgroundBlock(int i, int backgroundSectionIndex) {
-		var backgroundLayer = backgroundLayers[i];
-		var backgroundObject = backgroundPools[i][backgroundSectionIndex].GetObjectFromPool();
+	private void GetBackgroundBlock(int layerIndex, int backgroundSectionIndex) {
+		var backgroundLayer = backgroundLayers[layerIndex];
+		var backgroundObject = backgroundPools[layerIndex][backgroundSectionIndex].GetObjectFromPool();
 		var backgroundBlockGenerated = backgroundObject.GetComponent<IWorldBlock>();
 		backgroundBlockGenerated.transform.SetParent(backgroundLayer.BackgroundContainer.transform);
 		backgroundBlockGenerated.Recreate();
