@@ -420,14 +420,14 @@ public class MapGenerator : MonoBehaviour {
 	/// and 3 give 25 and 75. If all are zero, each group with sections gets 100 / their count.
 	/// </summary>
 	private float[] GetSectionGroupRepresentations(float lvlProgress) {
-		var result = 0f;
+		var total = 0f;
 		var groups = 0;
 		var representations = new float[worldBuildingSectionGroups.Length];
 
 		for (int i = 0; i < representations.Length; i++) {
 			if (worldBuildingSectionGroups[i].wolrdBuildingSections.Length > 0) {
 				representations[i] = worldBuildingSectionGroups[i].generatingCurve.Evaluate(lvlProgress);
-				result += representations[i];
+				total += representations[i];
 				groups++;
 			} else {
 				representations[i] = 0;
@@ -436,10 +436,10 @@ public class MapGenerator : MonoBehaviour {
 		}
 
 		for (int i = 0; i < representations.Length; i++) {
-			if (result == 0) {
+			if (total == 0) {
 				representations[i] = worldBuildingSectionGroups[i].wolrdBuildingSections.Length > 0 ? 100f / groups : 0;
 			} else {
-				representations[i] = (representations[i] / result) * 100f;
+				representations[i] = (representations[i] / total) * 100f;
 			}
 		}
 
