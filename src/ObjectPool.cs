@@ -43,8 +43,8 @@ public class ObjectPool {
     {
         for (int i = 0; i < count; i++)
         {
-            var obj = GetObjectFromPool(true,true);
-            obj.transform.localPosition = Vector3.zero;
+            var item = GetObjectFromPool(true,true);
+            item.transform.localPosition = Vector3.zero;
         }
     }
 
@@ -66,33 +66,33 @@ public class ObjectPool {
     {
 
 
-        GameObject g;
+        GameObject item;
         if (poolQueue.Any())
         {
-            g = poolQueue.Dequeue();
+            item = poolQueue.Dequeue();
 
         }
         else
         {
-            g = GameObject.Instantiate(poolingObject);
+            item = GameObject.Instantiate(poolingObject);
 
-            g.transform.parent = objectPoolContainer.transform;
+            item.transform.parent = objectPoolContainer.transform;
 
             //Verify or add pooledbehaviour 
-            var pooledObject = g.GetComponent<PooledObject>();
+            var pooledObject = item.GetComponent<PooledObject>();
             if (pooledObject == null)
             {
-                pooledObject = g.AddComponent<PooledObject>();
+                pooledObject = item.AddComponent<PooledObject>();
             }
             pooledObject.PrefabPath = this.prefabPath;
             pooledObject.SetObjectPool(this);
             pooledObject.RecycleOnStart = recycleOnStart;
 
         }
-        g.SetActive(activate);
-        g.transform.position = new Vector3(0, 0, 0);
+        item.SetActive(activate);
+        item.transform.position = new Vector3(0, 0, 0);
 
-        return g;
+        return item;
     }
 
     public void ReturnObjectToPool(GameObject gameObject)
