@@ -740,10 +740,10 @@ public class Player : Photon.MonoBehaviour
         }
         else if (isMyPlayer && collider.CompareTag("ManagedTrigger"))
         {
-            ManagedTrigger trgr = collider.GetComponent<ManagedTrigger>();
-            if (trgr != null)
+            ManagedTrigger trigger = collider.GetComponent<ManagedTrigger>();
+            if (trigger != null)
             { 
-                GameManager.Current.ExecuteTrigger(trgr, this);
+                GameManager.Current.ExecuteTrigger(trigger, this);
             }
         }
     }
