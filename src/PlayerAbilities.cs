@@ -34,9 +34,9 @@ public class PlayerAbilities : MonoBehaviour
 		for (int i = 0; i < abilities.Length; i++)
 		{
 			// Each player gets its own instances, so cooldowns and timers are per player.
-			var aInstance = Instantiate(abilities[i]);
-			aInstance.transform.parent = this.transform;
-			availableAbilities.Add(abilities[i].abilityType, aInstance);
+			var abilityInstance = Instantiate(abilities[i]);
+			abilityInstance.transform.parent = this.transform;
+			availableAbilities.Add(abilities[i].abilityType, abilityInstance);
 		}
 	}
 
