@@ -45,9 +45,9 @@ public class WorldBlock : MonoBehaviour, IWorldBlock {
 
     public void RecalculateParent() {
         if (transform.parent != null) {
-            IWorldBlock p = transform.parent.GetComponent<IWorldBlock>();
-            if (p != null) {
-                p.RecalculateParent();
+            IWorldBlock parentBlock = transform.parent.GetComponent<IWorldBlock>();
+            if (parentBlock != null) {
+                parentBlock.RecalculateParent();
             }
         }
     }
