@@ -14,10 +14,10 @@ public class PlayerEventHandler : Photon.MonoBehaviour
 		}
 		else if (stream.Count > 0)
 		{
-			var hash = (Hashtable)stream.ReceiveNext();
-			if (hash != null)
+			var receivedEvents = (Hashtable)stream.ReceiveNext();
+			if (receivedEvents != null)
 			{
-				player.RecievedEvents = hash;
+				player.RecievedEvents = receivedEvents;
 			}
 		}
 	}
