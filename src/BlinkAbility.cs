@@ -45,7 +45,7 @@ public class BlinkAbility : BaseAbility
 
 			}
 			AudioManager.PlayEffect(EffectClip.SpellEffectBlinkIn, player.transform.position);
-			var effect = EffectsManager.GetEffect(GameVisualEffect.BlinkInEffect, player.transform).GetComponent<PooledObject>();
+			EffectsManager.GetEffect(GameVisualEffect.BlinkInEffect, player.transform).GetComponent<PooledObject>();
 			player.Character.SetCharacterActive(true);
 			player = null;
 		}

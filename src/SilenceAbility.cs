@@ -27,7 +27,7 @@ public class SilenceAbility : BaseAbility
 		rival.Silence();
 
 		AudioManager.PlayEffect(EffectClip.SpellEffectSilenc, player.transform.position);
-		var defaultEffect = EffectsManager.GetEffect(GameVisualEffect.SilenceAbilityEffect, rival.transform).GetComponent<PooledObject>();
+		EffectsManager.GetEffect(GameVisualEffect.SilenceAbilityEffect, rival.transform).GetComponent<PooledObject>();
 	}
 
 	protected override void OnFixedUpdate()

@@ -18,7 +18,7 @@ public class TunderboltAttackAbility : BaseAbility
 		var rival = GameManager.OtherPlayer(player.PlayerId);
 
 		AudioManager.PlayEffect(EffectClip.SpellEffectTunder, rival.transform.position);
-		var tunder = EffectsManager.GetEffect(GameVisualEffect.TunderboltAttackEffect, rival.transform);
+		EffectsManager.GetEffect(GameVisualEffect.TunderboltAttackEffect, rival.transform);
 
 		// An immune rival loses the shield and is not slowed.
 		if (!rival.spellImmunity)
