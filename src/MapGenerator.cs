@@ -244,9 +244,9 @@ public class MapGenerator : MonoBehaviour {
 	/// Takes a block from the layer's pool and chains it after the layer's last block. Then adds
 	/// its width to the layer's GeneratedDistance.
 	/// </summary>
-	private void GetBackgroundBlock(int i, int backgroundSectionIndex) {
-		var backgroundLayer = backgroundLayers[i];
-		var backgroundObject = backgroundPools[i][backgroundSectionIndex].GetObjectFromPool();
+	private void GetBackgroundBlock(int layerIndex, int backgroundSectionIndex) {
+		var backgroundLayer = backgroundLayers[layerIndex];
+		var backgroundObject = backgroundPools[layerIndex][backgroundSectionIndex].GetObjectFromPool();
 		var backgroundBlockGenerated = backgroundObject.GetComponent<IWorldBlock>();
 		backgroundBlockGenerated.transform.SetParent(backgroundLayer.BackgroundContainer.transform);
 		backgroundBlockGenerated.Recreate();
@@ -333,8 +333,8 @@ public class MapGenerator : MonoBehaviour {
 			// Without a ceiling, the first block's top is aligned to the height of the previous
 			// section's last top.
 			if (createdSection.disableCeiling) {
-				var firstBlock = (WorldBlock)createdSection.fistBlock;
-				var lastBlock = (WorldBlock)((WorldSectionContainer)lastGeneratedBlock).lastBlock;
+				var firstBlock = createdSection.fistBlock;
+				var lastBlock = ((WorldSectionContainer)lastGeneratedBlock).lastBlock;
 				var posTemp = firstBlock.top.transform.position;
 				firstBlock.top.transform.position =
 					new Vector3(posTemp.x, lastBlock.top.transform.position.y, posTemp.z);
@@ -412,8 +412,7 @@ public class MapGenerator : MonoBehaviour {
 	private float GetLvlProgress() {
 		// The curve is sampled at generatedDistance / maxLvlProgressDistance and the result is
 		// clamped to 0..1.
-		var progress = Mathf.Min(1, Mathf.Max(0, wolrdBuildingLvlProgress.Evaluate(generatedDistance / maxLvlProgressDistance)));
-		return progress;
+		return Mathf.Min(1, Mathf.Max(0, wolrdBuildingLvlProgress.Evaluate(generatedDistance / maxLvlProgressDistance)));
 	}
 
 	/// <summary>
@@ -421,14 +420,14 @@ public class MapGenerator : MonoBehaviour {
 	/// and 3 give 25 and 75. If all are zero, each group with sections gets 100 / their count.
 	/// </summary>
 	private float[] GetSectionGroupRepresentations(float lvlProgress) {
-		var result = 0f;
+		var total = 0f;
 		var groups = 0;
 		var representations = new float[worldBuildingSectionGroups.Length];
 
 		for (int i = 0; i < representations.Length; i++) {
 			if (worldBuildingSectionGroups[i].wolrdBuildingSections.Length > 0) {
 				representations[i] = worldBuildingSectionGroups[i].generatingCurve.Evaluate(lvlProgress);
-				result += representations[i];
+				total += representations[i];
 				groups++;
 			} else {
 				representations[i] = 0;
@@ -437,10 +436,10 @@ public class MapGenerator : MonoBehaviour {
 		}
 
 		for (int i = 0; i < representations.Length; i++) {
-			if (result == 0) {
+			if (total == 0) {
 				representations[i] = worldBuildingSectionGroups[i].wolrdBuildingSections.Length > 0 ? 100f / groups : 0;
 			} else {
-				representations[i] = (representations[i] / result) * 100f;
+				representations[i] = (representations[i] / total) * 100f;
 			}
 		}
 
