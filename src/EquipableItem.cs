@@ -62,21 +62,21 @@ public abstract class EquipableItem : MonoBehaviour
 	{
 		ItemDescriptor itemDescriptor = ItemDescriptorManager.GetItemDescriptor(itemId);
 		Debug.Log("Loading equipable item path: " + itemDescriptor.ItemPrefabPath);
-		EquipableItem equipableItem = Resources.Load<EquipableItem>(itemDescriptor.ItemPrefabPath);
-		if (equipableItem == null)
+		EquipableItem prefab = Resources.Load<EquipableItem>(itemDescriptor.ItemPrefabPath);
+		if (prefab == null)
 		{
 			Debug.LogError("Could not load equipable prefab path: " + itemDescriptor.ItemPrefabPath);
 			return null;
 		}
-		EquipableItem equipableItem2 = UnityEngine.Object.Instantiate(equipableItem);
-		equipableItem2.ItemDescriptor = itemDescriptor;
+		EquipableItem item = UnityEngine.Object.Instantiate(prefab);
+		item.ItemDescriptor = itemDescriptor;
 		// LoadItemObjects runs on the clone, so the map holds the clone's child objects and not
 		// the prefab's.
-		equipableItem2.itemObjects = equipableItem2.LoadItemObjects();
+		item.itemObjects = item.LoadItemObjects();
 		// The true argument also collects particle systems on inactive children, so pieces that
 		// are hidden when created still get scaled.
-		equipableItem2.particleSystems = equipableItem2.GetComponentsInChildren<ParticleSystem>(true);
-		return equipableItem2;
+		item.particleSystems = item.GetComponentsInChildren<ParticleSystem>(true);
+		return item;
 	}
 
 	/// <summary>
