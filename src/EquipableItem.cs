@@ -94,13 +94,13 @@ public abstract class EquipableItem : MonoBehaviour
 			particleSystem.startSpeed *= x;
 			// Particles already alive are rescaled as well; the buffer is sized to maxParticles so
 			// GetParticles can return every live particle.
-			ParticleSystem.Particle[] array = new ParticleSystem.Particle[particleSystem.maxParticles];
-			int particles = particleSystem.GetParticles(array);
-			for (int j = 0; j < particles; j++)
+			ParticleSystem.Particle[] particleBuffer = new ParticleSystem.Particle[particleSystem.maxParticles];
+			int particleCount = particleSystem.GetParticles(particleBuffer);
+			for (int j = 0; j < particleCount; j++)
 			{
-				array[j].velocity *= x;
+				particleBuffer[j].velocity *= x;
 			}
-			particleSystem.SetParticles(array, particles);
+			particleSystem.SetParticles(particleBuffer, particleCount);
 		}
 	}
 
