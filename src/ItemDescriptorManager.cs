@@ -61,8 +61,7 @@ public class ItemDescriptorManager : MonoBehaviour
 		}
 		else
 		{
-			Exception ex = new Exception("Item descriptor manager was already initialized.");
-			throw ex;
+			throw new Exception("Item descriptor manager was already initialized.");
 		}
 	}
 
