@@ -68,7 +68,7 @@ public class ItemDescriptor
 			// The enum name becomes a folder, for example
 			// "EquipableItemPrefabs/Glasses/<prefabName>". Renaming an ItemType member moves the
 			// Resources path.
-			return string.Format("{0}/{1}/{2}", "EquipableItemPrefabs", itemType, itemPrefabName);
+			return string.Format("{0}/{1}/{2}", EQUIPABLE_ITEMS_PREFABPATH, itemType, itemPrefabName);
 		}
 	}
 
