@@ -64,12 +64,12 @@ public class GUIPickBanTurnController : MonoBehaviour {
         // -2 hides the icon, -1 shows the unselected placeholder, and any other value is cast to
         // an ability type.
         int playerValue = turn.GetPlayerValue(playerId);
-        if (playerValue == -2) {
+        if (playerValue == PickBanTurn.PLAYERVALUE_UNAVAILABLE) {
             spellIcon.gameObject.SetActive(false);
             return;
         }
 
-        if (playerValue == -1) {
+        if (playerValue == PickBanTurn.PLAYERVALUE_NOTSELECTED) {
             spellIcon.sprite = unselectedSprite;
             spellIcon.color = unselectedColor;
         }
