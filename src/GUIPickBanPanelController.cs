@@ -34,11 +34,11 @@ public class GUIPickBanPanelController : MonoBehaviour
 			int existingCount = this.turnControllers.Count;
 			for(int i = 0; i < turns.Length - existingCount; i++)
 			{
-				GUIPickBanTurnController ptc = GameObject.Instantiate<GUIPickBanTurnController>(this.turnControllerObject);
+				GUIPickBanTurnController turnController = GameObject.Instantiate<GUIPickBanTurnController>(this.turnControllerObject);
 				// Clones sit beside the template under the same parent; false keeps their local
 				// layout values.
-				ptc.transform.SetParent(this.turnControllerObject.transform.parent, false);
-				this.turnControllers.Add(ptc);
+				turnController.transform.SetParent(this.turnControllerObject.transform.parent, false);
+				this.turnControllers.Add(turnController);
 			}
 		}
 
