@@ -72,12 +72,12 @@ public class GUIBrocoinController : MonoBehaviour
             // whose reward parses as a number.
             int displayBrocoins = LoggedUser.Current.UserData.Brocoins;
             bool allQests = true;
-            int val;
+            int reward;
             for (int i = 0; i < LoggedUser.Current.UserData.DailyQuests.Count; i++)
             {
-                if (!LoggedUser.Current.UserData.DailyQuests[i].IsComplete && int.TryParse(LoggedUser.Current.UserData.DailyQuests[i].RewardValue, out val))
+                if (!LoggedUser.Current.UserData.DailyQuests[i].IsComplete && int.TryParse(LoggedUser.Current.UserData.DailyQuests[i].RewardValue, out reward))
                 {
-                    displayBrocoins -= val;
+                    displayBrocoins -= reward;
                     allQests = false;
                 }
             }
