@@ -59,26 +59,26 @@ public class GUIChatwheelButton : MonoBehaviour
     public void SelectChatwheelOption(BaseEventData eventData)
     {
         PointerEventData currentEvent = (PointerEventData)eventData;
-        Vector2 attachedOutput = currentEvent.position - currentEvent.pressPosition;
-        float distance = attachedOutput.magnitude;
+        Vector2 dragOffset = currentEvent.position - currentEvent.pressPosition;
+        float distance = dragOffset.magnitude;
 
         if (distance > selectIndicatorTravel)
         {
             // The indicator is clamped to the travel radius, but the threshold test below uses the
             // unclamped drag distance.
-            attachedOutput = attachedOutput.normalized * selectIndicatorTravel;
+            dragOffset = dragOffset.normalized * selectIndicatorTravel;
         }
 
-        chatwheelIndicator.anchoredPosition = attachedOutput;
+        chatwheelIndicator.anchoredPosition = dragOffset;
         
         if (distance > selectTreshold)
         {
             float angle = 360f / options.Length;
-            float wheelAngle = Vector2.Angle(Vector2.up, attachedOutput);
+            float wheelAngle = Vector2.Angle(Vector2.up, dragOffset);
 
             // Vector2.Angle returns 0 to 180; drags to the left are mapped to 180 to 360 so the
             // angle runs clockwise from up.
-            if (Vector2.Dot(Vector2.right, attachedOutput) < 0 && wheelAngle > startAngleOffset)
+            if (Vector2.Dot(Vector2.right, dragOffset) < 0 && wheelAngle > startAngleOffset)
             {
                 wheelAngle =  360 - wheelAngle;
             }
