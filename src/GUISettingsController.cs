@@ -49,7 +49,7 @@ public class GUISettingsController : MonoBehaviour
     public void ChangeVolume(float value)
     {
         if (value == masterVolumeSlider.minValue) {
-            Settings.Instance.SettingsData.MasterVolume = (float)-80;
+            Settings.Instance.SettingsData.MasterVolume = -80f;
         }
         else 
         {
@@ -61,7 +61,7 @@ public class GUISettingsController : MonoBehaviour
     public void ChangeBackgroundVolume(float value)
     {
         if (value == backgroundVolumeSlider.minValue) {
-            Settings.Instance.SettingsData.BackgroundVolume = (float)-80;
+            Settings.Instance.SettingsData.BackgroundVolume = -80f;
         }
         else 
         {
@@ -73,7 +73,7 @@ public class GUISettingsController : MonoBehaviour
     public void ChangeSfxVolume(float value)
     {
         if (value == sfxVolumeSlider.minValue) {
-            Settings.Instance.SettingsData.SFXVolume = (float)-80;
+            Settings.Instance.SettingsData.SFXVolume = -80f;
         }
         else 
         {
