@@ -59,22 +59,22 @@ public class GUIRedeemVoucherDialogController : MonoBehaviour
                                     GuiGameController.HideProcessingDialog(false);
                                     var reloadUser = false;
                                     var reloadWardrobe = false;
-                                    var itemsy = result.Result["data"].list;
+                                    var items = result.Result["data"].list;
 
                                     // An entry whose goodType is not 1 or 2 leaves a null slot in
                                     // previews. Type 2 expects goodValue to be an integer string,
                                     // and int.Parse throws otherwise.
-                                    PreviewItem[] previews = new PreviewItem[itemsy.Count];
+                                    PreviewItem[] previews = new PreviewItem[items.Count];
                                     for (int i = 0; i < previews.Length; i++)
                                     {
-                                        switch ((int) itemsy[i]["goodType"].n)
+                                        switch ((int) items[i]["goodType"].n)
                                         {
                                             case 1:
-                                                previews[i] = new WearablePreviewItem(itemsy[i]["goodValue"].str);
+                                                previews[i] = new WearablePreviewItem(items[i]["goodValue"].str);
                                                 reloadWardrobe = true;
                                                 break;
                                             case 2:
-                                                previews[i] = new BrocoinsPreviewItem(int.Parse(itemsy[i]["goodValue"].str));
+                                                previews[i] = new BrocoinsPreviewItem(int.Parse(items[i]["goodValue"].str));
                                                 reloadUser = true;
                                                 break;
                                         }
