@@ -18,10 +18,10 @@ public class GUITournamentInviteCounterController : MonoBehaviour
 	public void UpdateInviteCounter()
 	{
 		// Only invites still waiting for an answer are counted.
-		int notifications = LoggedUser.Current.Notifications.GetNotificationByType(NotificationType.TournamentIvite).Count(n => ((TournamentInviteNotification)n).InviteStatus == TournamentInviteNotification.Status.Invited);
-		if (notifications > 0)
+		int pendingInvites = LoggedUser.Current.Notifications.GetNotificationByType(NotificationType.TournamentIvite).Count(n => ((TournamentInviteNotification)n).InviteStatus == TournamentInviteNotification.Status.Invited);
+		if (pendingInvites > 0)
 		{
-			counter.text = notifications.ToString();
+			counter.text = pendingInvites.ToString();
 			gameObject.SetActive(true);
 		}
 		else
