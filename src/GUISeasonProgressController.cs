@@ -45,11 +45,11 @@ public class GUISeasonProgressController : MonoBehaviour
             }
         }
 
-        string nextTournament = string.Empty;
+        string nextTournamentId = string.Empty;
         if (LoggedUser.Current.Tournaments.NextTournament != null && LoggedUser.Current.Tournaments.NextTournament.Season == LoggedUser.Current.UserData.Season) 
         {
             filteredTournaments.Add(LoggedUser.Current.Tournaments.NextTournament);
-            nextTournament = LoggedUser.Current.Tournaments.NextTournament.Id;
+            nextTournamentId = LoggedUser.Current.Tournaments.NextTournament.Id;
         }
 
         // At most four markers and at most tournamentInfo.Length are used. With fewer than four
@@ -59,7 +59,7 @@ public class GUISeasonProgressController : MonoBehaviour
             // Only the upcoming tournament of this season gets the active colour.
             this.tournamentInfo[i].SetInfo(
                 GetTournamentPosition(filteredTournaments[i]), 
-                filteredTournaments[i].Id == nextTournament ? this.activeTournamentInfo : this.nonActiveTournamentInfo, 
+                filteredTournaments[i].Id == nextTournamentId ? this.activeTournamentInfo : this.nonActiveTournamentInfo, 
                 GetTournamentThrophyText(filteredTournaments[i]), 
                 GetTournamentTitle(filteredTournaments[i]), 
                 GetTournamentSubtitle(filteredTournaments[i])
