@@ -85,8 +85,8 @@ public class GUIRankPathCheckpointController : GUIGroupListItemController<RankPa
         if (checkpointItem.Reached && 
             LoggedUser.Current.UserData.RankPath.LastReachedCheckpointCount - 1 >= checkpointItem.Index) 
         {
-            var speed = 1f / LoggedUser.Current.UserData.RankPath.LastReachedCheckpointCount;
-            StartCoroutine(PlayAnimationRutine("initialize", checkpointItem.Index * speed, LoggedUser.Current.UserData.RankPath.LastReachedCheckpointCount));
+            var delayPerIndex = 1f / LoggedUser.Current.UserData.RankPath.LastReachedCheckpointCount;
+            StartCoroutine(PlayAnimationRutine("initialize", checkpointItem.Index * delayPerIndex, LoggedUser.Current.UserData.RankPath.LastReachedCheckpointCount));
         }
     }
 
