@@ -45,11 +45,11 @@ public class GUIPrivateGameLobbyController : PunBehaviour {
         // hidden.
         if (observerPanels.Count < PhotonNetwork.room.maxPlayers) {
             for (int i = observerPanels.Count; i < PhotonNetwork.room.maxPlayers; i++) {
-                GUIPlayerController p = Instantiate<GUIPlayerController>(observerObject);
-                p.PlayerKicked += KickPlayer;
+                GUIPlayerController observerPanel = Instantiate<GUIPlayerController>(observerObject);
+                observerPanel.PlayerKicked += KickPlayer;
                 // Passing false keeps the template's local layout under the new parent.
-                p.transform.SetParent(observerObject.transform.parent, false);
-                observerPanels.Add(p);
+                observerPanel.transform.SetParent(observerObject.transform.parent, false);
+                observerPanels.Add(observerPanel);
             }
         }
         Debug.LogWarning("Refreshing observers");
