@@ -87,7 +87,7 @@ public class AudioManager : MonoBehaviour {
 			Debug.LogError("Recycle on strat error");
 		}
 
-		return (AudioSource)audioObject.GetComponent<AudioSource>();
+		return audioObject.GetComponent<AudioSource>();
 	}
 
 	private static AudioSource InitializeClip(AudioClipGroup audioGroup, int clipId) {
@@ -115,15 +115,15 @@ public class AudioManager : MonoBehaviour {
 	/// Fades from the given time with a duration of 1 second.
 	/// </summary>
 	public void RewindCurrentBackground(float second) {
-		((ManagedAudioSource)currentPlayingBackground.GetComponent<ManagedAudioSource>()).FadeIn(second, 1f);
+		currentPlayingBackground.GetComponent<ManagedAudioSource>().FadeIn(second, 1f);
 	}
 
 	public void FadeOutCurrentBackground(float seconds) {
-		((ManagedAudioSource)currentPlayingBackground.GetComponent<ManagedAudioSource>()).FadeOut(seconds);
+		currentPlayingBackground.GetComponent<ManagedAudioSource>().FadeOut(seconds);
 	}
 
 	public void FadeInCurrentBackground(float seconds) {
-		((ManagedAudioSource)currentPlayingBackground.GetComponent<ManagedAudioSource>()).FadeIn(seconds);
+		currentPlayingBackground.GetComponent<ManagedAudioSource>().FadeIn(seconds);
 	}
 	
 	/// <summary>
@@ -190,7 +190,7 @@ public class AudioManager : MonoBehaviour {
 				callback.Invoke(audioSource);
 		} else {
 			Instance.currentPlayingBackground.loop = false;
-			((ManagedAudioSource)Instance.currentPlayingBackground.GetComponent<ManagedAudioSource>()).AudioFinished += delegate {
+			Instance.currentPlayingBackground.GetComponent<ManagedAudioSource>().AudioFinished += delegate {
 				AudioSource audioSource = PlayBackground(clip);
 				if (callback != null)
 					callback(audioSource);
