@@ -97,7 +97,7 @@ public class EffectsManager : MonoBehaviour
 		for (int i = 0; i < values.Length; i++)
 		{
 			object value = values.GetValue(i);
-			bool flag = false;
+			bool effectFound = false;
 			for (int j = 0; j < effects.effectsArray.Length; j++)
 			{
 				if (effects.effectsArray[j].effectId == (int)value)
@@ -106,11 +106,11 @@ public class EffectsManager : MonoBehaviour
 					// Names are rewritten from the enum, so renaming an enum member updates its
 					// inspector label.
 					effectList.effectsArray[i].effectName = value.ToString();
-					flag = true;
+					effectFound = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!effectFound)
 			{
 				effectList.effectsArray[i] = new Effect();
 				effectList.effectsArray[i].effectName = value.ToString();
