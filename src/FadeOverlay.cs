@@ -29,7 +29,7 @@ public class FadeOverlay : MonoBehaviour
     // Update is called once per frame
     private void Update()
     {
-        // A zero or negative duration skips the curve entirely, so a fade-in with zero delay hides
+        // A zero or negative duration skips the curve entirely, so a fade-in with zero duration hides
         // the overlay on the next frame.
         if (animationTime < animationDuration)
         {
@@ -49,22 +49,22 @@ public class FadeOverlay : MonoBehaviour
         }
     }
 
-    public void FadeIn(float delay)
+    public void FadeIn(float duration)
     {
         fadeIn = true;
         animationTime = 0;
-        animationDuration = delay;
+        animationDuration = duration;
         // Alpha is forced to fully opaque first, so the frame before the first Update already
         // covers the screen.
         fadeImage.color = new Color(fadeImage.color.r, fadeImage.color.g, fadeImage.color.b, 1.0f);
         gameObject.SetActive(true);
     }
 
-    public void FadeOut(float delay)
+    public void FadeOut(float duration)
     {
         fadeIn = false;
         animationTime = 0;
-        animationDuration = delay;
+        animationDuration = duration;
         fadeImage.color = new Color(fadeImage.color.r, fadeImage.color.g, fadeImage.color.b, 0);
         gameObject.SetActive(true);
     }
