@@ -12,7 +12,7 @@ public class FpsCounter : MonoBehaviour {
 	// Use this for initialization
 	void  Start()
 	{
-		if( !(GetComponent<Text>() as Text) )
+		if( !GetComponent<Text>() )
 		{
 			Debug.Log("UtilityFramesPerSecond needs a Text component!");
 			enabled = false;
