@@ -38,9 +38,9 @@ public class FpsCounter : MonoBehaviour {
 			// Average of per-frame rates; frames at 0.01s and 0.03s give (100 + 33.3) / 2 = 66.7,
 			// not 2 / 0.04 = 50.
 			float fps = accum/frames;
-            string format = string.Format( "{0:F2} FPS",fps);
+            string fpsText = string.Format( "{0:F2} FPS",fps);
 
-            guiText.text = format;
+            guiText.text = fpsText;
 
             if (fps < 10)
                 guiText.color = Color.red; 
