@@ -76,7 +76,7 @@ public class DashedLineRenderer : MonoBehaviour
         // were placed.
         lineRenderer.SetPosition(dashNumber * 4, GetCurvePoint(curveSampling));
         // Turns the end object toward the last sample before the end, converted to world space.
-        endObject.LookAt(((Vector3)transform.localToWorldMatrix.MultiplyPoint(GetCurvePoint(curveSampling - 1))));
+        endObject.LookAt(transform.localToWorldMatrix.MultiplyPoint(GetCurvePoint(curveSampling - 1)));
     }
 
     private void CalculateDistanceSamples()
