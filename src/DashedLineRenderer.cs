@@ -103,7 +103,7 @@ public class DashedLineRenderer : MonoBehaviour
     /// </summary>
     private Vector3 GetCurvePoint(int sampleIndex)
     {
-        float difference = sampleIndex / (float)curveSampling;
-        return startObject.localPosition + startEndVector * difference + new Vector3(0.0f, curve.Evaluate(difference), 0.0f);
+        float fraction = sampleIndex / (float)curveSampling;
+        return startObject.localPosition + startEndVector * fraction + new Vector3(0.0f, curve.Evaluate(fraction), 0.0f);
     }
 }
