@@ -76,7 +76,7 @@ public class DashedLineRenderer : MonoBehaviour
         // were placed.
         lineRenderer.SetPosition(dashNumber * 4, GetCurvePoint(curveSampling));
         // Turns the end object toward the last sample before the end, converted to world space.
-        endObject.LookAt(((Vector3)transform.localToWorldMatrix.MultiplyPoint(GetCurvePoint(curveSampling - 1))));
+        endObject.LookAt(transform.localToWorldMatrix.MultiplyPoint(GetCurvePoint(curveSampling - 1)));
     }
 
     private void CalculateDistanceSamples()
@@ -103,7 +103,7 @@ public class DashedLineRenderer : MonoBehaviour
     /// </summary>
     private Vector3 GetCurvePoint(int sampleIndex)
     {
-        float difference = sampleIndex / (float)curveSampling;
-        return startObject.localPosition + startEndVector * difference + new Vector3(0.0f, curve.Evaluate(difference), 0.0f);
+        float fraction = sampleIndex / (float)curveSampling;
+        return startObject.localPosition + startEndVector * fraction + new Vector3(0.0f, curve.Evaluate(fraction), 0.0f);
     }
 }
